@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TinyJSON;
+
+namespace Alsatix.Monocles
+{
+    public class ParticleLoader : BaseLoader
+    {
+        public static void LoadCollection(Variant indexObj, string baseModName, string modName, string path)
+        {
+            ProxyArray lootFiles = indexObj["entries"] as ProxyArray;
+            foreach (var file in lootFiles)
+            {
+                var fileName = file.ToString();
+                LoadRelic(path, fileName, baseModName);
+            }
+        }
+
+        private static void LoadRelic(string path, string file, String baseModName)
+        {
+            string filePath = Path.Combine(path, file);
+            var variant = ReadJsonFile(filePath);
+            ParticleData particle = variant.Make<ParticleData>();
+            particle.source = filePath;
+            Catalog<ParticleData>.Add(particle);
+            FindAndLoadResources(variant, baseModName, path);
+        }
+
+        public static void Validate(List<ValidationError> errors)
+        {
+            List<ParticleData> ParticleData = Catalog<ParticleData>.GetAllEntries();
+
+            foreach (ParticleData Particle in ParticleData)
+            {
+                Particle.Validate(errors);
+            }
+
+        }
+
+    }
+}

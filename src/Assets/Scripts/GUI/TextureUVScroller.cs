@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public class TextureUVScroller : MonoBehaviour
+{
+    [Header("Scrolling")]
+    public UITexture ToScroll;
+
+    public Vector2 Speed;
+
+    [Header("Alpha")]
+    public AnimationCurve AlphaCurve;
+
+    public float AlphaSpeed;
+
+    float _alphaTime;
+
+    void Update()
+    {
+        UpdateScroll();
+        UpdateAlpha();
+    }
+
+    void UpdateScroll()
+    {
+        var uv = ToScroll.uvRect;
+        uv.x += 1f / Speed.x * Time.deltaTime;
+        uv.x = Mathf.Repeat(uv.x, 1f);
+        uv.y += 1f / Speed.y * Time.deltaTime;
+        uv.y = Mathf.Repeat(uv.y, 1f);
+        ToScroll.uvRect = uv;
+    }
+
+    void UpdateAlpha()
+    {
+        _alphaTime += 1f / AlphaSpeed * Time.deltaTime;
+        _alphaTime = Mathf.Repeat(_alphaTime, 1f);
+        float v = AlphaCurve.Evaluate(_alphaTime);
+
+        var col = ToScroll.color;
+        col.a = v;
+        ToScroll.color = col;
+    }
+}

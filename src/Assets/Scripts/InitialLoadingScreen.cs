@@ -1,0 +1,11 @@
+using UnityEngine;
+using Alsatix.Networking;
+
+public class InitialLoadingScreen : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () 
+	{
+		NetworkManager.LoadLevel("title_screen");
+	}
+}

@@ -1,0 +1,8 @@
+namespace Mapgen.Common
+{
+	public class MapParameters{
+		public MapParameters ()
+		{
+		}
+	}
+}

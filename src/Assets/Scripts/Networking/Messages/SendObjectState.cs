@@ -1,0 +1,57 @@
+using UnityEngine;
+using System;
+using System.IO;
+
+namespace Alsatix.Networking.Messages
+{
+    public class SendObjectState : Message
+    {
+        public static readonly short MessageId = 101;
+
+        public long Timestamp;
+        public short TotalBytes;
+        public byte[] Data = new byte[1200];
+
+
+        public override void Clone( Message toClone )
+        {
+            SendObjectState other = (SendObjectState)toClone;
+        
+            Timestamp = other.Timestamp;
+            TotalBytes = other.TotalBytes;
+            Array.Copy(other.Data, Data, other.Data.Length);
+        }
+
+        public void SetDataSize( short size )
+        {
+            if (Data.Length < size)
+            {
+                Debug.Log("Increasing SendObjectState message data size to " + size + " from " + Data.Length);
+                Array.Resize(ref Data, size); 
+            }
+        }
+    
+        public override bool Serialize( BinaryWriter stream )
+        {
+            stream.Write( MessageId );
+            stream.Write(Timestamp);
+            stream.Write(TotalBytes);
+            WriteByteArray(stream, Data, TotalBytes);
+            return true;
+        }
+
+        public override bool Deserialize( BinaryReader stream )
+        {
+            Timestamp = stream.ReadInt64();
+            TotalBytes = stream.ReadInt16();
+            if (TotalBytes < 0 || TotalBytes > Data.Length)
+            {
+                return false;
+            }
+
+            ReadByteArray(stream, Data);
+
+            return true;
+        }
+    }
+}

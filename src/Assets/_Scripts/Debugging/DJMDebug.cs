@@ -1,0 +1,22 @@
+using UnityEngine;
+
+using BetterTags;
+
+
+
+
+public class DJMDebug : MonoBehaviour {
+
+
+
+
+  public static void ShowDebugGraphs(bool val) {
+    for (var i = 0; i < 4; i++) {
+      var go = TagSystem.GameObjectForTag("djm_player_" + i);
+      var dv = go.GetComponent<DJMViewer>();
+
+      dv.enabled = val;
+      dv.GetComponent<Renderer>().enabled = val;
+    }
+  }
+}

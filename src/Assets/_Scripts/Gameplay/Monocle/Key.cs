@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Alsatix.Monocles {
+  public class Key : MonoBehaviour {
+
+  }
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Alsatix.Networking
+{
+    public class PrefabInfo
+    {
+        public GameObject Prefab = null;
+        public bool InitialActiveState = false;
+    }
+}

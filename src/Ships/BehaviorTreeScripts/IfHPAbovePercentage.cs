@@ -1,0 +1,67 @@
+using Powers;
+using UnityEngine;
+
+using Ex = TinyJSON.Exclude;
+
+namespace Alsatix.Monocles {
+    /// <summary>
+    /// <para>Runs its child while the parent's HP percentage is at or above the given threshold,
+    /// ending in whatever state the child ends in.</para>
+    ///
+    /// <para>Once the HP percentage falls below the threshold, the node fails (after letting
+    /// the child finish if it must run).</para>
+    /// </summary>
+    public class IfHPAbovePercentage : DecoratorNode {
+        [Ex] private Destroyable _dest;
+
+        [Ex] private BehaviorTreeEnemy _parent;
+
+        public string ParentName;
+        public float Threshold;
+
+        public override void Reset() {
+            base.Reset();
+            _parent = null;
+            _dest = null;
+        }
+
+        public override Node Clone() {
+            return new IfHPAbovePercentage {
+                ParentName = ParentName,
+                Threshold = Threshold,
+                Child = Child.Clone()
+            };
+        }
+
+        public override ReturnState Tick(Context c) {
+            if (_finished) {
+                return _finalState;
+            }
+
+            if (_currentState == ReturnState.Unvisited){
+                _parent = c.Get<BehaviorTreeEnemy>(ParentName);
+                _dest = _parent.GetComponent<Destroyable>();
+            }
+
+            if (_dest.GetHPPercentage() < Threshold) { //Below threshold
+                if (MustRunChild()) {
+                    var child = Child.Tick(c);
+                    if (child != ReturnState.Running) { //Child finished
+                        return SetFinalState(ReturnState.Failure);
+                    } else { //Child hasn't finish being ticked
+                        return SetCurrentState(ReturnState.Running);
+                    }
+                } else {
+                    return SetFinalState(ReturnState.Failure);
+                }
+            } else { //Above threshold
+                var child = Child.Tick(c);
+                if (child != ReturnState.Running) {
+                    return SetFinalState(child);
+                } else {
+                    return SetCurrentState(ReturnState.Running);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+using TinyJSON;
+
+namespace Alsatix.Monocles
+{
+	public class EnemyLoader : BaseLoader
+	{
+
+
+		public static void LoadModData (Variant v, string baseModName, string modName, string path)
+		{
+			BaseLoader.FindAndLoadResources (v, baseModName, path);
+		}
+
+		public static void Validate(List<ValidationError> errors)
+		{
+			// enemies
+			var entries = Catalog<BehaviorTree>.GetAllEntries ();
+			foreach (var entry in entries) {
+				entry.Validate (errors);
+			}
+		}
+
+	}
+
+}
