@@ -2,6 +2,7 @@ using UnityEngine;
 using Powers;
 using Alsatix.Monocles;
 using Mapgen.Common;
+using Node = Powers.Node;
 
 namespace Alsatix.Monocles { 
 	/// <summary>

@@ -20,7 +20,7 @@ namespace Alsatix.Monocles
         private void OnTriggerEnter(Collider c)
         {
             var loot = c.GetComponent<LootPickup>();
-            if (loot != null && loot.LootInfo.LootType == LootTypes.Coin)
+            if (loot != null && loot.LootInfo.LootType == LootType.Coins)
             {
                 loot.CallFlyToPlayer(Owner);
             }

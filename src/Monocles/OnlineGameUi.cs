@@ -50,12 +50,12 @@ namespace Alsatix.Monocles
             UpdateInfo();
         }
 
-        void PlayerLeft(PlayerInfo ob, bool isOwnerj)
+        void PlayerLeft(Alsatix.Networking.PlayerInfo ob, bool isOwnerj)
         {
             UpdateInfo();
         }
 
-        void PlayerEntered(PlayerInfo obj)
+        void PlayerEntered(Alsatix.Networking.PlayerInfo obj)
         {
             UpdateInfo();
         }
@@ -141,7 +141,7 @@ namespace Alsatix.Monocles
 
             for (int i = 0; i < PlayerInfo.Count; ++i)
             {
-                PlayerInfo player = i >= playerList.Count ? null : playerList[i];
+                Alsatix.Networking.PlayerInfo player = i >= playerList.Count ? null : playerList[i];
                 if (player == null)
                 {
                     PlayerInfo[i].Clear();

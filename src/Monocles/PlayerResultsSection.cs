@@ -1,4 +1,4 @@
-using Alsatix.Auditory;
+using Auditory;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ namespace Alsatix.Monocles
 	{
 		
 		private Player _toFlyTo;
-		public Alsatix.Monocles.SpriteAnimator Anim;
+		public SpriteAnimator Anim;
 		public Alsatix.Monocles.Loot LootInfo;
 		public GameObject HighlightObject;
 		public SpriteRenderer HighlightSprite;
@@ -56,7 +56,7 @@ namespace Alsatix.Monocles
 			}
 			if (!string.IsNullOrEmpty (info.AnimationName)) {
 				var anim = Catalog<SpriteAnimation>.GetEntryByName (info.AnimationName);
-				Anim.AnimationList = new List<Alsatix.Monocles.SpriteAnimation> ();
+				Anim.AnimationList = new List<SpriteAnimation> ();
 				Anim.AnimationList.Add (anim);
 				Anim.ToPlay = anim;
 				Anim.Play ();

@@ -13,6 +13,7 @@ namespace Alsatix.Monocles {
         public EnemyGenerationDensity Density;
         public GenerationType Type;
         public int Chance;
+        public int SpawnPointRequirementBuffer;
 
         [Exclude]
         public int MaxRoll;

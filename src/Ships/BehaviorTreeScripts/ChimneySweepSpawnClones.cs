@@ -1,4 +1,5 @@
 using Mapgen.Common;
+using Node = Powers.Node;
 using Powers;
 using System;
 using System.Collections.Generic;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using Alsatix.Monocles.Auditory;
-using Alsatix.Monocles.Powers;
+using Auditory;
+using Powers;
 
 using TinyJSON;
 

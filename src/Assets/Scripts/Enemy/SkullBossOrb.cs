@@ -1,5 +1,5 @@
 using BetterTags;
-using Alsatix.Auditory;
+using Auditory;
 using Alsatix.Networking;
 using System.Collections.Generic;
 using UnityEngine;

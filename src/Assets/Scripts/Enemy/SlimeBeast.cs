@@ -1,4 +1,4 @@
-using Alsatix.Auditory;
+using Auditory;
 using Alsatix.Networking;
 using System;
 using System.Collections.Generic;

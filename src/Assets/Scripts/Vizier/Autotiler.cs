@@ -61,7 +61,7 @@ namespace Vizier
 	    private void DoCellBasedPropGeneration(Map map, System.Random rand, GameObject parent) {
 	        foreach (var cell in map.Cells) {
                 // Large prop should go near center
-                if (LargeProps != null && UnityEngine.Random.Range(0f, 1f) > 0.33f && !cell.ExtraInfo.ContainsKey("no_large_props")) {
+                if (LargeProps != null && rand.NextDouble() > 0.33f && !cell.ExtraInfo.ContainsKey("no_large_props")) {
                     PlaceCenterTable(cell, map, rand, parent);
                 }
 

@@ -32,7 +32,7 @@ namespace Alsatix.Monocles
 			{
 				ShownForFloor[level] = true;
 				
-				var zoneObj = Alsatix.BetterTags.TagSystem.GameObjectForTag("zone");
+				var zoneObj = BetterTags.TagSystem.GameObjectForTag("zone");
 				var zone = zoneObj.GetComponent<ZoneObject>().Zone;
 				if (!zone.ShowIntro) return;
 				
@@ -65,7 +65,7 @@ namespace Alsatix.Monocles
 			LivesLabel.text = gameInfo.LivesRemaining.ToString();
 			
 			var objtag = string.Format("objective_level_{0}", level);
-			var objObj = Alsatix.BetterTags.TagSystem.GameObjectForTag(objtag);
+			var objObj = BetterTags.TagSystem.GameObjectForTag(objtag);
 			if( objObj != null ) {
 				_objective = objObj.GetComponent<Objective>();
 				string text = _objective.GetObjectiveText();

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Alsatix.BetterTags;
+using BetterTags;
 
 namespace Alsatix.Monocles
 {

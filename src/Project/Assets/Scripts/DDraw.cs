@@ -65,7 +65,7 @@ public class DDraw
         DrawBox(center, Vector3.one, color, 0.0f, true, mask);
     }
 
-    public static void DrawBox(Vector3 center, Vector3 extents, Color color, float duration, bool depthTest, uint mask)
+    public static void DrawBox(Vector3 center, Vector3 extents, Color color, float duration = 0.0f, bool depthTest = true, uint mask = 0xFFFFFFFF)
     {
         if (!DebugDrawing.Enabled || (DebugDrawing.Mask & mask) == 0)
             return;

@@ -281,7 +281,7 @@ namespace Alsatix.Monocles {
             if (minX == float.MaxValue)
                 return;
 
-            Rect rect = new Rect();
+            UnityEngine.Rect rect = new UnityEngine.Rect();
             rect.xMin = minX - FOVOffset;
             rect.xMax = maxX + FOVOffset;
             rect.yMin = minY - FOVOffset;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using Powers;
 using TinyJSON;
 
 namespace Alsatix.Monocles

@@ -7,7 +7,7 @@ namespace Alsatix.Monocles {
             RestrictLightsToLayer(toSet, newLayer + 5);
         }
 
-        public static void SetLayer(this GameObject toSet, int newLayer, int objectLayer, bool overrideNonDefaultLayer) {
+        public static void SetLayer(this GameObject toSet, int newLayer, int objectLayer, bool overrideNonDefaultLayer = true) {
             SetLayerInChildren(toSet, newLayer, overrideNonDefaultLayer);
             RestrictLightsToLayer(toSet, objectLayer + 5);
         }

@@ -167,7 +167,7 @@ namespace Alsatix.Monocles
 	            player.TransitionTo(ZoneLayer.Level_0, pos + offsets[i]);
                 player.Device = info.Device;
 
-	            camera.AddPlayer(player, checkOn: false);
+	            camera.AddPlayer(player, isMain: false);
 	        }
 	    }
 

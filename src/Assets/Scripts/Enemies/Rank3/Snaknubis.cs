@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Auditory;
+using BetterTags;
 using Alsatix.Networking;
 
 namespace Alsatix.Monocles
@@ -109,7 +110,7 @@ namespace Alsatix.Monocles
                 RaycastHit rh = _castCheckReults[i];
                 GameObject other = rh.collider.gameObject;
                 if (other.HasTag("wall") || other.HasTag ("prop")) { return false; }
-                if (other != gameObject && other.HasTag("enemy") && rh.distance.Approx (0f, 0.001f)) { return false; }
+                if (other != gameObject && other.HasTag("enemy") && MMath.Approx (rh.distance, 0f, 0.001f)) { return false; }
             }
             return true;
         }

@@ -67,7 +67,7 @@ namespace Mapgen.Common
                 {
                     DijkstraNode dN = NodeForBaseNode(n);
 
-                    if (dN == null)
+                    if (dN == null || dN.Cost <= current.Cost + 1)
                         continue;
 
                     dN.From = current;

@@ -25,7 +25,9 @@ namespace Mapgen.DorteVex
 				return null;
 			}
 			DeterminePotentialConnections ();
-			CreateDoors ();
+			if (!CreateDoors ()) {
+				return null;
+			}
 
 			Map m = new Map(param.AreaWidth, param.AreaHeight, MapType.DorteVex);
 			MapLayer layer = new MapLayer (param.AreaWidth, param.AreaHeight);
@@ -99,7 +101,7 @@ namespace Mapgen.DorteVex
 			}
 		}
 
-		private void CreateDoors () {
+		private bool CreateDoors () {
 			List<Room> connected = new List<Room> ();
 			List<Room> unconnected = new List<Room> ();
 			unconnected.AddRange (_rooms);
@@ -110,6 +112,9 @@ namespace Mapgen.DorteVex
 			List<PotentialDoor> choices = new List<PotentialDoor> ();
 			choices.AddRange (_potentialDoors);
 			while (unconnected.Count > 0) {
+				if (!unconnected.Exists (u => FindViableDoors (u, connected, choices).Count > 0)) {
+					return false;
+				}
 				Room r = unconnected [_rand.Next (0, unconnected.Count)];
 				List<PotentialDoor> viable = FindViableDoors (r, connected, choices);
 				if (viable.Count > 0) {
@@ -123,6 +128,7 @@ namespace Mapgen.DorteVex
 				}
 			}
 			_rejectedDoors.AddRange (choices);
+			return true;
 		}
 
 		private void PlaceLoops(Map map) {

@@ -37,7 +37,7 @@ namespace Alsatix.Monocles.Gen2
             map.EndingPosition = new Point(map.Width/2, map.Height - 10);
             var firstCell = new Cell();
             firstCell.Id = 0;
-            firstCell.Bounds = new Rect(0, 0, 50, 50);
+            firstCell.Bounds = new Mapgen.Common.Rect(0, 0, 50, 50);
             map.Cells.Add(firstCell);
             map.StartCell = map.Cells[0];
             map.EndCell = map.Cells[0];

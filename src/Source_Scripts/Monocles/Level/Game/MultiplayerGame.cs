@@ -428,7 +428,7 @@ namespace Alsatix.Monocles
                         continue;
                     }
 
-                    if (actor.CurrentState != EnemyState.Notify)
+                    if (actor.CurrentState != ActorState.Idle)
                     {
                         enemy.GetComponent<NetworkedObject>().SetRelevancy(playerId, true);;
                         continue;

@@ -6,6 +6,7 @@ using UnityEngine;
 using Alsatix.Networking;
 using Alsatix.Monocles;
 using Vizier;
+using Connection = Mapgen.Common.Connection;
 
 namespace Alsatix.Monocles
 {

@@ -1,0 +1,10 @@
+namespace Powers
+{
+	public enum ReturnState
+	{
+		Unvisited,
+		Running,
+		Success,
+		Failure
+	}
+}

@@ -1,0 +1,5 @@
+namespace Alsatix.Monocles {
+    public interface IUpdateable {
+        void UpdateFromCaller();
+    }
+}

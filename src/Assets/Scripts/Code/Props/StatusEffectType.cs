@@ -1,0 +1,6 @@
+namespace Alsatix.Monocles {
+    public enum StatusEffectType {
+        Poison,
+        Speed
+    }
+}

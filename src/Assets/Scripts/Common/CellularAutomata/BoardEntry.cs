@@ -1,0 +1,9 @@
+namespace Mapgen.CellularAutomata
+{
+    public enum BoardEntry
+    {
+        Empty,
+        Wall,
+        Floor
+    }
+}

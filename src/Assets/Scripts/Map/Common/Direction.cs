@@ -1,0 +1,11 @@
+namespace Mapgen.Common
+{
+    public enum Direction
+    {
+        North,
+        South,
+        East,
+        West,
+        Invalid
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mapgen.Common {
+	public enum MapType {
+		CellularAutomata,
+		DorteVex,
+		Hub,
+		JoinRoom,
+		Sectioned
+	}
+}

@@ -1,0 +1,6 @@
+namespace Mapgen.Common {
+	public enum TMXLayerType {
+		tilelayer,
+		objectgroup
+	}
+}

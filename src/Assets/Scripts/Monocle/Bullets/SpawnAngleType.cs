@@ -1,0 +1,8 @@
+namespace Alsatix.Monocles
+{
+    public enum SpawnAngleType
+    {
+        FixedAngle,
+        InheritRotation
+    }
+}

@@ -1,0 +1,10 @@
+namespace Alsatix.Monocles
+{
+    public enum AttackTypes
+    {
+        ClawAttack,
+        WaveAttack,
+        SprayAttack,
+        RadialAttack
+    }
+}

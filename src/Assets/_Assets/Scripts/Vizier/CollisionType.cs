@@ -1,0 +1,8 @@
+namespace Vizier
+{
+	public enum CollisionType
+	{
+		Full,
+		HalfHeight
+	}
+}

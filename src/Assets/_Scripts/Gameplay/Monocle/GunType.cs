@@ -1,0 +1,6 @@
+namespace Alsatix.Monocles {
+  public enum GunType {
+    Projectile,
+    Stream
+  }
+}

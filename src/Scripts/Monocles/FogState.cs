@@ -1,0 +1,9 @@
+namespace Alsatix.Monocles
+{
+    public enum FogState
+    {
+        Unseen,
+        Active,
+        Seen
+    }
+}

@@ -1,0 +1,7 @@
+namespace Alsatix.Monocles
+{
+	public interface ICatalogEntry
+	{
+		string GetName();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Alsatix.Monocles
+{
+	public interface IModResource
+	{
+		string GetModFile();
+	}
+}

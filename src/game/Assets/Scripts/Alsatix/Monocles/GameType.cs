@@ -1,0 +1,10 @@
+namespace Alsatix.Monocles
+{
+    public enum GameType
+    {
+        LocalMP,
+        NetworkMP,
+        SinglePlayer,
+        LocalSP
+    }
+}

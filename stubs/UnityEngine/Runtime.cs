@@ -1,0 +1,186 @@
+// Stand-in for the Unity engine: Time, Debug, Application, PlayerPrefs-free settings, scenes, input, screen, cursor, system info and attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
+        public static float timeScale = 1f;
+        public static float deltaTime { get; private set; }
+        public static float time { get; private set; }
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
+
+        internal static void Advance(float dt)
+        {
+            deltaTime = dt * timeScale;
+            time += deltaTime;
+            frameCount++;
+        }
+
+        internal static void Reset()
+        {
+            timeScale = 1f;
+            deltaTime = time = 0;
+            frameCount = 0;
+        }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) { Console.WriteLine(message); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception exception) { Console.Error.WriteLine(exception); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+    }
+
+    public static class Application
+    {
+        static string _persistentDataPath;
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        /// <summary>Set by Quit(); the host reads it and stops.</summary>
+        public static bool quitRequested { get; internal set; }
+
+        /// <summary>A folder under the user's home; moved by setting it or by the MONOCLES_DATA_PATH environment variable.</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = _persistentDataPath ?? Environment.GetEnvironmentVariable("MONOCLES_DATA_PATH");
+                if (string.IsNullOrEmpty(path))
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".monocles");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+            set => _persistentDataPath = value;
+        }
+
+        public static void Quit() { quitRequested = true; }
+        public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, BackQuote = 96,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        KeypadEnter = 271, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+    }
+
+    public static class Input
+    {
+        static readonly Dictionary<KeyCode, int> _down = new Dictionary<KeyCode, int>();
+        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+        public static Vector3 mousePosition { get; internal set; }
+
+        internal static void Press(KeyCode key) { _down[key] = Time.frameCount + 1; _held.Add(key); }
+        internal static void Release(KeyCode key) { _held.Remove(key); }
+        internal static void Clear() { _down.Clear(); _held.Clear(); }
+
+        public static bool GetKeyDown(KeyCode key) => _down.TryGetValue(key, out int f) && f == Time.frameCount;
+        public static bool GetKey(KeyCode key) => _held.Contains(key);
+        public static bool GetMouseButton(int button) => false;
+    }
+
+    public struct Resolution
+    {
+        public int width, height, refreshRate;
+    }
+
+    public static class Screen
+    {
+        public static Resolution[] resolutions { get; } =
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+        };
+        public static Resolution currentResolution { get; private set; } = resolutions[2];
+        public static int width => currentResolution.width;
+        public static int height => currentResolution.height;
+        public static bool fullScreen { get; set; } = true;
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
+        {
+            currentResolution = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate == 0 ? 60 : preferredRefreshRate };
+            fullScreen = fullscreen;
+        }
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+    }
+
+    public static class SystemInfo
+    {
+        public static string graphicsDeviceName => "Stand-in graphics device";
+        public static string processorType => Environment.ProcessorCount + "-core processor";
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
+    }
+
+    public struct LayerMask
+    {
+        static readonly string[] _names = new string[32];
+        static LayerMask()
+        {
+            string[] named = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "ui1",
+                "level 0", "level 1", "level 2", "level 3", "level 4",
+                "level 0 walls", "level 1 walls", "level 2 walls", "level 3 walls", "level 4 walls", "half wall", "projectile" };
+            named.CopyTo(_names, 0);
+            _names[29] = "dialogs";
+            _names[30] = "debug";
+            _names[31] = "console";
+        }
+        public int value;
+        public static int NameToLayer(string layerName) => Array.IndexOf(_names, layerName);
+        public static implicit operator int(LayerMask m) => m.value;
+        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public readonly Type m_Type0; public RequireComponent(Type type) { m_Type0 = type; } }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        public string name { get; internal set; }
+        public bool isLoaded => true;
+        public GameObject[] GetRootGameObjects() => Engine.Objects.Where(go => go.InScene && !go._dontDestroy && go.transform.parent == null).ToArray();
+    }
+
+    public static class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene { name = Engine.ActiveScene };
+        /// <summary>Loads at the start of the next frame, as Unity does.</summary>
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            if (!Engine.Scenes.ContainsKey(sceneName))
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+                return;
+            }
+            Engine.PendingScene = sceneName;
+        }
+    }
+}

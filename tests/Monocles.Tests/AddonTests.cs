@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Alsatix.Monocles;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace Monocles.Tests
+{
+    [Collection("Engine")]
+    public class AddonTests
+    {
+        const float Frame = 0.0625f;
+
+        [Fact]
+        public void HighlightTweenReachesEndThenStartsAgainOnceComplete()
+        {
+            EngineHost.Reset();
+            var highlight = new GameObject("highlight").AddComponent<CharacterSelectUIHighlight>();
+            highlight.DelayTime = 2 * Frame;
+            highlight.TransitionTime = 8 * Frame;
+            highlight.EndPosition = new Vector3(3, 0, 0);
+
+            EngineHost.RunFrames(6, Frame);
+            float halfway = highlight.transform.localPosition.x;
+            EngineHost.RunFrames(4, Frame);
+            float end = highlight.transform.localPosition.x;
+            EngineHost.RunFrames(2, Frame);
+
+            Assert.InRange(halfway, 1f, 2f);
+            Assert.Equal(3f, end);
+            Assert.InRange(highlight.transform.localPosition.x, 0f, 0.5f);
+        }
+
+        class ClickCounter : MonoBehaviour
+        {
+            public int Count;
+
+            public void Clicked()
+            {
+                Count++;
+            }
+        }
+
+        [Fact]
+        public void HeldActionOnLastUsedPadClicksFocusedButtonOnce()
+        {
+            EngineHost.Reset();
+            var pad = new InputDevice("pad");
+            InputManager.AttachDevice(pad);
+            try
+            {
+                var button = new GameObject("button");
+                var clicks = button.AddComponent<ClickCounter>();
+                button.AddComponent<UIButton>().onClick.Add(new EventDelegate(clicks, "Clicked"));
+                button.AddComponent<ButtonFocusHandler>();
+                var item = button.AddComponent<ButtonFocusItem>();
+                item.Target = button;
+                item.Button = button.GetComponent<UIButton>();
+                var focus = new GameObject("focus").AddComponent<FocusManager>();
+                focus.FocusList = new FocusList { Items = new List<FocusItem> { item } };
+
+                pad.SetControl(InputControlType.Action1, true);
+                EngineHost.RunFrames(3);
+
+                Assert.Equal(1, clicks.Count);
+                Assert.Same(pad, InputManager.ActiveDevice);
+            }
+            finally
+            {
+                InputManager.DetachDevice(pad);
+            }
+        }
+
+        [Fact]
+        public void KeyboardPlaysThroughInControlManager()
+        {
+            EngineHost.Reset();
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("monocles-addons").FullName;
+            string name = KeyboardControls.KeyboardControlsName;
+            new GameObject("input_updater").AddComponent<InControlManager>();
+            var keyboard = InputManager.Devices.Single(d => d.Name == name);
+
+            EngineHost.KeyDown(KeyCode.Space);
+            EngineHost.RunFrame();
+            bool pressed = keyboard.Action1.WasPressed;
+            EngineHost.KeyUp(KeyCode.Space);
+
+            Assert.True(pressed);
+            Assert.Same(keyboard, InputManager.ActiveDevice);
+        }
+
+        [Fact]
+        public void KeyboardControlsWriteTheirDefaultsAndReadBackTheEditedFile()
+        {
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("monocles-addons").FullName;
+            new KeyboardControls();
+            string path = Path.Combine(Application.persistentDataPath, "keyboard_controls.json");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("\"Space\"", "\"F\""));
+
+            var interact = new KeyboardControls().ButtonMappings.First(m => m.Target == InputControlType.Action1);
+
+            Assert.Equal(new[] { KeyCode.F, KeyCode.Return, KeyCode.KeypadEnter }, ((UnityKeyCodeSource)interact.Source).KeyCodeList);
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Alsatix.Monocles;
+using Mapgen.CellularAutomata;
+using Mapgen.Common;
+using Mapgen.DorteVex;
+using Mapgen.Generators.JoinRoom;
+using Mapgen.SectionedMap;
+using Xunit;
+
+namespace Monocles.Tests
+{
+    [Collection("Mods")]
+    public class MapgenTests
+    {
+        private static Map CaveMap(int seed)
+        {
+            var param = new CellularAutomataParameters { SeedAmount = 0.45f, AreaWidth = 60, AreaHeight = 40, CellWidth = 10, CellHeight = 10, Rules = new Ruleset() };
+            param.Rules.AddRule(new Rule { Range = 1, R1 = 4, R1Type = BoardEntry.Floor, R2 = 4, R2Type = BoardEntry.Wall }, 4);
+            return new CellularAutomataGenerator(new Random(seed)).Generate(param);
+        }
+
+        private static DorteVexParameters RoomParams(int width, int height, int rooms)
+        {
+            return new DorteVexParameters { AreaWidth = width, AreaHeight = height, RoomSeeds = rooms, RoomStartingSize = 2 };
+        }
+
+        private static Map JoinRoomMap(int seed)
+        {
+            var rand = new Random(seed);
+            var ranges = new JoinRoomParameters { NumRooms = new IntRange(3, 5), RoomArea = new IntRange(40, 60), HiddenRoomArea = new IntRange(10, 20), NumHiddenPassages = new IntRange(0, 1), NumHiddenRooms = new IntRange(0, 1) };
+            return new JoinRoomGenerator(rand).Generate(new RealizedJoinRoomParameters(ranges, rand));
+        }
+
+        private static Map SectionedMap(int seed)
+        {
+            var param = new SectionedMapParameters { NumCols = 4, NumRows = 3, SectionWidth = 12, SectionHeight = 12, CellWidth = 12, CellHeight = 12, SectionFolders = new List<string> { "Mods/base/zones/01_dungeon/sections" } };
+            return new SectionedMapGenerator(new Random(seed)).Generate(param);
+        }
+
+        private static void AssertExitsOnFloor(Map map, int width, int height)
+        {
+            Assert.Equal((width, height), (map.Width, map.Height));
+            Assert.Equal(TileType.Floor, map.GetTopmostTile(map.StartingPosition.X, map.StartingPosition.Y));
+            Assert.Equal(TileType.Floor, map.GetTopmostTile(map.EndingPosition.X, map.EndingPosition.Y));
+        }
+
+        private static void AssertSameMap(Map a, Map b)
+        {
+            Assert.Equal(a.StartingPosition, b.StartingPosition);
+            Assert.Equal(a.EndingPosition, b.EndingPosition);
+            Assert.Equal(a.Layers.Select(l => l.Tiles), b.Layers.Select(l => l.Tiles));
+        }
+
+        // An enemy at `from` following the flow field towards `to` gets there over walkable tiles.
+        private static void AssertFlowLeads(Map map, Point from, Point to)
+        {
+            var flow = new DijkstraMap(map);
+            flow.UpdateWeights(to.X, to.Y);
+            var at = from;
+            for (var steps = 0; !at.Equals(to); steps++)
+            {
+                var next = flow.GetLowestNeighbor(at.X, at.Y);
+                Assert.True(steps < 100 && next != null && map.IsTraversable(next.x, next.y));
+                at = new Point(next.x, next.y);
+            }
+        }
+
+        [Fact]
+        public void CellularAutomataMapLeadsFromStartToEnd()
+        {
+            var map = CaveMap(1);
+
+            AssertExitsOnFloor(map, 60, 40);
+            AssertFlowLeads(map, map.EndingPosition, map.StartingPosition);
+            AssertSameMap(map, CaveMap(1));
+        }
+
+        [Fact]
+        public void DorteVexMapConnectsStartCellToEndCell()
+        {
+            var map = new DorteVexGenerator(new Random(3)).Generate(RoomParams(60, 40, 8));
+
+            AssertExitsOnFloor(map, 60, 40);
+            Assert.True(map.StartCell.Bounds.ContainsPoint(map.StartingPosition) && map.EndCell.Bounds.ContainsPoint(map.EndingPosition));
+            var graph = new MapGraph();
+            graph.AddMap(map);
+            var solver = new DijkstraSolver();
+            solver.Initialize(graph.Nodes);
+            var path = solver.Solve(graph.NodeForCell(map.StartCell), graph.NodeForCell(map.EndCell));
+            Assert.Equal(map.StartCell, path[0].GetData<Cell>("cell"));
+            Assert.Equal(map.EndCell, path[path.Count - 1].GetData<Cell>("cell"));
+            for (var i = 1; i < path.Count; i++)
+            {
+                Assert.NotNull(path[i - 1].GetData<Cell>("cell").GetConnectionTo(path[i].GetData<Cell>("cell")));
+            }
+            AssertSameMap(map, new DorteVexGenerator(new Random(3)).Generate(RoomParams(60, 40, 8)));
+        }
+
+        [Fact]
+        public void DorteVexGivesNoMapWhenARoomCannotBeJoined()
+        {
+            var run = Task.Run(() => new DorteVexGenerator(new Random(0)).Generate(RoomParams(40, 30, 12)));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Null(run.Result);
+        }
+
+        [Fact]
+        public void DorteVexParametersRefuseRoomsOutsideTheArea()
+        {
+            var param = RoomParams(60, 40, 8);
+            param.InvalidAreas.Add(new Rect(10, 10, 10, 10));
+
+            Assert.True(param.ViolatesBounds(new Rect(55, 5, 10, 5)));
+            Assert.True(param.ViolatesBounds(new Rect(12, 12, 3, 3)));
+            Assert.False(param.ViolatesBounds(new Rect(30, 20, 5, 5)));
+        }
+
+        [Fact]
+        public void MapGraphFindsTheShortestWayBetweenCells()
+        {
+            var map = new Map(10, 10, MapType.DorteVex);
+            for (var i = 0; i < 3; i++)
+            {
+                map.Cells.Add(new Cell { Id = i, Bounds = new Rect(0, 0, 3, 3) });
+            }
+            foreach (var (a, b) in new[] { (0, 1), (1, 2), (0, 2) })
+            {
+                var connection = new Connection { A = map.Cells[a], B = map.Cells[b] };
+                map.Cells[a].Connections.Add(connection);
+                map.Cells[b].Connections.Add(connection);
+            }
+            var graph = new MapGraph();
+            graph.AddMap(map);
+            var solver = new DijkstraSolver();
+            solver.Initialize(graph.Nodes);
+
+            var path = solver.Solve(graph.NodeForCell(map.Cells[0]), graph.NodeForCell(map.Cells[2]));
+
+            Assert.Equal(new[] { map.Cells[0], map.Cells[2] }, path.Select(n => n.GetData<Cell>("cell")));
+        }
+
+        [Fact]
+        public void JoinRoomMapHasAllRoomsJoinedInsideItsBorder()
+        {
+            var map = JoinRoomMap(1);
+
+            var flow = new DijkstraMap(map);
+            var floor = Enumerable.Range(0, map.Width * map.Height).Select(i => new Point(i % map.Width, i / map.Width))
+                .Where(p => map.GetTopmostTile(p.X, p.Y) != TileType.Empty).ToList();
+            flow.UpdateWeights(floor[0].X, floor[0].Y);
+            Assert.All(floor, p => Assert.True(flow.GetWeight(p.X, p.Y) < DijkstraMap.MAX_WEIGHT));
+            Assert.All(floor, p => Assert.True(p.X > 0 && p.Y > 0 && p.X < map.Width - 1 && p.Y < map.Height - 1));
+            AssertSameMap(map, JoinRoomMap(1));
+        }
+
+        [Fact]
+        public void SectionedMapLeadsFromStartToEnd()
+        {
+            TestEnv.UseRepoRoot();
+            var map = SectionedMap(1);
+
+            AssertExitsOnFloor(map, 48, 36);
+            Assert.NotNull(map.StartCell);
+            AssertFlowLeads(map, map.EndingPosition, map.StartingPosition);
+            AssertSameMap(map, SectionedMap(1));
+        }
+
+        [Fact]
+        public void HubMapStartsOnFloorInsideTheAirshipWalls()
+        {
+            TestEnv.UseRepoRoot();
+            var map = new HubBuilder(new Random(0), new Random(0), null).Build();
+
+            Assert.Equal((MapType.Hub, 24, 16), (map.MapType, map.Width, map.Height));
+            Assert.Equal(TileType.Floor, map.GetTopmostTile(map.StartingPosition.X, map.StartingPosition.Y));
+            Assert.Equal(TileType.Wall, map.GetTopmostTile(0, map.StartingPosition.Y));
+            Assert.Equal(TileType.Wall, map.FindLayer("walls").GetTile(map.Width - 1, 0));
+        }
+    }
+}

@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.IO;
+using Alsatix.Networking;
+using Alsatix.Networking.Messages;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+namespace Monocles.Tests
+{
+    public class RpcProbe : NetworkedComponent
+    {
+        public readonly List<string> Calls = new List<string>();
+
+        public void CallPing(int a, string b, Vector3 c) { Rpc("Ping", SendOptions.Others, a, b, c); }
+        public void CallServerOnly(int a) { Rpc("ServerOnly", SendOptions.Server, a); }
+
+        [UncheckedRpc]
+        void Ping(int a, string b, Vector3 c) { Calls.Add($"Ping {a} {b} {c.x},{c.y},{c.z}"); }
+
+        [ServerRpc]
+        void ServerOnly(int a) { Calls.Add($"ServerOnly {a}"); }
+    }
+
+    [Collection("Steam")]
+    public class NetworkingTests
+    {
+        static byte[] Bytes(Message msg)
+        {
+            var stream = new MemoryStream();
+            msg.Serialize(new BinaryWriter(stream));
+            return stream.ToArray();
+        }
+
+        static (Lobby host, Lobby client) Connected()
+        {
+            Lobby host = SteamPair.Host();
+            Lobby client = new Alsatix.Networking.Steam.SteamLobby(host.Id);
+            SteamPair.Join(client, SteamPair.Bob);
+            SteamPair.Pump(host, client);
+            return (host, client);
+        }
+
+        [Fact]
+        public void EachMessageReachesTheOtherSidesHandlerIntact()
+        {
+            var (host, client) = Connected();
+            var spawn = new SpawnObject { PrefabHash = -7, ObjectId = 9, OwnerId = SteamPair.Alice, ChildCount = 2, ChildObjectIds = { [0] = 11, [1] = 12 } };
+            spawn.SetPosition(new Vector3(1, 2, 3));
+            spawn.SetRotation(new Quaternion(0, 0, 0.6f, 0.8f));
+            var test = new TestMessage();
+            test.SetTestData();
+            var messages = new Message[]
+            {
+                new SetPlayerShortIdMessage { PlayerId = SteamPair.Bob, ShortId = 3 },
+                new LoadLevel { LevelToLoad = "multiplayer_game" },
+                new SendObjectState { Timestamp = 123456789, TotalBytes = 3, Data = { [0] = 5, [1] = 6, [2] = 7 } },
+                new RpcBatch { TotalBytes = 2, Data = { [0] = 8, [1] = 9 } },
+                spawn,
+                new DestroyObject { ObjectId = 42 },
+                test
+            };
+            var received = new List<string>();
+            foreach (Message msg in messages)
+            {
+                client.Session.AddHandler(msg.GetType(), (channel, m) => { received.Add(System.Convert.ToBase64String(Bytes(m))); return true; });
+            }
+
+            var expected = new List<string>();
+            SteamHost.SwitchUser(SteamPair.Alice);
+            foreach (Message msg in messages)
+            {
+                expected.Add(System.Convert.ToBase64String(Bytes(msg)));
+                host.Session.SendMessage("default", msg, SendOptions.Others);
+            }
+
+            SteamPair.Pump(host, client);
+            Assert.Equal(expected, received);
+        }
+    
+        static NetworkManager Manager(Lobby lobby)
+        {
+            var manager = new GameObject("net").AddComponent<NetworkManager>();
+            manager.enabled = false;
+            manager.SetActiveSession(lobby.Session);
+            return manager;
+        }
+
+        static RpcProbe Probe(NetworkManager manager)
+        {
+            var go = new GameObject("probe");
+            NetworkedObject obj = go.AddComponent<NetworkedObject>();
+            RpcProbe probe = go.AddComponent<RpcProbe>();
+            obj.ObjectId = 500;
+            obj.RegisterWithManager(manager);
+            return probe;
+        }
+
+        // The sender's frames as its user, each followed by the receiving session's update as its user.
+        static void Exchange(NetworkManager sender, Lobby from, Lobby to)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                SteamHost.SwitchUser(from.GetLocalPlayerId());
+                sender.gameObject.SendMessage("Update");
+                SteamHost.SwitchUser(to.GetLocalPlayerId());
+                to.Session.UpdateSession();
+            }
+        }
+
+        [Fact]
+        public void RpcReachesTheSameObjectsMethodOnTheOtherSide()
+        {
+            var (host, client) = Connected();
+            NetworkManager.Instance.SetActiveSession(host.Session);
+            RpcProbe sender = Probe(NetworkManager.Instance);
+            RpcProbe receiver = Probe(Manager(client));
+
+            SteamHost.SwitchUser(SteamPair.Alice);
+            sender.CallPing(5, "hi", new Vector3(1, 2, 3));
+            Exchange(NetworkManager.Instance, host, client);
+
+            Assert.Equal(new[] { "Ping 5 hi 1,2,3" }, receiver.Calls);
+            Assert.Empty(sender.Calls);
+        }
+
+        [Fact]
+        public void ServerRpcFromAClientIsRefused()
+        {
+            var (host, client) = Connected();
+            NetworkManager.Instance.SetActiveSession(client.Session);
+            RpcProbe sender = Probe(NetworkManager.Instance);
+            RpcProbe server = Probe(Manager(host));
+
+            SteamHost.SwitchUser(SteamPair.Bob);
+            sender.CallServerOnly(7);
+            sender.CallPing(1, null, Vector3.zero);
+            Exchange(NetworkManager.Instance, client, host);
+
+            Assert.Equal(new[] { "Ping 1  0,0,0" }, server.Calls);
+            Assert.Empty(sender.Calls);
+        }
+    }
+}
