@@ -87,6 +87,7 @@ namespace UnityEngine
         internal static readonly HashSet<(Collider, Collider)> Ignored = new HashSet<(Collider, Collider)>();
         static int _defer;
         internal static bool InEndOfFrame;
+        static bool _quitSent;
         internal static string ActiveScene = "", PendingScene;
 
         internal static MethodInfo FindMethod(Type type, string name, int argc)
@@ -228,6 +229,11 @@ namespace UnityEngine
                     _destroyQueue.Remove(d);
                     DestroyNow(d.obj);
                 }
+            if (Application.quitRequested && !_quitSent)
+            {
+                _quitSent = true;
+                Each("OnApplicationQuit", mb => true);
+            }
         }
 
         internal static void QueueDestroy(Object obj, float t)
@@ -282,15 +288,17 @@ namespace UnityEngine
             string name = PendingScene;
             PendingScene = null;
             foreach (GameObject go in Objects.ToArray())
-                if (go.InScene && go.transform.parent == null && !go._dontDestroy) DestroyNow(go);
+                if (go.InScene && go.transform.parent == null && !go.SurvivesLoad) DestroyNow(go);
             ActiveScene = name;
             Deferred(Scenes[name]);
         }
 
         internal static void Reset()
         {
-            foreach (GameObject go in Objects.ToArray())
-                if (go.transform.parent == null) DestroyNow(go);
+            for (int pass = 0; pass < 10 && Objects.Count > 0; pass++)
+                foreach (GameObject go in Objects.ToArray())
+                    if (go.transform.parent == null) DestroyNow(go);
+            foreach (GameObject go in Objects) go._destroyed = true;
             Objects.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
@@ -303,7 +311,7 @@ namespace UnityEngine
             PendingScene = null;
             Time.Reset();
             Input.Clear();
-            Application.quitRequested = false;
+            Application.quitRequested = _quitSent = false;
         }
 
         // Cloning (Instantiate)
@@ -421,6 +429,15 @@ namespace UnityEngine
         static void StepPhysics()
         {
             var all = LiveColliders().ToArray();
+            var solid = all.Where(c => !c.isTrigger && (c.attachedRigidbody == null || c.attachedRigidbody.isKinematic)).ToArray();
+            foreach (Rigidbody rb in Objects.Where(go => go.InScene && go.activeInHierarchy).SelectMany(go => go._components.OfType<Rigidbody>()).ToArray())
+            {
+                if (rb.isKinematic || rb.IsSleeping() || rb.velocity == Vector3.zero) continue;
+                Vector3 step = rb.velocity * Time.deltaTime;
+                Move(rb, new Vector3(step.x, 0, 0), solid);
+                Move(rb, new Vector3(0, step.y, 0), solid);
+                rb.transform.position += new Vector3(0, 0, step.z);
+            }
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
             {
@@ -440,6 +457,18 @@ namespace UnityEngine
                 if (!now.Contains(pair) && !now.Contains((pair.Item2, pair.Item1))) Contact(pair.Item1, pair.Item2, "Exit");
             _contacts.Clear();
             _contacts.UnionWith(now);
+        }
+
+        // Moves a rigidbody along one axis unless its solid colliders would newly overlap a static solid one.
+        static void Move(Rigidbody rb, Vector3 delta, Collider[] solid)
+        {
+            Transform t = rb.transform;
+            var own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            bool Blocked(Collider c, Collider o) => rb.detectCollisions && o.attachedRigidbody != rb && LayersMeet(c.gameObject.layer, o.gameObject.layer)
+                && !Ignored.Contains((c, o)) && !Ignored.Contains((o, c)) && c.Overlaps(o);
+            var before = own.SelectMany(c => solid.Where(o => Blocked(c, o)).Select(o => (c, o))).ToHashSet();
+            t.position += delta;
+            if (own.Any(c => solid.Any(o => !before.Contains((c, o)) && Blocked(c, o)))) t.position -= delta;
         }
 
         static void Contact(Collider a, Collider b, string phase)

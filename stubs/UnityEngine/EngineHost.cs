@@ -13,7 +13,7 @@ namespace UnityEngine
         /// <summary>A GameObject outside any scene, as a prefab asset: never updated, copied by Instantiate. Parent children to it before adding their components.</summary>
         public static GameObject CreatePrefab(string name) => new GameObject(name) { _prefab = true };
 
-        /// <summary>Runs one frame: a pending scene load, Start, FixedUpdate, trigger/collision messages, Update, coroutines, LateUpdate, end-of-frame coroutines, due Destroys.</summary>
+        /// <summary>Runs one frame: a pending scene load, Start, FixedUpdate, rigidbody motion, trigger/collision messages, Update, coroutines, LateUpdate, end-of-frame coroutines, due Destroys, and OnApplicationQuit once Application.Quit() was called.</summary>
         public static void RunFrame(float deltaTime = 1f / 60f) { Engine.RunFrame(deltaTime); }
 
         public static void RunFrames(int count, float deltaTime = 1f / 60f)

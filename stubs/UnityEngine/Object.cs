@@ -84,6 +84,7 @@ namespace UnityEngine
         public bool activeInHierarchy => _activeSelf && !_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsPrefab => _prefab || transform.parent != null && transform.parent.gameObject.IsPrefab;
         internal bool InScene => !_destroyed && !IsPrefab;
+        internal bool SurvivesLoad => _dontDestroy || (hideFlags & HideFlags.DontSave) == HideFlags.DontSave;
 
         public void SetActive(bool value)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: colliders, rigidbodies and physics queries answered from collider bounds in the x/y plane.
+// Stand-in for the Unity engine: colliders, rigidbodies (moved by their velocity, stopped by solid colliders) and physics queries answered from collider bounds in the x/y plane.
 using System;
 using System.Collections.Generic;
 using System.Linq;

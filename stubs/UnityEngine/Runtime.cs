@@ -8,15 +8,16 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
+        /// <summary>The frames' own clock, unaffected by timeScale (the host decides how long a frame is).</summary>
+        public static float realtimeSinceStartup { get; private set; }
 
         internal static void Advance(float dt)
         {
+            realtimeSinceStartup += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
@@ -25,7 +26,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             timeScale = 1f;
-            deltaTime = time = 0;
+            deltaTime = time = realtimeSinceStartup = 0;
             frameCount = 0;
         }
     }
@@ -166,7 +167,7 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public bool isLoaded => true;
-        public GameObject[] GetRootGameObjects() => Engine.Objects.Where(go => go.InScene && !go._dontDestroy && go.transform.parent == null).ToArray();
+        public GameObject[] GetRootGameObjects() => Engine.Objects.Where(go => go.InScene && !go.SurvivesLoad && go.transform.parent == null).ToArray();
     }
 
     public static class SceneManager

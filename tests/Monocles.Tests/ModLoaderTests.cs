@@ -19,6 +19,7 @@ namespace Monocles.Tests
         [Fact]
         public void BaseModFillsCatalogsAndValidates()
         {
+            ZoneFixture.Load(); // the base mod with the engine data a scene holds (the enemy prefabs Validate looks up)
             Assert.Empty(ModLoader.Validate());
             Assert.NotNull(Catalog<LootTable>.GetEntryByName("base-lvl0_default"));
             Assert.Equal(LootType.Gun, Catalog<Loot>.GetEntryByName("base-loot_gun_keygun").LootType);

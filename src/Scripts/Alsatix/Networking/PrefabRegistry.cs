@@ -124,7 +124,7 @@ namespace Alsatix.Networking
         {
             if (toCheck != null)
             {
-                return toCheck.name.GetHashCode();
+                return System.BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(toCheck.name)), 0);
             }
             return -1;
         }

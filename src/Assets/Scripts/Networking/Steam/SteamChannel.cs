@@ -12,7 +12,7 @@ namespace Alsatix.Networking.Steam {
         public SteamChannel(SteamSession session, string channelId) : base(session, channelId) {
             _memoryStream = new MemoryStream(_unreliableDataBuffer);
             _writer = new BinaryWriter(_memoryStream);
-            SteamChannelId = channelId.GetHashCode();
+            SteamChannelId = System.BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(channelId)), 0);
         }
 
         public override void ReadChannel() {

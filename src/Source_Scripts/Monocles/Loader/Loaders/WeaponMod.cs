@@ -9,6 +9,7 @@ public class WeaponLoader : BaseLoader
     {
         var d = v as ProxyObject;
         var weapon = new GameObject($"{baseModName}-{modName}");
+        weapon.SetActive(false);
 
         var structure = d["gun"];
         // Set top-level properties
