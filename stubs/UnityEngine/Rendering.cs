@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: rendering, textures, meshes, cameras, lights, particles and audio hold their values and draw or play nothing.
+// Stand-in for the Unity engine: rendering, textures, meshes, cameras, lights, particles, audio, UnityEngine.UI, Analytics and CrashLog
+// hold their values and draw, play or send nothing.
 using System;
 using System.Linq;
 

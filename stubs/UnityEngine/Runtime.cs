@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Time, Debug, Application, PlayerPrefs-free settings, scenes, input, screen, cursor, system info and attributes.
+// Stand-in for the Unity engine: Time, Debug, Application, input, screen, cursor, system info, layers, attributes and SceneManagement.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +51,7 @@ namespace UnityEngine
         static string _persistentDataPath;
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        /// <summary>Set by Quit(); the host reads it and stops.</summary>
+        /// <summary>Not Unity's: set by Quit(); the host reads it and stops.</summary>
         public static bool quitRequested { get; internal set; }
 
         /// <summary>A folder under the user's home; moved by setting it or by the MONOCLES_DATA_PATH environment variable.</summary>

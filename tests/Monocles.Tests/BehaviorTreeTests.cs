@@ -45,10 +45,13 @@ namespace Monocles.Tests
             enemy.Speed = 2;
             enemy.ExplosionPrefab = EngineHost.CreatePrefab("explosion");
             enemy.DeathRattleSFX = "none";
+            enemy.LootTable = "none";
             animator.Actor = enemy;
             animator.EventHandler = prefab;
             animator.Animations = new List<AnimationSet> { Anim("idle", null), Anim("run", null), Anim("attack", "fire") };
-            return Object.Instantiate(enemy, new Vector3(x, 10, 0), Quaternion.identity);
+            var spawned = Object.Instantiate(enemy, new Vector3(x, 10, 0), Quaternion.identity);
+            spawned.transform.SetParent(new GameObject("enemies").transform);
+            return spawned;
         }
 
         static AnimationSet Anim(string name, string message)

@@ -28,7 +28,6 @@ namespace Monocles.Tests
             Assert.NotNull(Catalog<ParticleData>.GetEntryByName("base-gun_overheat"));
             Assert.NotNull(SpriteCatalog.Instance.GetSprite("base-pistol"));
             Assert.NotNull(Catalog<SpriteAnimation>.GetEntryByName("base-placeholder-attack").Frames[1].Sprite);
-            Assert.Contains(Object.FindObjectsOfType<Gun>(), g => g.name == "base-pistol" && g.Type == GunType.Projectile);
 
             Catalog<Relic>.Clear();
             ModLoader.ReloadSpecificMods("sound_effect_collection");

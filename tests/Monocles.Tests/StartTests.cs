@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Alsatix.Monocles;
@@ -17,19 +18,24 @@ namespace Monocles.Tests
             TestEnv.UseRepoRoot();
         }
 
+        // Run as a player would (a process of its own: the test host holds assemblies whose types the console cannot list).
         [Fact]
         public void FirstSceneLeadsToTitleWhoseConsoleAnswers()
         {
-            Program.Start();
+            var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
+            using var game = Process.Start(start);
+            game.StandardInput.Write("list\nwarpp 2\nclick QuitGame\nreload_sounds\n");
+            game.StandardInput.Close();
+            string shown = game.StandardOutput.ReadToEnd();
+            game.WaitForExit();
 
-            Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
-            Assert.Equal(VersionInfo.GeneratedVersion, Object.FindObjectOfType<TitleScreen>().VersionLabel.text);
-            Assert.True(ModLoader.AreModsLoaded);
-            Program.Do("list");
-            Program.Do("warpp 2");
-            var output = Object.FindObjectOfType<CommandExecutor>().OutputList.paragraphs;
-            Assert.Contains("reload_sounds, ", output[1]);
-            Assert.Equal("Unknown command: warpp", output[2]);
+            Assert.Contains("== scene title_screen\n", shown);
+            Assert.Contains("VersionLabel: " + VersionInfo.GeneratedVersion + "\n", shown);
+            Assert.Contains("music: title_music\n", shown);
+            Assert.Contains("console: > list\nconsole: clear, debug_draw, debug_pathing, list, net_info, reload_sounds,", shown);
+            Assert.Contains("console: Unknown command: warpp\n", shown);
+            Assert.DoesNotContain("> reload_sounds", shown);
         }
 
         [Fact]

@@ -30,7 +30,9 @@ namespace Monocles.Tests
             Tag(enemy, "enemy");
             enemy.AddComponent<Rigidbody>();
             enemy.AddComponent<Destroyable>().HP = 10;
-            enemy.AddComponent<BehaviorTreeEnemy>().BehaviorTreeName = "base-placeholder";
+            var enemyBehavior = enemy.AddComponent<BehaviorTreeEnemy>();
+            enemyBehavior.BehaviorTreeName = "base-placeholder";
+            enemyBehavior.ExplosionPrefab = Prefab("explosion");
             var catalogs = new GameObject("catalogs").AddComponent<CatalogManager>();
             catalogs.EnemyList = ScriptableObject.CreateInstance<EnemyList>();
             catalogs.EnemyList.Prefabs = new List<GameObject> { enemy };

@@ -312,6 +312,7 @@ namespace Mapgen.SectionedMap
 				// avoid messing things up later by connecting to non generated sections
 				if (options.Count == 0)
 				{
+					placed++;
 					continue;
 				}
 

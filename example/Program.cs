@@ -1,0 +1,97 @@
+using System;
+using Alsatix.Monocles;
+using InControl;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Monocles.Example
+{
+    // The start: does what the Unity player does. It loads the first scene, runs frames, turns each line typed
+    // on standard input into what a player does, and prints what the player would see change (View).
+    //   click <Handler>   sends that message to the scene's objects, as an NGUI button does
+    //   press <Control>   presses a gamepad control (InControl.InputControlType) for a frame
+    //   quit              ends
+    //   anything else     is typed into the game's console and submitted
+    public static class Program
+    {
+        public static readonly InputDevice Gamepad = new InputDevice("Gamepad");
+
+        // Frames run after each line, for what it starts to settle (0.5 s of game time).
+        const int FramesPerLine = 30;
+
+        public static void Main()
+        {
+            Start();
+            string line;
+            while (!Application.quitRequested && (line = System.Console.ReadLine()) != null)
+            {
+                Do(line);
+            }
+        }
+
+        public static void Start()
+        {
+            Scenes.RegisterAll();
+            if (!InputManager.Devices.Contains(Gamepad))
+            {
+                InputManager.AttachDevice(Gamepad);
+            }
+            View.Reset();
+            SceneManager.LoadScene(Scenes.First);
+            Frames(FramesPerLine);
+        }
+
+        public static void Do(string line)
+        {
+            string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return;
+            }
+            if (words.Length == 2 && Scenes.PlayerInput(words[0], words[1])) { Frames(FramesPerLine); return; }
+            if (words[0] == "quit")
+            {
+                Application.Quit();
+                return;
+            }
+            if (words[0] == "click" && words.Length == 2)
+            {
+                foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
+                {
+                    root.BroadcastMessage(words[1], SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            else if (words[0] == "press" && words.Length == 2)
+            {
+                if (!Enum.TryParse(words[1], true, out InputControlType control))
+                {
+                    System.Console.WriteLine("no such control: " + words[1]);
+                    return;
+                }
+                Gamepad.SetControl(control, true);
+                Frames(1);
+                Gamepad.SetControl(control, false);
+            }
+            else
+            {
+                var console = UnityEngine.Object.FindObjectOfType<CommandExecutor>();
+                if (console == null)
+                {
+                    System.Console.WriteLine("no console yet");
+                    return;
+                }
+                console.InputField.Submit(line);
+            }
+            Frames(FramesPerLine);
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !Application.quitRequested; i++)
+            {
+                EngineHost.RunFrame();
+                View.Show();
+            }
+        }
+    }
+}

@@ -1,0 +1,396 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Alsatix.Monocles;
+using Alsatix.Monocles.Gen2;
+using Alsatix.Networking;
+using Auditory;
+using BetterTags;
+using UnityEngine;
+using Vizier;
+
+namespace Monocles.Example
+{
+    // The engine data of the local game (what Unity loads from prefab and ScriptableObject assets): the catalogs
+    // filled from the base mod, the characters, guns, bullets, enemies, loot, objectives, transitions and shop,
+    // and the zone prefab with its five level roots. Blank placeholder art throughout.
+    public static class LocalGameData
+    {
+        public static readonly string[] Characters = { "monobot", "monoclops", "monodrone", "monoghost" };
+
+        public static ZoneCatalog ZoneCatalog;
+        public static CharacterCatalog CharacterCatalog;
+        public static GunCatalog GunCatalog;
+        public static EnemyList EnemyList;
+        public static MaterialList MaterialList;
+        public static GameObject ZonePrefab, EnemyPrefab;
+
+        static bool _created;
+
+        public static void Reset()
+        {
+            _created = false;
+        }
+
+        // The scene object holding the catalogs (each game scene has one). The mods must be loaded first.
+        public static CatalogManager AddCatalogs(GameObject parent)
+        {
+            Create();
+            var catalogs = Scenes.New("Catalogs", parent).AddComponent<CatalogManager>();
+            catalogs.ZoneCatalog = ZoneCatalog;
+            catalogs.CharacterCatalog = CharacterCatalog;
+            catalogs.GunCatalog = GunCatalog;
+            catalogs.EnemyList = EnemyList;
+            catalogs.MaterialList = MaterialList;
+            CatalogManager.Instance = catalogs;
+            return catalogs;
+        }
+
+        static void Create()
+        {
+            if (_created)
+            {
+                return;
+            }
+            _created = true;
+
+            MaterialList = ScriptableObject.CreateInstance<MaterialList>();
+            MaterialList.Materials = new[] { "particle-material", "debug-draw-material" }.Select(n => new Material((Shader)null) { name = n }).ToList();
+            EnemyPrefab = CreateEnemy("placeholder");
+            EnemyList = ScriptableObject.CreateInstance<EnemyList>();
+            EnemyList.Prefabs = new List<GameObject> { EnemyPrefab };
+            CreateBullet("Enemy Bullet", "enemy", "player");
+            CreateGuns();
+            CreateCharacters();
+            CreateLoot();
+            CreateZones();
+        }
+
+        public static Sprite Blank()
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        }
+
+        public static GameObject Prefab(string name)
+        {
+            var go = EngineHost.CreatePrefab(name);
+            NetworkManager.RegisterPrefab(go, false);
+            return go;
+        }
+
+        public static GameObject Child(GameObject parent, string name, string tag = null)
+        {
+            var go = Scenes.New(name, parent);
+            if (tag != null)
+            {
+                Tag(go, tag);
+            }
+            return go;
+        }
+
+        // A tag set on an object, as the editor stores it: registered when the object wakes.
+        public static void Tag(GameObject go, string tag)
+        {
+            (go.GetComponent<Tag>() ?? go.AddComponent<Tag>()).m_tagList.Add(tag);
+        }
+
+        static SpriteRenderer Renderer(GameObject go)
+        {
+            var r = go.AddComponent<SpriteRenderer>();
+            r.sprite = Blank();
+            r.sharedMaterial = new Material((Shader)null);
+            return r;
+        }
+
+        // The animations the scripts play, each a one-frame loop of blank art (one-shot for those that end).
+        static void Animate(Actor actor, params string[] oneShots)
+        {
+            var animator = actor.gameObject.AddComponent<ActorAnimator>();
+            animator.Actor = actor;
+            animator.EventHandler = actor.gameObject;
+            animator.Animations = new List<AnimationSet>();
+            foreach (var name in new[] { "idle", "run", "attack", "hit", "spawn", "die", "dead", "dead-no-lives", "respawn" })
+            {
+                var anim = new SpriteAnimation
+                {
+                    Name = name,
+                    Type = oneShots.Contains(name) ? SpriteAnimationType.OneShot : SpriteAnimationType.Loop,
+                    Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame { Sprite = Blank(), Duration = 0.25f } }
+                };
+                animator.Animations.Add(new AnimationSet { Name = name, Forward = anim, Backward = anim });
+            }
+        }
+
+        static GameObject CreateEnemy(string name)
+        {
+            var enemy = Prefab(name);
+            Tag(enemy, "enemy");
+            enemy.AddComponent<NetworkedObject>();
+            enemy.AddComponent<SphereCollider>().radius = 0.4f;
+            enemy.AddComponent<Rigidbody>();
+            enemy.AddComponent<AudioSource>();
+            var bt = enemy.AddComponent<BehaviorTreeEnemy>();
+            bt.BehaviorTreeName = "base-placeholder";
+            bt.Renderer = Renderer(enemy);
+            bt.Speed = 2f;
+            bt.ViewRange = 10f;
+            bt.VisibleName = name;
+            bt.ContactDamage = 1;
+            enemy.AddComponent<Destroyable>().HP = 10;
+            Animate(bt, "attack", "hit", "spawn", "die");
+            return enemy;
+        }
+
+        static GameObject CreateBullet(string name, string shooterTag, string targetTag)
+        {
+            var go = Prefab(name);
+            go.AddComponent<SphereCollider>().radius = 0.15f;
+            var rb = go.AddComponent<Rigidbody>();
+            rb.isKinematic = true;
+            var bullet = go.AddComponent<Bullet>();
+            bullet.Renderer = Renderer(go);
+            bullet.Life = 1.5f;
+            bullet.Speed = 12f;
+            bullet.Damage = shooterTag == "player" ? 5 : 1;
+            bullet.MaxHitCount = 1;
+            bullet.TagsToHit = new List<HitTagSettings> { new HitTagSettings { Tag = targetTag } };
+            bullet.BulletLevels = new[] { bullet.Renderer.sprite };
+            return go;
+        }
+
+        // The GunCatalog: the base mod's weapons, each also serving the gun names the game's data uses
+        // without a weapon of their own (the starting "revolver", the loot's "keygun").
+        static void CreateGuns()
+        {
+            var bullet = CreateBullet("Player Bullet", "player", "enemy");
+            GunCatalog = ScriptableObject.CreateInstance<GunCatalog>();
+            GunCatalog.Entries = new List<GunCatalogEntry>();
+            foreach (var index in Directory.GetFiles("Mods/base/weapons", "index.json", SearchOption.AllDirectories))
+            {
+                var gunData = TinyJSON.JSON.Load(File.ReadAllText(index));
+                var name = (string)gunData["name"];
+                var data = gunData["gun"];
+                foreach (var gunName in GunCatalog.Entries.Count == 0 ? new[] { name, "revolver", "keygun" } : new[] { name })
+                {
+                    var go = Prefab("gun " + gunName);
+                    var gun = go.AddComponent<Gun>();
+                    gun.id = gunName;
+                    gun.Type = (GunType)System.Enum.Parse(typeof(GunType), (string)data["type"]);
+                    gun.FireRate = (float)data["fire_rate"];
+                    gun.TimePerFuel = (float)data["time_per_fuel"];
+                    gun.BulletAngles = new[] { 0f };
+                    gun.FlashDuration = (float)data["flash_duration"];
+                    gun.SelectedSprite = (string)data["selected_sprite"];
+                    gun.UnselectedSprite = (string)data["unselected_sprite"];
+                    gun.HeatBuffer = 100f;
+                    gun.HeatPerBullet = 1f;
+                    gun.CooldownPerSecond = 10f;
+                    gun.Bullet = bullet;
+                    gun.SpawnPoint = Child(go, "spawn point").transform;
+                    gun.SpawnPoint.localPosition = new Vector3(0.5f, 0f, 0f);
+                    gun.GunSprite = Renderer(go);
+                    gun.MuzzleFlash = Child(go, "muzzle flash");
+                    gun.MuzzleFlashSprite = Renderer(gun.MuzzleFlash);
+                    GunCatalog.Entries.Add(new GunCatalogEntry { Name = gunName, Prefab = go, SpawnType = "base-loot_gun_" + gunName });
+                }
+            }
+        }
+
+        static void CreateCharacters()
+        {
+            CharacterCatalog = ScriptableObject.CreateInstance<CharacterCatalog>();
+            CharacterCatalog.Entries = new List<CharacterCatalogEntry>();
+            var respawn = Prefab("Respawn Target");
+            respawn.AddComponent<NetworkedObject>();
+            respawn.AddComponent<SphereCollider>().radius = 0.5f;
+            respawn.AddComponent<RespawnTarget>();
+            foreach (var id in Characters)
+            {
+                var go = Prefab("character " + id);
+                Tag(go, "player");
+                go.AddComponent<NetworkedObject>();
+                go.AddComponent<SphereCollider>().radius = 0.35f;
+                go.AddComponent<Rigidbody>();
+                go.AddComponent<AudioSource>();
+                var player = go.AddComponent<Player>();
+                player.Renderer = Renderer(go);
+                player.Speed = 5f;
+                player.CanKnockback = true;
+                player.KnockbackDistance = 0.5f;
+                player.KnockbackTime = 0.1f;
+                player.DashSpeed = 15f;
+                player.DashTime = 0.1f;
+                player.DashRechargeTime = 1.5f;
+                player.PlayerColorSchemes = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1)).ToList();
+                player.PlayerCircleColors = new[] { Color.red, Color.blue, Color.green, Color.yellow };
+                player.PlayerCircle = Renderer(Child(go, "circle"));
+                player.RespawnPrefab = respawn;
+                player.GunAttachPoint = Child(go, "gun attach point");
+                var destroyable = go.AddComponent<Destroyable>();
+                destroyable.HP = 6;
+                var inventory = go.AddComponent<Inventory>();
+                inventory.Player = player;
+                inventory.Guns = new List<string>();
+                inventory.Items = new List<Item>();
+                player.Inventory = inventory;
+                Animate(player, "respawn");
+
+                var pickup = Child(go, "pickup indicator").AddComponent<PickupIndicator>();
+                pickup.Player = go;
+                pickup.Root = Child(pickup.gameObject, "root");
+                pickup.ButtonIndicator = Child(pickup.Root, "button");
+                pickup.WeaponNameLabel = Scenes.Label(pickup.Root, "PickupName", "");
+                player.PickupIndicator = pickup;
+                var purchase = Child(go, "purchase dialog").AddComponent<PurchaseDialog>();
+                purchase.Player = player;
+                purchase.UIRoot = Child(purchase.gameObject, "root");
+                purchase.ButtonIndicator = Child(purchase.UIRoot, "button");
+                purchase.NameLabel = Scenes.Label(purchase.UIRoot, "PurchaseName", "");
+                purchase.CostLabel = Scenes.Label(purchase.UIRoot, "PurchaseCost", "");
+                purchase.CoinLabel = Scenes.Label(purchase.UIRoot, "PurchaseCoins", "");
+                player.PurchaseIndicator = purchase;
+                var notifier = Child(go, "item notifier").AddComponent<ItemEquippedNotifier>();
+                notifier.Player = player;
+                notifier.Panel = notifier.gameObject.AddComponent<UIPanel>();
+                notifier.TitleLabel = Scenes.Label(notifier.gameObject, "ItemTitle", "");
+                notifier.BodyLabel = Scenes.Label(notifier.gameObject, "ItemBody", "");
+                player.ItemNotifier = notifier;
+                var footsteps = Child(go, "footsteps");
+                footsteps.AddComponent<AudioSource>();
+                player.Footsteps = footsteps.AddComponent<SoundEffectPlayer>();
+                player.Footsteps.SFXName = "base-ui-select";
+                var dash = Child(go, "dash effect").AddComponent<ActorTrailEffect>();
+                dash.Parent = player;
+                dash.Renderer = player.Renderer;
+                dash.Sprites = new List<ActorTrailSprite>();
+                player.DashEffect = dash;
+                var combo = Child(go, "combo effect").AddComponent<SpriteAnimator>();
+                combo.Renderer = Renderer(combo.gameObject);
+                combo.AnimationList = new List<SpriteAnimation>();
+                player.ComboEffect = combo;
+                player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
+                player.Vibration.Player = player;
+                CreateRelicSwitching(go, player);
+
+                CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id });
+            }
+        }
+
+        static void CreateRelicSwitching(GameObject go, Player player)
+        {
+            var ui = Child(go, "relic switching").AddComponent<RelicSwitchingUI>();
+            ui.Player = player;
+            ui.Root = Child(ui.gameObject, "root");
+            ui.ButtonIndicator = Child(ui.Root, "button");
+            ui.UpgradeButtonIndicator = Child(ui.Root, "upgrade button");
+            ui.CurrentRelicInfo = Child(ui.Root, "info").AddComponent<RelicInfoPanel>();
+            ui.Slots = new RelicSlotSwitcher[3];
+            for (int i = 0; i < 3; i++)
+            {
+                ui.Slots[i] = Child(ui.Root, "slot " + i).AddComponent<RelicSlotSwitcher>();
+            }
+        }
+
+        static void CreateLoot()
+        {
+            var loot = Prefab("Loot Prefab");
+            Tag(loot, "loot");
+            loot.AddComponent<NetworkedObject>();
+            loot.AddComponent<SphereCollider>().radius = 0.5f;
+            var pickup = loot.AddComponent<LootPickup>();
+            pickup.Sprite = Renderer(loot);
+            pickup.HighlightObject = Child(loot, "highlight");
+            pickup.HighlightSprite = Renderer(pickup.HighlightObject);
+            pickup.TierColors = new List<Color> { Color.white, Color.white, Color.green, Color.blue };
+            pickup.TierParticles = new List<string> { null, "base-gun_overheat", "base-gun_overheat", "base-gun_overheat" };
+            loot.AddComponent<ShopItem>().LootItem = pickup;
+        }
+
+        // The ZoneCatalog (one ZoneInfo per zone of the base mod, found by its name with and without the mod's prefix), the objectives
+        // and the zone prefab with its five level roots; as in tests/Monocles.Tests/ZoneFixture.cs.
+        static void CreateZones()
+        {
+            var killAll = Prefab("kill all objective").AddComponent<KillAllEnemiesObjective>();
+            killAll.MaxRequiredEnemies = 10;
+            killAll.RequiredPercentage = 0.5f;
+            var boss = Prefab("boss objective").AddComponent<KillSpecificMonsterObjective>();
+            boss.ToSpawn = EnemyPrefab;
+            var objectives = new List<GameObject> { killAll.gameObject, Prefab("exit objective").AddComponent<SimpleExitObjective>().gameObject };
+            var autotilers = new List<Autotiler> { CreateAutotiler() };
+            ZoneCatalog = ScriptableObject.CreateInstance<ZoneCatalog>();
+            ZoneCatalog.Entries = new List<ZoneCatalogEntry>();
+            foreach (var name in ModLoader.GetZoneList())
+            {
+                var shortName = name.Substring(name.IndexOf('-') + 1);
+                var info = new ZoneInfo
+                {
+                    Identifier = shortName, VisibleName = shortName, ZoneMod = name, Autotilers = autotilers, AvailableObjectives = objectives,
+                    BossObjective = boss.gameObject, BackgroundColor = Color.black, ZoneMusic = AudioClip.Create(shortName + "_music", 44100, 1, 44100, false),
+                    LevelSprite = Blank()
+                };
+                ZoneCatalog.Entries.Add(new ZoneCatalogEntry { Name = shortName, Info = info });
+                ZoneCatalog.Entries.Add(new ZoneCatalogEntry { Name = name, Info = info });
+            }
+
+            ZonePrefab = Prefab("zone");
+            Tag(ZonePrefab, "zone");
+            var zone = ZonePrefab.AddComponent<ZoneObject>();
+            zone.MapObjects = new List<MapObject>();
+            for (var i = 0; i < 5; i++)
+            {
+                var level = Child(ZonePrefab, "level_" + i, "level_" + i);
+                var mapObject = level.AddComponent<MapObject>();
+                mapObject.PropRoot = Child(level, "level_" + i + "_props", "level_" + i + "_props");
+                mapObject.EnemyRoot = Child(level, "level_" + i + "_enemies", "level_" + i + "_enemies");
+                mapObject.EffectRoot = Child(level, "level_" + i + "_effects", "level_" + i + "_effects");
+                foreach (var t in level.GetComponentsInChildren<Transform>())
+                {
+                    t.gameObject.layer = 9 + i;
+                }
+                zone.MapObjects.Add(mapObject);
+            }
+
+            Prefab("Column Prefab");
+            Prefab("Map Floor Prefab");
+            var hubTransition = Prefab("Hub Transition Prefab").AddComponent<HubTransition>();
+            hubTransition.BaseSprite = hubTransition.LockedSprite = hubTransition.NotifierSprite = Renderer(hubTransition.gameObject);
+            hubTransition.UnknownSprites = new[] { Blank() };
+            hubTransition.gameObject.AddComponent<NetworkedObject>();
+            hubTransition.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+        }
+
+        static Autotiler CreateAutotiler()
+        {
+            var props = ScriptableObject.CreateInstance<PropGenerator>();
+            var crate = Prefab("Crate");
+            crate.AddComponent<Prop>();
+            props.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = crate } };
+            var tiler = ScriptableObject.CreateInstance<Autotiler>();
+            tiler.Info = new AutotilerInfo
+            {
+                InteriorDesigner = new InteriorDesigner
+                {
+                    Rugs = new List<RugInfo> { new RugInfo { inset = 2, Base = 7, ToExclude = new List<int> { 1 } } }, RugChance = 0.5f,
+                    Props = new PropCollection { SmallProps = props, LargeProps = props }
+                },
+                ZoneTransitionPrefab = Transition("transition", false), VictoryTransitionPrefab = Transition("victory", true),
+                EntrancePrefab = Transition("entrance", false), ShopTablePrefab = Prefab("shop table")
+            };
+            var table = tiler.Info.ShopTablePrefab.AddComponent<ShopTable>();
+            table.ItemAttachPoint = Child(table.gameObject, "attach point");
+            return tiler;
+        }
+
+        static GameObject Transition(string name, bool victory)
+        {
+            var go = Prefab(name);
+            go.AddComponent<NetworkedObject>();
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            var transition = go.AddComponent<ZoneTransition>();
+            transition.IsVictoryTrigger = victory;
+            transition.UpSprite = Renderer(go);
+            transition.DownSprite = transition.LockSprite = transition.NotifierSprite = transition.UpSprite;
+            return go;
+        }
+    }
+}
