@@ -101,8 +101,10 @@ namespace Monocles.Example
             root.AddComponent<DeviceListener>().CharacterPrefabNames = LocalGameData.Characters.ToList();
 
             var camera = New("Camera");
+            camera.tag = "MainCamera";
             LocalGameData.Tag(camera, "camera");
             camera.AddComponent<Camera>();
+            camera.AddComponent<CameraShake>();
             var follow = camera.AddComponent<MultiplayerCamera>();
             follow.Players = new List<Actor>();
             follow.FOVRange = new Vector2(5f, 12f);
@@ -126,7 +128,11 @@ namespace Monocles.Example
 
             var indicators = New("DirectionIndicators");
             LocalGameData.Tag(indicators, "direction_indicators");
-            indicators.AddComponent<DirectionIndicatorManager>().IndicatorPrefab = EngineHost.CreatePrefab("Direction Indicator");
+            var indicator = EngineHost.CreatePrefab("Direction Indicator").AddComponent<DirectionIndicator>();
+            indicator.IndicatorIcon = New("Icon", indicator.gameObject);
+            indicator.SpecificIndicator = indicator.IndicatorIcon.AddComponent<SpriteRenderer>();
+            indicator.Renderers = new Renderer[] { indicator.SpecificIndicator };
+            indicators.AddComponent<DirectionIndicatorManager>().IndicatorPrefab = indicator.gameObject;
             for (int i = 0; i < 4; i++)
             {
                 var djm = New("DJM viewer " + i);
@@ -134,6 +140,12 @@ namespace Monocles.Example
                 djm.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
                 djm.AddComponent<DJMViewer>();
             }
+
+            var netInfo = New("NetworkDebugInfo");
+            LocalGameData.Tag(netInfo, "network_debug_info");
+            var netText = netInfo.AddComponent<UnityEngine.UI.Text>();
+            netText.enabled = false;
+            netInfo.AddComponent<NetworkStatDebug>().TextBox = netText;
 
             BuildHUD();
             BuildMenus();

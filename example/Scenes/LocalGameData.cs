@@ -25,6 +25,9 @@ namespace Monocles.Example
         public static MaterialList MaterialList;
         public static GameObject ZonePrefab, EnemyPrefab;
 
+        // The one sound of the base mod, played where the game names one.
+        const string Sound = "base-ui-select";
+
         static bool _created;
 
         public static void Reset()
@@ -59,7 +62,7 @@ namespace Monocles.Example
             EnemyPrefab = CreateEnemy("placeholder");
             EnemyList = ScriptableObject.CreateInstance<EnemyList>();
             EnemyList.Prefabs = new List<GameObject> { EnemyPrefab };
-            CreateBullet("Enemy Bullet", "enemy", "player");
+            CreateBullet("Enemy Bullet", 1, "player");
             CreateGuns();
             CreateCharacters();
             CreateLoot();
@@ -105,11 +108,11 @@ namespace Monocles.Example
         // The animations the scripts play, each a one-frame loop of blank art (one-shot for those that end).
         static void Animate(Actor actor, params string[] oneShots)
         {
-            var animator = actor.gameObject.AddComponent<ActorAnimator>();
+            var animator = actor.GetComponent<ActorAnimator>() ?? actor.gameObject.AddComponent<ActorAnimator>();
             animator.Actor = actor;
             animator.EventHandler = actor.gameObject;
             animator.Animations = new List<AnimationSet>();
-            foreach (var name in new[] { "idle", "run", "attack", "hit", "spawn", "die", "dead", "dead-no-lives", "respawn" })
+            foreach (var name in new[] { "idle", "run", "attack", "hit", "spawn", "die", "dead", "dead-no-lives", "dead-with-lives", "respawn" })
             {
                 var anim = new SpriteAnimation
                 {
@@ -136,24 +139,29 @@ namespace Monocles.Example
             bt.ViewRange = 10f;
             bt.VisibleName = name;
             bt.ContactDamage = 1;
-            enemy.AddComponent<Destroyable>().HP = 10;
+            bt.DeathRattleSFX = Sound;
+            bt.ExplosionPrefab = Prefab("Enemy Remains");
+            Renderer(bt.ExplosionPrefab);
+            enemy.GetComponent<Destroyable>().HP = 10;
             Animate(bt, "attack", "hit", "spawn", "die");
             return enemy;
         }
 
-        static GameObject CreateBullet(string name, string shooterTag, string targetTag)
+        static GameObject CreateBullet(string name, int damage, params string[] targetTags)
         {
             var go = Prefab(name);
-            go.AddComponent<SphereCollider>().radius = 0.15f;
+            var collider = go.AddComponent<SphereCollider>();
+            collider.radius = 0.15f;
+            collider.isTrigger = true;
             var rb = go.AddComponent<Rigidbody>();
             rb.isKinematic = true;
             var bullet = go.AddComponent<Bullet>();
             bullet.Renderer = Renderer(go);
             bullet.Life = 1.5f;
             bullet.Speed = 12f;
-            bullet.Damage = shooterTag == "player" ? 5 : 1;
             bullet.MaxHitCount = 1;
-            bullet.TagsToHit = new List<HitTagSettings> { new HitTagSettings { Tag = targetTag } };
+            bullet.VelocityCurve = bullet.ScaleOverTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+            bullet.TagsToHit = targetTags.Select(t => new HitTagSettings { Tag = t, Damage = damage, ShouldDamage = true }).ToList();
             bullet.BulletLevels = new[] { bullet.Renderer.sprite };
             return go;
         }
@@ -162,7 +170,7 @@ namespace Monocles.Example
         // without a weapon of their own (the starting "revolver", the loot's "keygun").
         static void CreateGuns()
         {
-            var bullet = CreateBullet("Player Bullet", "player", "enemy");
+            var bullet = CreateBullet("Player Bullet", 5, "enemy", "respawn_target");
             GunCatalog = ScriptableObject.CreateInstance<GunCatalog>();
             GunCatalog.Entries = new List<GunCatalogEntry>();
             foreach (var index in Directory.GetFiles("Mods/base/weapons", "index.json", SearchOption.AllDirectories))
@@ -186,6 +194,8 @@ namespace Monocles.Example
                     gun.HeatPerBullet = 1f;
                     gun.CooldownPerSecond = 10f;
                     gun.Bullet = bullet;
+                    gun.FireSFX = Sound;
+                    go.AddComponent<AudioSource>();
                     gun.SpawnPoint = Child(go, "spawn point").transform;
                     gun.SpawnPoint.localPosition = new Vector3(0.5f, 0f, 0f);
                     gun.GunSprite = Renderer(go);
@@ -202,8 +212,11 @@ namespace Monocles.Example
             CharacterCatalog.Entries = new List<CharacterCatalogEntry>();
             var respawn = Prefab("Respawn Target");
             respawn.AddComponent<NetworkedObject>();
-            respawn.AddComponent<SphereCollider>().radius = 0.5f;
+            respawn.AddComponent<SphereCollider>().isTrigger = true;
+            Tag(respawn, "respawn_target");
             respawn.AddComponent<RespawnTarget>();
+            respawn.AddComponent<Destroyable>().HP = 3;
+            Renderer(respawn);
             foreach (var id in Characters)
             {
                 var go = Prefab("character " + id);
@@ -258,7 +271,7 @@ namespace Monocles.Example
                 var footsteps = Child(go, "footsteps");
                 footsteps.AddComponent<AudioSource>();
                 player.Footsteps = footsteps.AddComponent<SoundEffectPlayer>();
-                player.Footsteps.SFXName = "base-ui-select";
+                player.Footsteps.SFXName = Sound;
                 var dash = Child(go, "dash effect").AddComponent<ActorTrailEffect>();
                 dash.Parent = player;
                 dash.Renderer = player.Renderer;
@@ -296,8 +309,10 @@ namespace Monocles.Example
             var loot = Prefab("Loot Prefab");
             Tag(loot, "loot");
             loot.AddComponent<NetworkedObject>();
-            loot.AddComponent<SphereCollider>().radius = 0.5f;
+            loot.AddComponent<SphereCollider>().isTrigger = true;
+            loot.AddComponent<AudioSource>();
             var pickup = loot.AddComponent<LootPickup>();
+            pickup.PickupSFX = Sound;
             pickup.Sprite = Renderer(loot);
             pickup.HighlightObject = Child(loot, "highlight");
             pickup.HighlightSprite = Renderer(pickup.HighlightObject);
@@ -374,8 +389,10 @@ namespace Monocles.Example
                     Props = new PropCollection { SmallProps = props, LargeProps = props }
                 },
                 ZoneTransitionPrefab = Transition("transition", false), VictoryTransitionPrefab = Transition("victory", true),
-                EntrancePrefab = Transition("entrance", false), ShopTablePrefab = Prefab("shop table")
+                EntrancePrefab = Prefab("entrance"), ShopTablePrefab = Prefab("shop table")
             };
+            tiler.Info.EntrancePrefab.AddComponent<Prop>();
+            Renderer(tiler.Info.EntrancePrefab);
             var table = tiler.Info.ShopTablePrefab.AddComponent<ShopTable>();
             table.ItemAttachPoint = Child(table.gameObject, "attach point");
             return tiler;

@@ -76,7 +76,7 @@ namespace Monocles.Example
                 var local = Object.FindObjectOfType<MapTest>();
                 local.enabled = local.GetComponent<DeviceListener>().enabled = false;
                 var go = New("MultiplayerGame");
-                Networked(go, 1);
+                Networked(go, 4);
                 go.AddComponent<MPGameManager>().ZonePrefab = LocalGameData.ZonePrefab;
             });
         }

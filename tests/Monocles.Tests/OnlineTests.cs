@@ -24,6 +24,7 @@ namespace Monocles.Tests
         static Lobby JoinThroughLobbyScreen()
         {
             Lobby host = SteamPair.Host();
+            SteamMatchmaking.SetLobbyData(new CSteamID(host.Id), "version", VersionInfo.GeneratedVersion);
             SteamHost.SwitchUser(SteamPair.Bob, "Bob");
             Program.Start();
             foreach (var line in new[] { "click HostMultiplayerPressed", "click OnSelection", "click JoinGame" })

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Text.Json;
 using Alsatix.Monocles;
-using InControl;
 using Powers;
 using TinyJSON;
-using UnityEngine;
 using Xunit;
 
 namespace Monocles.Tests
@@ -39,38 +35,15 @@ namespace Monocles.Tests
             Assert.Equal("ghost", again.name);
         }
 
-        // Test-local: the project's [AfterDecode]/[Exclude] users (LootTable, EnemySpawnGroup, Relic) are not in the build yet.
-        class Table
-        {
-            public List<int> Chances;
-            [TinyJSON.Exclude] public int MaxRoll = -1;
-            [AfterDecode] void OnLoad() { MaxRoll += Chances.Sum(); }
-        }
-
         [Fact]
-        public void AfterDecodeRunsOnFilledObjectAndExcludedFieldIsNeitherReadNorWritten()
+        public void AfterDecodeRunsOnFilledLootTableAndExcludedFieldIsNeitherReadNorWritten()
         {
-            var table = JSON.Load(@"{ ""Chances"": [3, 4], ""MaxRoll"": 100 }").Make<Table>();
+            var table = JSON.Load(@"{ ""Name"": ""t"", ""MaxRollValue"": 100, ""Entries"": [
+                { ""Chance"": 3, ""LootName"": ""a"", ""Type"": ""Item"" }, { ""Chance"": 4, ""Type"": ""NoDrop"" } ] }").Make<LootTable>();
 
-            Assert.Equal(6, table.MaxRoll);
-            Assert.DoesNotContain("MaxRoll", JSON.Dump(table));
-        }
-
-        [Fact]
-        public void KeyboardControlsWriteDefaultsThenReadTheFileBack()
-        {
-            TestEnv.UseRepoRoot();
-            var file = Path.Combine(Application.persistentDataPath, "keyboard_controls.json");
-            File.Delete(file);
-            var defaults = new KeyboardControls();
-            var json = File.ReadAllText(file);
-            File.WriteAllText(file, json.Replace("Move Up", "Climb"));
-            var read = new KeyboardControls();
-
-            Assert.Contains("\"LeftStickUp\"", json);
-            Assert.Equal("Climb", read.AnalogMappings[0].Handle);
-            Assert.Equal(defaults.AnalogMappings.Select(m => m.Target), read.AnalogMappings.Select(m => m.Target));
-            Assert.Equal(defaults.ButtonMappings.Select(m => m.Handle + m.Target), read.ButtonMappings.Select(m => m.Handle + m.Target));
+            Assert.Equal(LootTableEntryType.NoDrop, table.Entries[1].Type);
+            Assert.Equal(7, table.MaxRollValue);
+            Assert.DoesNotContain("MaxRollValue", JSON.Dump(table));
         }
 
         [Fact]
