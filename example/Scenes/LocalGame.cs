@@ -86,6 +86,29 @@ namespace Monocles.Example
                 Button(intro.gameObject, "Skip", intro, "CallSkip");
             });
             Register("local_multiplayer", BuildLocalGame);
+            Register("level_results", () =>
+            {
+                var screen = New("LevelResults").AddComponent<LevelResultsScreen>();
+                LocalGameData.AddCatalogs(screen.gameObject);
+                screen.ContinueDelay = 2f;
+                screen.ContinueNotifier = Label(screen.gameObject, "Continue", "Press a button to continue").gameObject;
+                screen.PlayerInfo = new List<PlayerResultsSection>();
+                for (int i = 0; i < 4; i++)
+                {
+                    string p = "P" + (i + 1) + " ";
+                    var section = New("Results " + (i + 1), screen.gameObject).AddComponent<PlayerResultsSection>();
+                    section.StatsSectionTransform = New("Stats", section.gameObject).transform;
+                    section.BackgroundSprites = new List<UISprite>();
+                    section.StatIcons = new List<UISprite>();
+                    section.CharacterSprite = New("Character", section.gameObject).AddComponent<UISprite>();
+                    section.Characters = LocalGameData.Characters.Select(c => new CharacterMappings { key = c, spriteName = c }).ToList();
+                    section.KillsLabel = Label(section.StatsSectionTransform.gameObject, p + "kills", "");
+                    section.DeathsLabel = Label(section.StatsSectionTransform.gameObject, p + "deaths", "");
+                    section.CoinsLabel = Label(section.StatsSectionTransform.gameObject, p + "coins", "");
+                    section.LandingSFX = "base-ui-select";
+                    screen.PlayerInfo.Add(section);
+                }
+            });
         }
 
         static void BuildLocalGame()
@@ -238,7 +261,7 @@ namespace Monocles.Example
 
             var relics = New("RelicsLocalMP");
             LocalGameData.Tag(relics, "relics_local_mp");
-            relics.AddComponent<LocalMultiplayerRelicUI>().RelicUIs = new List<RelicSwitchingUI>();
+            relics.AddComponent<LocalMultiplayerRelicUI>().RelicUIs = Enumerable.Range(1, 4).Select(i => LocalGameData.RelicSwitching(relics, "P" + i + " relics")).ToList();
 
             var bossBar = New("BossHealthBar");
             LocalGameData.Tag(bossBar, "boss_health_bar");

@@ -210,6 +210,7 @@ namespace Monocles.Example
         {
             CharacterCatalog = ScriptableObject.CreateInstance<CharacterCatalog>();
             CharacterCatalog.Entries = new List<CharacterCatalogEntry>();
+            Renderer(Prefab("Dash Cloud"));
             var respawn = Prefab("Respawn Target");
             respawn.AddComponent<NetworkedObject>();
             respawn.AddComponent<SphereCollider>().isTrigger = true;
@@ -276,7 +277,16 @@ namespace Monocles.Example
                 dash.Parent = player;
                 dash.Renderer = player.Renderer;
                 dash.Sprites = new List<ActorTrailSprite>();
+                for (int i = 0; i < 3; i++)
+                {
+                    var trail = Child(dash.gameObject, "trail " + i).AddComponent<ActorTrailSprite>();
+                    trail.Renderer = Renderer(trail.gameObject);
+                    trail.AlphaCurve = trail.ColorCurve = trail.FlashCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+                    trail.TintColor = Color.white;
+                    dash.Sprites.Add(trail);
+                }
                 player.DashEffect = dash;
+                player.DashCloudPrefab = "Dash Cloud";
                 var combo = Child(go, "combo effect").AddComponent<SpriteAnimator>();
                 combo.Renderer = Renderer(combo.gameObject);
                 combo.AnimationList = new List<SpriteAnimation>();
@@ -291,17 +301,42 @@ namespace Monocles.Example
 
         static void CreateRelicSwitching(GameObject go, Player player)
         {
-            var ui = Child(go, "relic switching").AddComponent<RelicSwitchingUI>();
-            ui.Player = player;
+            RelicSwitching(go, "relic switching").Player = player;
+        }
+
+        // One player's relic switching dialog: three slots and the info panel of the selected one.
+        public static RelicSwitchingUI RelicSwitching(GameObject parent, string name)
+        {
+            var ui = Child(parent, name).AddComponent<RelicSwitchingUI>();
             ui.Root = Child(ui.gameObject, "root");
             ui.ButtonIndicator = Child(ui.Root, "button");
             ui.UpgradeButtonIndicator = Child(ui.Root, "upgrade button");
-            ui.CurrentRelicInfo = Child(ui.Root, "info").AddComponent<RelicInfoPanel>();
+            var info = Child(ui.Root, "info").AddComponent<RelicInfoPanel>();
+            info.BuyButtonIndicator = Child(info.gameObject, "buy button");
+            info.BuyLabel = Scenes.Label(info.gameObject, name + " buy", "");
+            info.CoinSprite = Child(info.gameObject, "coin").AddComponent<UI2DSprite>();
+            info.RelicSprite = Child(info.gameObject, "relic").AddComponent<UI2DSprite>();
+            info.RelicName = Scenes.Label(info.gameObject, name + " relic", "");
+            info.RelicDescription = Scenes.Label(info.gameObject, name + " description", "");
+            info.RelicLevel = Scenes.Label(info.gameObject, name + " level", "");
+            info.UpgradeCost = Scenes.Label(info.gameObject, name + " upgrade cost", "");
+            info.UpgradeLevelInfo = Scenes.Label(info.gameObject, name + " upgrade", "");
+            ui.CurrentRelicInfo = info;
             ui.Slots = new RelicSlotSwitcher[3];
             for (int i = 0; i < 3; i++)
             {
-                ui.Slots[i] = Child(ui.Root, "slot " + i).AddComponent<RelicSlotSwitcher>();
+                var slot = Child(ui.Root, "slot " + i).AddComponent<RelicSlotSwitcher>();
+                slot.Parent = ui;
+                slot.Arrows = new[] { Child(slot.gameObject, "up").AddComponent<UISprite>(), Child(slot.gameObject, "down").AddComponent<UISprite>() };
+                slot.BackgroundSprite = slot.gameObject.AddComponent<UISprite>();
+                slot.RelicSprite = Child(slot.gameObject, "relic").AddComponent<UI2DSprite>();
+                slot.DefaultColor = Color.white;
+                slot.SelectedColor = Color.yellow;
+                ui.Slots[i] = slot;
             }
+            ui.Root.SetActive(false);
+            ui.ButtonIndicator.SetActive(false);
+            return ui;
         }
 
         static void CreateLoot()
@@ -366,7 +401,16 @@ namespace Monocles.Example
             }
 
             Prefab("Column Prefab");
-            Prefab("Map Floor Prefab");
+            // The airship's map table, where the players' relics are switched.
+            var mapFloor = Prefab("Map Floor Prefab");
+            Renderer(mapFloor);
+            mapFloor.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+            mapFloor.GetComponent<BoxCollider>().isTrigger = true;
+            var relicTrigger = mapFloor.AddComponent<RelicUITrigger>();
+            relicTrigger.Dialog = Child(mapFloor, "prompt").AddComponent<InteractionDialog>();
+            relicTrigger.Dialog.Root = Child(relicTrigger.Dialog.gameObject, "root");
+            relicTrigger.Dialog.ButtonIndicator = Child(relicTrigger.Dialog.Root, "button");
+            relicTrigger.Dialog.Root.SetActive(false);
             var hubTransition = Prefab("Hub Transition Prefab").AddComponent<HubTransition>();
             hubTransition.BaseSprite = hubTransition.LockedSprite = hubTransition.NotifierSprite = Renderer(hubTransition.gameObject);
             hubTransition.UnknownSprites = new[] { Blank() };

@@ -44,6 +44,7 @@ namespace Monocles.Example
                 var listItem = list.gameObject.AddComponent<ListFocusItem>();
                 listItem.List = list;
                 listItem.ScrollTime = 0.2f;
+                var refresh = Button(go, "Refresh", ui, "ListGames");
                 var join = Button(go, "Join game", ui, "JoinGame");
                 list.JoinButton = join.GetComponent<UIButton>();
 
@@ -66,7 +67,7 @@ namespace Monocles.Example
                 var leave = Button(game.gameObject, "Leave game", game, "OnLeaveGame");
                 game.LeaveGameButton = leave.GetComponent<UIButton>();
 
-                Focus(go, 6, create, friendsOnly, listItem, join, start, leave, Button(go, "Back", ui, "Exit"));
+                Focus(go, 7, create, friendsOnly, refresh, listItem, join, start, leave, Button(go, "Back", ui, "Exit"));
             });
 
             // The local game's scene, run by the host's MPGameManager instead of the local MapTest and DeviceListener.

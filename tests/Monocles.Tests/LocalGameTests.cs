@@ -30,6 +30,60 @@ namespace Monocles.Tests
             return Players();
         }
 
+        // Each floor's objective completes as its enemies die (what killall does) and opens the way down; both players
+        // stepping onto it arrive on the next floor (the shop floor sells an item); the last floor's way out leads to the results, a button back to the airship.
+        [Fact]
+        public void FloorsLeadDownToResultsAndBackToAirship()
+        {
+            EnterLocalGame();
+            EnterDungeon();
+            int shops = 0;
+            for (int floor = 0; floor < 5; floor++)
+            {
+                int layer = (int)ZoneLayer.Level_0 + floor;
+                Assert.All(Players(), p => Assert.Equal(layer, p.gameObject.layer));
+                foreach (var enemy in TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == layer).ToList())
+                    enemy.GetComponent<Destroyable>().CallDie();
+                EngineHost.RunFrames(190);
+                var objective = TagSystem.GameObjectForTag("objective_level_" + floor)?.GetComponent<Objective>();
+                Assert.True(objective == null || objective.IsObjectiveCompleted());
+                var shopItem = Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.gameObject.layer == layer && i.RequiresPurchase);
+                if (shopItem != null)
+                {
+                    // The shop floor: player 1, with coins, stands at an item and buys it.
+                    var buyer = Players()[0];
+                    buyer.CallAddCoins(100, false);
+                    buyer.transform.position = shopItem.transform.position;
+                    EngineHost.RunFrames(5);
+                    Assert.True(buyer.PurchaseIndicator.UIRoot.activeSelf);
+                    int coins = buyer.Inventory.Coins - shopItem.Cost;
+                    Program.Do("press Action1");
+                    Assert.Equal(coins, buyer.Inventory.Coins);
+                    Assert.True(shopItem == null);
+                    shops++;
+                }
+                var way = Object.FindObjectsOfType<ZoneTransition>().Single(t => t.gameObject.layer == layer && (t.IsVictoryTrigger || t.ToLayer == (ZoneLayer)(layer + 1)));
+                Assert.False(way.IsLocked);
+                Assert.Equal(floor == 4, way.IsVictoryTrigger);
+                foreach (var player in Players())
+                {
+                    player.transform.position = way.transform.position;
+                    EngineHost.RunFrames(5);
+                }
+                EngineHost.RunFrames(60);
+            }
+            Assert.Equal(1, shops);
+            Assert.Equal("level_results", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, PersistentGameInfo.Instance.GetCompletedZoneCount());
+            EngineHost.RunFrames(130);
+            Program.Do("press Action1");
+            Assert.Equal("airship", PersistentGameInfo.Instance.GetCurrentZone());
+            Assert.Equal(2, Players().Length);
+        }
+
+        // Player 1 walks, shoots the nearest enemy it can see, collects a coin and dies of an enemy's hit;
+        // player 2 shoots the tombstone, which spends a life and brings player 1 back. Then a dash, the pause menu,
+        // and the game over once both are down, whose restart starts again from the airship.
         [Fact]
         public void PlayersMoveFireCollectCoinsAndLoseALife()
         {
@@ -38,39 +92,75 @@ namespace Monocles.Tests
             var players = Players();
             var info = PersistentGameInfo.Instance;
             var body = players[0].transform;
+            var map = TagSystem.GameObjectForTag("zone").GetComponent<ZoneObject>().GetMapForLayer(body.gameObject.layer);
 
             Vector3 from = body.position;
             Hold(Program.Gamepad, InControl.InputControlType.LeftStickRight, 0.3f);
-            System.Console.WriteLine("MOVED " + from + " -> " + body.position);
+            Assert.True(body.position.x > from.x + 1f);
 
-            var enemy = TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == body.gameObject.layer).OrderBy(e => (e.transform.position - body.position).sqrMagnitude).First();
-            var enemyHP = enemy.GetComponent<Destroyable>();
+            bool InSight(GameObject e) => Enumerable.Range(0, 20).Select(k => Vector3.Lerp(body.position, e.transform.position, k / 20f))
+                .All(p => map.GetTopmostTile((int)p.x, (int)p.y) != Mapgen.Common.TileType.Wall);
+            var enemy = TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == body.gameObject.layer && InSight(e))
+                .OrderBy(e => (e.transform.position - body.position).sqrMagnitude).First().GetComponent<Destroyable>();
             Aim(Program.Gamepad, enemy.transform.position - body.position);
             EngineHost.RunFrames(2);
-            var bullet = Object.FindObjectOfType<Bullet>();
-            Vector3 shotAt = bullet.transform.position;
+            var bullet = Object.FindObjectOfType<Bullet>().transform;
+            Vector3 shotAt = bullet.position;
             EngineHost.RunFrames(5);
-            System.Console.WriteLine("BULLET " + shotAt + " -> " + bullet.transform.position + " enemy at " + enemy.transform.position + " hp " + enemyHP.CurrentHP);
-            EngineHost.RunFrames(60);
+            Assert.True(Vector3.Distance(shotAt, bullet.position) > 0.5f);
+            EngineHost.RunFrames(90);
             Aim(Program.Gamepad, Vector3.zero);
-            System.Console.WriteLine("ENEMY hp " + enemyHP.CurrentHP + " dead " + enemyHP.IsDead + " " + (enemy == null));
+            Assert.True(enemy == null || enemy.CurrentHP < enemy.HP);
 
             var coin = ScriptingUtils.SpawnLoot("base-loot_coin", body.position).GetComponent<LootPickup>();
             coin.CallSetLayerRecursively(body.gameObject.layer);
             coin.CallSetLootDestination(body.position + new Vector3(1f, 0f, 0f), true);
             EngineHost.RunFrames(2);
+            int coins = players[0].Inventory.Coins;
             Hold(Program.Gamepad, InControl.InputControlType.LeftStickRight, 0.3f);
-            System.Console.WriteLine("COINS " + players[0].Inventory.Coins);
+            Assert.Equal(coins + 1, players[0].Inventory.Coins);
 
-            var killer = TagSystem.AllGameObjectsForTag("enemy").Select(e => e.GetComponent<Enemy>()).First(e => e != null);
-            players[0].GetComponent<Destroyable>().TakeMeleeHit(killer, 100, 0f);
+            var hitter = TagSystem.AllGameObjectsForTag("enemy").Select(e => e.GetComponent<Enemy>()).First(e => e != null);
+            players[0].GetDestroyable().TakeMeleeHit(hitter, 100, 0f);
             EngineHost.RunFrames(10);
-            System.Console.WriteLine("DEAD " + players[0].IsDead + " tomb " + (Object.FindObjectOfType<RespawnTarget>() != null) + " lives " + info.LivesRemaining);
+            Assert.True(players[0].IsDead);
             var tomb = Object.FindObjectOfType<RespawnTarget>();
+            Assert.Equal(6, info.LivesRemaining);
             Aim(Scenes.Gamepad2, tomb.transform.position - players[1].transform.position);
             EngineHost.RunFrames(90);
             Aim(Scenes.Gamepad2, Vector3.zero);
-            System.Console.WriteLine("REVIVED " + players[0].IsDead + " tomb " + (tomb == null) + " lives " + info.LivesRemaining + " hp " + players[0].GetDestroyable().CurrentHP);
+            Assert.Equal(5, info.LivesRemaining);
+            Assert.False(players[0].IsDead);
+            Assert.Equal(players[0].GetDestroyable().GetMaxHP(), players[0].GetDestroyable().CurrentHP);
+
+            // Dash, the pause menu, and the game over once no player is left standing.
+            EngineHost.RunFrames(120);
+            from = body.position;
+            Program.Gamepad.SetControl(InControl.InputControlType.RightTrigger, 1f);
+            EngineHost.RunFrames(2);
+            Program.Gamepad.SetControl(InControl.InputControlType.RightTrigger, 0f);
+            var dashing = players[0].CurrentState;
+            EngineHost.RunFrames(10);
+            Assert.Equal(ActorState.Dashing, dashing);
+            Assert.Equal(ActorState.Idle, players[0].CurrentState);
+            Program.Do("press Start");
+            var pause = TagSystem.GameObjectForTag("pause_menu").GetComponent<PauseMenu>();
+            Assert.True(pause.IsVisible());
+            Assert.Equal(0f, Time.timeScale);
+            Program.Do("click OnResume");
+            Assert.False(pause.IsVisible());
+            Assert.Equal(1f, Time.timeScale);
+            foreach (var player in players)
+            {
+                player.GetDestroyable().TakeMeleeHit(hitter, 100, 0f);
+                EngineHost.RunFrames(10);
+            }
+            var over = TagSystem.GameObjectForTag("game_over_ui").GetComponent<GameOverScreen>();
+            Assert.True(over.MultiPlayerRoot.activeSelf && over.RestartButton.gameObject.activeSelf);
+            Program.Do("click OnRestart");
+            Assert.Equal("airship", info.GetCurrentZone());
+            Assert.Equal(6, info.LivesRemaining);
+            Assert.Equal(2, Players().Count(p => !p.IsDead));
         }
 
         // The right stick pointed along dir (zero: released), which aims and fires the gun.
@@ -122,12 +212,13 @@ namespace Monocles.Tests
             string shown = Play(WayIn + "addcoins 50\naddlives 2\naddlives two\nsetloop 1\nwarp 2\nwarp 9\nkillall\nspawn_all_guns\nspawn_all_items\n"
                 + "unlock_all_relics\nreset_relics\nkillplayer 0\ntoggle_hud\nnet_info\ndebug_pathing yes\ndebug_draw true\nquit\n");
 
-            Assert.Contains("Objective: [ffb71c]OBJECTIVE:[-]\n", shown);
+            Assert.Matches(@"\nObjective: \[(ffb71c\]OBJECTIVE|0bc97f\]OBJECTIVE COMPLETE):\[-\]\n\w", shown);
             Assert.Contains("P1 coins: 50\nconsole: > addcoins 50\nconsole: Adding 50 coins to character monobot(Clone)\n", shown);
             Assert.Contains("Lives: 8\nconsole: > addlives 2\n", shown);
             Assert.Contains("console: > addlives two\nconsole: Error excuting console command\n", shown);
             Assert.Contains("console: > setloop 1\nconsole: Setting loop to 1, good luck.\n", shown);
-            Assert.Contains("console: > warp 2\nconsole: Warping to depth 2\nconsole: > warp 9\nconsole: Error excuting console command\n", shown);
+            Assert.Contains("console: > warp 2\nconsole: Warping to depth 2\nObjective: ", shown);
+            Assert.Contains("console: > warp 9\nconsole: Error excuting console command\n", shown);
             Assert.Contains("PickupName: KEYGUN\nconsole: > spawn_all_guns\n", shown);
             Assert.Contains("PickupName: EXTRA LIFE\nconsole: > spawn_all_items\n", shown);
             Assert.Contains("console: unlocking all relics...\nconsole: > reset_relics\nconsole: Resetting relic collection...\n", shown);
@@ -183,10 +274,25 @@ namespace Monocles.Tests
             Assert.Equal("6", hud.LivesRemainingLabel.text);
             Assert.Same(players[1], hud.PlayerHUDs[1].Player);
 
+            // Player 1 steps onto the map table and equips its unlocked relic in the relic dialog; both close it.
+            PlayerRelicCollection.ClearAllRelics();
+            PlayerRelicCollection.Instance.AddRelic("base-swift_boots");
+            var table = Object.FindObjectOfType<RelicUITrigger>().transform.position;
+            Walk(() => table, () => players[0].CurrentInteractionZone != null);
+            Program.Do("press Action1");
+            var relicUI = Object.FindObjectOfType<LocalMultiplayerRelicUI>();
+            Assert.True(relicUI.Visible && players[1].Paused);
+            Program.Do("press DPadUp");
+            Program.Do("press Action1");
+            Program.Do("press2 Action1");
+            Assert.False(relicUI.Visible || players[1].Paused);
+            Assert.Equal("base-swift_boots", PersistentGameInfo.Instance.Players[0].EquippedRelics[0].RelicName);
+
             EnterDungeon();
             hud = TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
-            Assert.StartsWith("[ffb71c]OBJECTIVE:[-]\n", hud.ObjectiveLabel.text);
+            Assert.Matches(@"^\[(ffb71c\]OBJECTIVE|0bc97f\]OBJECTIVE COMPLETE):\[-\]\n\w", hud.ObjectiveLabel.text);
             Assert.Equal(2, Players().Count(p => p.gameObject.layer == (int)ZoneLayer.Level_0));
+            Assert.True(Players()[0].IsRelicEquipped("base-swift_boots"));
         }
     }
 }

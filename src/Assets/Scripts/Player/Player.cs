@@ -267,7 +267,7 @@ namespace Alsatix.Monocles {
             if(NetworkManager.IsServer || NetworkManager.ResponsibleForObject(NetworkObj)) {
                 ZoneObject zoneObj = BetterTags.TagSystem.GameObjectForTag("zone").GetComponent<ZoneObject>();
                 int originalLayer = gameObject.layer;
-                CallSetLayerRecursively((int)layer);
+                CallSetLayerRecursively((int)layer, true);
                 _map = zoneObj.GetMapForLayer(gameObject.layer);
                 LastPathX = -1;
                 LastPathY = -1;
