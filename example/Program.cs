@@ -27,6 +27,10 @@ namespace Monocles.Example
             {
                 Do(line);
             }
+            // Closing the game as the Unity player does: OnApplicationQuit, then every object is destroyed.
+            Application.Quit();
+            EngineHost.RunFrame();
+            EngineHost.Reset();
         }
 
         public static void Start()
