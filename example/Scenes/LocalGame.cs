@@ -14,8 +14,9 @@ namespace Monocles.Example
         public static readonly InputDevice Gamepad2 = new InputDevice("Gamepad 2");
 
         // What the local game's players do beyond "press": "press2 <Control>" presses a control of the second gamepad
-        // for a frame; "hold[2] <Control>[=value] <seconds>" holds a control (a stick at value, 1 by default) of the first
-        // (second) gamepad for that long, e.g. "hold LeftStickX=-1 0.5". False when the line is none of these.
+        // for a frame; "hold[2] <Control>[=value] <seconds>" holds a control (a stick direction at value, 1 by default) of
+        // the first (second) gamepad for that long, e.g. "hold LeftStickLeft 0.5" walks left, "hold2 RightStickUp 1" fires
+        // up, "hold RightTrigger 0.1" dashes. False when the line is none of these.
         public static bool PlayerInput(string verb, string rest)
         {
             if (verb != "press2" && verb != "hold" && verb != "hold2")
@@ -49,6 +50,7 @@ namespace Monocles.Example
             Register("controls", () =>
             {
                 var root = New("ControlsScreen");
+                Networked(root, 1);
                 LocalGameData.AddCatalogs(root);
                 var screen = root.AddComponent<ControlsScreen>();
                 screen.RequiredDelay = 0.5f;
@@ -58,6 +60,7 @@ namespace Monocles.Example
             Register("character_select", () =>
             {
                 var root = New("CharacterSelectScreen");
+                Networked(root, 2);
                 LocalGameData.AddCatalogs(root);
                 var screen = root.AddComponent<CharacterSelectScreen>();
                 screen.PrefabNames = LocalGameData.Characters.ToList();
@@ -78,6 +81,7 @@ namespace Monocles.Example
             Register("story_intro", () =>
             {
                 var intro = New("StoryIntro").AddComponent<StoryIntroEvents>();
+                Networked(intro.gameObject, 3);
                 LocalGameData.AddCatalogs(intro.gameObject);
                 intro.MusicPlayerPrefab = MusicPlayerPrefab;
                 intro.AirshipMusic = AudioClip.Create("airship_music", 44100, 1, 44100, false);

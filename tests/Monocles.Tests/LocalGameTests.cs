@@ -112,12 +112,15 @@ namespace Monocles.Tests
             Aim(Program.Gamepad, Vector3.zero);
             Assert.True(enemy == null || enemy.CurrentHP < enemy.HP);
 
-            var coin = ScriptingUtils.SpawnLoot("base-loot_coin", body.position).GetComponent<LootPickup>();
+            var ways = new[] { (new Vector3(1f, 0f), InControl.InputControlType.LeftStickRight), (new Vector3(-1f, 0f), InControl.InputControlType.LeftStickLeft),
+                (new Vector3(0f, 1f), InControl.InputControlType.LeftStickUp), (new Vector3(0f, -1f), InControl.InputControlType.LeftStickDown) };
+            var (way, stick) = ways.First(w => new[] { 1f, 2f }.All(d => map.GetTopmostTile((int)(body.position + w.Item1 * d).x, (int)(body.position + w.Item1 * d).y) != Mapgen.Common.TileType.Wall));
+            var coin = ScriptingUtils.SpawnLoot("base-loot_coin", body.position + way * 1.2f).GetComponent<LootPickup>();
             coin.CallSetLayerRecursively(body.gameObject.layer);
-            coin.CallSetLootDestination(body.position + new Vector3(1f, 0f, 0f), true);
+            coin.CallSetLootDestination(coin.transform.position, true);
             EngineHost.RunFrames(2);
             int coins = players[0].Inventory.Coins;
-            Hold(Program.Gamepad, InControl.InputControlType.LeftStickRight, 0.3f);
+            Hold(Program.Gamepad, stick, 0.4f);
             Assert.Equal(coins + 1, players[0].Inventory.Coins);
 
             var hitter = TagSystem.AllGameObjectsForTag("enemy").Select(e => e.GetComponent<Enemy>()).First(e => e != null);
