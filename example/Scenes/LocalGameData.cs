@@ -357,7 +357,7 @@ namespace Monocles.Example
         }
 
         // The ZoneCatalog (one ZoneInfo per zone of the base mod, found by its name with and without the mod's prefix), the objectives
-        // and the zone prefab with its five level roots; as in tests/Monocles.Tests/ZoneFixture.cs.
+        // and the zone prefab with its five level roots.
         static void CreateZones()
         {
             var killAll = Prefab("kill all objective").AddComponent<KillAllEnemiesObjective>();

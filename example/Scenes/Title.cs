@@ -9,6 +9,7 @@ namespace Monocles.Example
             Register("title_screen", () =>
             {
                 var title = New("TitleScreen").AddComponent<TitleScreen>();
+                LocalGameData.AddCatalogs(title.gameObject);
                 title.PersistentInfoPrefab = PersistentInfoPrefab;
                 title.InputUpdaterPrefab = InputUpdaterPrefab;
                 title.ConsolePrefab = ConsolePrefab;

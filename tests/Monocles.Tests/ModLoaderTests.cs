@@ -19,7 +19,8 @@ namespace Monocles.Tests
         [Fact]
         public void BaseModFillsCatalogsAndValidates()
         {
-            ZoneFixture.Load(); // the base mod with the engine data a scene holds (the enemy prefabs Validate looks up)
+            Example.LocalGameData.Reset(); // the engine data a scene holds (the enemy prefabs Validate looks up)
+            Example.LocalGameData.AddCatalogs(null);
             Assert.Empty(ModLoader.Validate());
             Assert.NotNull(Catalog<LootTable>.GetEntryByName("base-lvl0_default"));
             Assert.Equal(LootType.Gun, Catalog<Loot>.GetEntryByName("base-loot_gun_keygun").LootType);

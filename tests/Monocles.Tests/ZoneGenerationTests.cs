@@ -40,11 +40,31 @@ namespace Monocles.Tests
             return string.Join("|", floors.Concat(enemies));
         }
 
+        static Zone Generate(string zoneName, int seed)
+        {
+            Object.Instantiate(Example.LocalGameData.ZonePrefab);
+            var zoneInfo = CatalogManager.Instance.ZoneCatalog.ZoneInfoForName(zoneName);
+            var context = new Alsatix.Monocles.Gen2.Context();
+            context.SetSeed(seed);
+            zoneInfo.PopulateContext(context);
+            var generator = zoneInfo.GetGenerator();
+            generator.Context = context;
+            return generator.Generate();
+        }
+
         [Fact]
         public void SeededDungeonGivesConnectedFloorsWithEnemiesPropsObjectivesAndTransitions()
         {
-            ZoneFixture.Load();
-            var zone = ZoneFixture.Generate("base-dungeon", 7);
+            EngineHost.Reset();
+            TestEnv.UseRepoRoot();
+            ModLoader.LoadAllMods();
+            var pgi = new GameObject("persistent info").AddComponent<PersistentGameInfo>();
+            pgi.CallSetGameType(GameType.LocalMP);
+            pgi.CallAddUser(string.Empty, 0);
+            pgi.CallSetPlayerInfo(0, "monobot", 3);
+            Example.LocalGameData.Reset();
+            Example.LocalGameData.AddCatalogs(null);
+            var zone = Generate("base-dungeon", 7);
 
             Assert.Equal(new[] { 9, 10, 11, 12, 13 }, zone.Floors.Select(f => f.Layer));
             Assert.True(zone.Floors[4].IsBossMap);
@@ -77,7 +97,7 @@ namespace Monocles.Tests
             var first = Snapshot(zone);
             Object.Destroy(TagSystem.GameObjectForTag("zone"));
             EngineHost.RunFrame();
-            Assert.Equal(first, Snapshot(ZoneFixture.Generate("base-dungeon", 7)));
+            Assert.Equal(first, Snapshot(Generate("base-dungeon", 7)));
         }
 
         [Fact]
