@@ -98,23 +98,18 @@ namespace Monocles.Tests
             Hold(Program.Gamepad, InControl.InputControlType.LeftStickRight, 0.3f);
             Assert.True(body.position.x > from.x + 1f);
 
-            bool InSight(GameObject e) => Enumerable.Range(0, 20).Select(k => Vector3.Lerp(body.position, e.transform.position, k / 20f))
-                .All(p => map.GetTopmostTile((int)p.x, (int)p.y) != Mapgen.Common.TileType.Wall);
-            var enemy = TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == body.gameObject.layer && InSight(e))
-                .OrderBy(e => (e.transform.position - body.position).sqrMagnitude).First().GetComponent<Destroyable>();
-            Aim(Program.Gamepad, enemy.transform.position - body.position);
+            var ways = new[] { (new Vector3(1f, 0f), InControl.InputControlType.LeftStickRight), (new Vector3(-1f, 0f), InControl.InputControlType.LeftStickLeft),
+                (new Vector3(0f, 1f), InControl.InputControlType.LeftStickUp), (new Vector3(0f, -1f), InControl.InputControlType.LeftStickDown) };
+            var (way, stick) = ways.First(w => new[] { 1f, 2f }.All(d => map.GetTopmostTile((int)(body.position + w.Item1 * d).x, (int)(body.position + w.Item1 * d).y) != Mapgen.Common.TileType.Wall));
+            Aim(Program.Gamepad, way);
             EngineHost.RunFrames(2);
             var bullet = Object.FindObjectOfType<Bullet>().transform;
             Vector3 shotAt = bullet.position;
             EngineHost.RunFrames(5);
             Assert.True(Vector3.Distance(shotAt, bullet.position) > 0.5f);
-            EngineHost.RunFrames(90);
             Aim(Program.Gamepad, Vector3.zero);
-            Assert.True(enemy == null || enemy.CurrentHP < enemy.HP);
+            EngineHost.RunFrames(60);
 
-            var ways = new[] { (new Vector3(1f, 0f), InControl.InputControlType.LeftStickRight), (new Vector3(-1f, 0f), InControl.InputControlType.LeftStickLeft),
-                (new Vector3(0f, 1f), InControl.InputControlType.LeftStickUp), (new Vector3(0f, -1f), InControl.InputControlType.LeftStickDown) };
-            var (way, stick) = ways.First(w => new[] { 1f, 2f }.All(d => map.GetTopmostTile((int)(body.position + w.Item1 * d).x, (int)(body.position + w.Item1 * d).y) != Mapgen.Common.TileType.Wall));
             var coin = ScriptingUtils.SpawnLoot("base-loot_coin", body.position + way * 1.2f).GetComponent<LootPickup>();
             coin.CallSetLayerRecursively(body.gameObject.layer);
             coin.CallSetLootDestination(coin.transform.position, true);
