@@ -1,13 +1,70 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Alsatix.Networking;
 using Alsatix.Networking.Messages;
+using Alsatix.Networking.Steam;
 using Steamworks;
 using UnityEngine;
 using Xunit;
 
 namespace Monocles.Tests
 {
+    // The Steam stand-in's current user and NetworkManager are static: these tests run alone.
+    [CollectionDefinition("Steam", DisableParallelization = true)]
+    public class SteamCollection
+    {
+    }
+
+    // Two Steam users of the stand-in in one process: Alice hosts, Bob joins.
+    internal static class SteamPair
+    {
+        public const ulong Alice = 1001, Bob = 1002;
+
+        // A fresh shared folder, Alice logged in, her lobby created and initialized with its session.
+        public static Lobby Host()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "monocles-steam-test-" + Environment.ProcessId);
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            SteamHost.Folder = folder;
+            SteamHost.SwitchUser(Alice, "Alice");
+            Lobby created = null;
+            var matchmaker = new SteamMatchmaker();
+            matchmaker.OnLobbyCreated += (ok, res) => { created = res.Lobby; created.OnJoinedLobbyInitialized += l => l.CreateSession(); };
+            matchmaker.CreateLobby(LobbyVisibility.Public, "test");
+            Pump();
+            return created;
+        }
+
+        public static bool? Join(Lobby lobby, ulong user)
+        {
+            SteamHost.SwitchUser(user, "Bob");
+            bool? joined = null;
+            lobby.OnLobbyJoined += ok => joined = ok;
+            lobby.OnJoinedLobbyInitialized += l => l.CreateSession();
+            lobby.JoinLobby();
+            Pump();
+            return joined;
+        }
+
+        // Runs Steam's callbacks and each session's update as its own user, a few frames.
+        public static void Pump(params Lobby[] lobbies)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                SteamAPI.RunCallbacks();
+                foreach (Lobby lobby in lobbies)
+                {
+                    SteamHost.SwitchUser(lobby.GetLocalPlayerId());
+                    lobby.Session.UpdateSession();
+                }
+            }
+        }
+    }
+
     public class RpcProbe : NetworkedComponent
     {
         public readonly List<string> Calls = new List<string>();

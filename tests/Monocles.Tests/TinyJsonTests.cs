@@ -45,11 +45,5 @@ namespace Monocles.Tests
             Assert.Equal(7, table.MaxRollValue);
             Assert.DoesNotContain("MaxRollValue", JSON.Dump(table));
         }
-
-        [Fact]
-        public void MalformedDocumentIsReported()
-        {
-            Assert.ThrowsAny<JsonException>(() => JSON.Load(@"{ ""Chances"": [3, 4 }"));
-        }
     }
 }

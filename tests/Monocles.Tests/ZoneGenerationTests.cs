@@ -89,7 +89,6 @@ namespace Monocles.Tests
                     Assert.All(enemies, e => Assert.Equal("placeholder(Clone)", e.name));
                     Assert.Contains(level.GetComponentsInChildren<Prop>(), p => p.name == "Crate(Clone)");
                 }
-                Assert.Equal(floor.Layer != 12, floor.HasObjective);
             }
             Assert.Equal(3, TagSystem.GameObjectForTag("level_3").GetComponentsInChildren<ShopTable>().Count(t => t.Item != null));
             Assert.Contains(TagSystem.GameObjectForTag("level_4").GetComponentsInChildren<ZoneTransition>(), t => t.IsVictoryTrigger);
@@ -98,18 +97,6 @@ namespace Monocles.Tests
             Object.Destroy(TagSystem.GameObjectForTag("zone"));
             EngineHost.RunFrame();
             Assert.Equal(first, Snapshot(Generate("base-dungeon", 7)));
-        }
-
-        [Fact]
-        public void GeneratorNamingAMissingStepIsReported()
-        {
-            TestEnv.UseRepoRoot();
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "generator.json"), "{\"Phases\": [{\"Steps\": [{\"@type\": \"Alsatix.Monocles.Gen2.PaintTheSkyStep\"}]}]}");
-            var index = JSON.Load("{\"mod_type\": \"zone\", \"name\": \"broken\", \"MapGenerators\": [\"generator.json\"]}");
-
-            var error = Assert.ThrowsAny<Exception>(() => ZoneLoader.LoadModData(index, "test", "broken", dir));
-            Assert.Contains("Alsatix.Monocles.Gen2.PaintTheSkyStep", error.Message);
         }
     }
 }

@@ -24,7 +24,6 @@ namespace Alsatix.Monocles.Gen2
                 tilemap.InitializeFromMap(ctx.Map, ctx.Rand);
             }
 
-            ctx.Map.HasObjective = TagSystem.GameObjectForTag("objective_" + Zone.ToTag(ctx.Map.Layer)) != null;
             TagSystem.GameObjectForTag("zone").GetComponent<ZoneObject>().Zone = gen.Zone;
             return true;
         }
