@@ -10,6 +10,7 @@ namespace Monocles.Example
     // on standard input into what a player does, and prints what the player would see change (View).
     //   click <Handler>   sends that message to the scene's objects, as an NGUI button does
     //   press <Control>   presses a gamepad control (InControl.InputControlType) for a frame
+    //   key <KeyCode> [seconds], mouse <x> <y> [<button> [seconds]]   the keyboard and mouse (Scenes.KeyboardInput)
     //   quit              ends
     //   anything else     is typed into the game's console and submitted
     public static class Program
@@ -19,9 +20,10 @@ namespace Monocles.Example
         // Frames run after each line, for what it starts to settle (0.5 s of game time).
         const int FramesPerLine = 30;
 
-        public static void Main()
+        // The first argument names the scene to start in instead of the first one (e.g. a tester's scene).
+        public static void Main(string[] args)
         {
-            Start();
+            Start(args.Length > 0 ? args[0] : Scenes.First);
             string line;
             while (!Application.quitRequested && (line = System.Console.ReadLine()) != null)
             {
@@ -33,7 +35,7 @@ namespace Monocles.Example
             EngineHost.Reset();
         }
 
-        public static void Start()
+        public static void Start(string scene = Scenes.First)
         {
             Scenes.RegisterAll();
             if (!InputManager.Devices.Contains(Gamepad))
@@ -41,7 +43,7 @@ namespace Monocles.Example
                 InputManager.AttachDevice(Gamepad);
             }
             View.Reset();
-            SceneManager.LoadScene(Scenes.First);
+            SceneManager.LoadScene(scene);
             Frames(FramesPerLine);
         }
 
@@ -53,6 +55,7 @@ namespace Monocles.Example
                 return;
             }
             if (words.Length == 2 && Scenes.PlayerInput(words[0], words[1])) { Frames(FramesPerLine); return; }
+            if (words.Length == 2 && Scenes.KeyboardInput(words[0], words[1])) { Frames(FramesPerLine); return; }
             if (words[0] == "quit")
             {
                 Application.Quit();

@@ -10,7 +10,7 @@ namespace Monocles.Example
 {
     // Prints what a player would see change after a frame: the scene, the objects kept across scenes,
     // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music and the console's new lines.
-    public static class View
+    public static partial class View
     {
         static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
         static string _scene;
@@ -52,6 +52,7 @@ namespace Monocles.Example
             var music = Object.FindObjectOfType<MusicPlayer>();
             var source = music == null ? null : music.GetComponent<AudioSource>();
             See("music", source == null || !source.isPlaying ? "none" : source.clip.name);
+            ShowMore();
             var console = Object.FindObjectOfType<CommandExecutor>();
             if (console != null)
             {

@@ -153,13 +153,7 @@ namespace Monocles.Example
             var loadingScreen = loading.AddComponent<LoadingScreen>();
             loadingScreen.Root = Label(loading, "Loading", "Loading...").gameObject;
 
-            var indicators = New("DirectionIndicators");
-            LocalGameData.Tag(indicators, "direction_indicators");
-            var indicator = EngineHost.CreatePrefab("Direction Indicator").AddComponent<DirectionIndicator>();
-            indicator.IndicatorIcon = New("Icon", indicator.gameObject);
-            indicator.SpecificIndicator = indicator.IndicatorIcon.AddComponent<SpriteRenderer>();
-            indicator.Renderers = new Renderer[] { indicator.SpecificIndicator };
-            indicators.AddComponent<DirectionIndicatorManager>().IndicatorPrefab = indicator.gameObject;
+            BuildDirectionIndicators();
             for (int i = 0; i < 4; i++)
             {
                 var djm = New("DJM viewer " + i);
@@ -176,6 +170,17 @@ namespace Monocles.Example
 
             BuildHUD();
             BuildMenus();
+        }
+
+        static void BuildDirectionIndicators()
+        {
+            var indicators = New("DirectionIndicators");
+            LocalGameData.Tag(indicators, "direction_indicators");
+            var indicator = EngineHost.CreatePrefab("Direction Indicator").AddComponent<DirectionIndicator>();
+            indicator.IndicatorIcon = New("Icon", indicator.gameObject);
+            indicator.SpecificIndicator = indicator.IndicatorIcon.AddComponent<SpriteRenderer>();
+            indicator.Renderers = new Renderer[] { indicator.SpecificIndicator };
+            indicators.AddComponent<DirectionIndicatorManager>().IndicatorPrefab = indicator.gameObject;
         }
 
         static void BuildHUD()

@@ -31,6 +31,8 @@ namespace Monocles.Example
             RegisterSettings();
             RegisterLocalGame();
             RegisterOnline();
+            RegisterTesters();
+            RegisterKiosk();
         }
 
         static void CreatePrefabs()
@@ -45,6 +47,7 @@ namespace Monocles.Example
             ConsolePrefab = Prefab("Console", "console", true);
             var console = ConsolePrefab.AddComponent<CommandExecutor>();
             console.Root = New("Root", ConsolePrefab).transform;
+            console.Root.gameObject.SetActive(false);
             console.InputField = ConsolePrefab.AddComponent<UIInput>();
             console.OutputList = ConsolePrefab.AddComponent<UITextList>();
             console.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));

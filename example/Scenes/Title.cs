@@ -17,6 +17,7 @@ namespace Monocles.Example
                 title.MusicPlayerPrefab = MusicPlayerPrefab;
                 title.DisconnectListener = DisconnectListenerPrefab;
                 title.VersionLabel = Label(title.gameObject, "VersionLabel", "");
+                AddKiosk(title);
                 var go = title.gameObject;
                 Focus(go, -1,
                     Button(go, "Local game", title, "StartLocalMultiplayer"),

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: host-side API of the stand-in (what the Unity editor/player does itself).
 // Unity has no such API: a host program or a test uses it to register what each scene name builds,
-// create prefabs, run frames and press keys.
+// create prefabs, run frames, press keys and move the mouse.
 using System;
 
 namespace UnityEngine
@@ -24,6 +24,9 @@ namespace UnityEngine
         /// <summary>Presses (and holds) a key: Input.GetKeyDown is true during the next frame.</summary>
         public static void KeyDown(KeyCode key) { Input.Press(key); }
         public static void KeyUp(KeyCode key) { Input.Release(key); }
+
+        /// <summary>Moves the pointer to (x, y) in screen pixels; its buttons are the keys KeyCode.Mouse0 (left), Mouse1 (right), Mouse2.</summary>
+        public static void MoveMouse(float x, float y) { Input.mousePosition = new Vector3(x, y, 0f); }
 
         /// <summary>Destroys every object (prefabs too), forgets registered scenes and resets Time and Input (for tests).</summary>
         public static void Reset() { Engine.Reset(); }

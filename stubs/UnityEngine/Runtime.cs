@@ -72,26 +72,44 @@ namespace UnityEngine
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
     }
 
+    // Unity's key codes of the keyboard and the mouse (names and values as in Unity).
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, BackQuote = 96,
+        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+        Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Percent = 37, Ampersand = 38, Quote = 39,
+        LeftParen = 40, RightParen = 41, Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
+        LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        KeypadEnter = 271, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        LeftCurlyBracket = 123, Pipe = 124, RightCurlyBracket = 125, Tilde = 126, Delete = 127,
+        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270,
+        KeypadEnter = 271, KeypadEquals = 272,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
+        Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304,
+        RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, RightWindows = 312,
+        AltGr = 313, Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319,
+        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
 
     public static class Input
     {
         static readonly Dictionary<KeyCode, int> _down = new Dictionary<KeyCode, int>();
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+        // The pointer in screen pixels, set by the host (EngineHost.MoveMouse).
         public static Vector3 mousePosition { get; internal set; }
 
         internal static void Press(KeyCode key) { _down[key] = Time.frameCount + 1; _held.Add(key); }
         internal static void Release(KeyCode key) { _held.Remove(key); }
-        internal static void Clear() { _down.Clear(); _held.Clear(); }
+        internal static void Clear() { _down.Clear(); _held.Clear(); mousePosition = Vector3.zero; }
 
         public static bool GetKeyDown(KeyCode key) => _down.TryGetValue(key, out int f) && f == Time.frameCount;
         public static bool GetKey(KeyCode key) => _held.Contains(key);
-        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
     }
 
     public struct Resolution
