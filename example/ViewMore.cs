@@ -9,7 +9,7 @@ namespace Monocles.Example
     public static partial class View
     {
         // What the keyboard player, the kiosk and the testers show: the console's state and its input line, the movie,
-        // UI texts, fields and lists, the particle tester's effects, and DJMTest's pathing map (as the inspector shows it).
+        // the keyboard player (where, its aim, firing), UI texts, fields and lists, the particle tester's effects, and DJMTest's pathing map (as the inspector shows it).
         static void ShowMore()
         {
             var console = Object.FindObjectOfType<CommandExecutor>();
@@ -19,6 +19,9 @@ namespace Monocles.Example
                 if (console.Root.gameObject.activeSelf)
                     See("console input", console.InputField.value);
             }
+            foreach (var p in Object.FindObjectsOfType<Player>().Where(p => p.Device != null && p.Device.Name == KeyboardControls.KeyboardControlsName && p.Gun != null))
+                See(p, "keyboard player", "at " + Mathf.RoundToInt(p.transform.position.x) + ", " + Mathf.RoundToInt(p.transform.position.y)
+                    + ", aiming at " + Mathf.RoundToInt(p.Gun.GetAngle() / 5f) * 5 + " degrees" + (p.Gun.IsFiring ? ", firing" : ""));
             foreach (var m in Object.FindObjectsOfType<MoviePlayer>())
             {
                 var movie = (MovieTexture)m.MovieRenderer.sharedMaterial.mainTexture;
