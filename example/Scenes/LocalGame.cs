@@ -262,6 +262,7 @@ namespace Monocles.Example
             dialog.ShowTime = 1f;
             dialog.FadeCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
             dialog.ShownForFloor = new List<bool> { false, false, false, false, false };
+            dialog.Root.SetActive(false);
 
             var relics = New("RelicsLocalMP");
             LocalGameData.Tag(relics, "relics_local_mp");

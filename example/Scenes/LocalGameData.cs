@@ -356,8 +356,8 @@ namespace Monocles.Example
             loot.AddComponent<ShopItem>().LootItem = pickup;
         }
 
-        // The ZoneCatalog (one ZoneInfo per zone of the base mod, found by its name with and without the mod's prefix), the objectives
-        // and the zone prefab with its five level roots.
+        // The ZoneCatalog (one ZoneInfo per zone of the base mod, the hub airship and the zones to play, found by its name with and
+        // without the mod's prefix), the objectives and the zone prefab with its five level roots.
         static void CreateZones()
         {
             var killAll = Prefab("kill all objective").AddComponent<KillAllEnemiesObjective>();
@@ -369,12 +369,16 @@ namespace Monocles.Example
             var autotilers = new List<Autotiler> { CreateAutotiler() };
             ZoneCatalog = ScriptableObject.CreateInstance<ZoneCatalog>();
             ZoneCatalog.Entries = new List<ZoneCatalogEntry>();
-            foreach (var name in ModLoader.GetZoneList())
+            var mods = Directory.GetFiles("Mods/base/zones", "index.json", SearchOption.AllDirectories)
+                .Select(f => TinyJSON.JSON.Load(File.ReadAllText(f)).Make<ZoneModInfo>());
+            foreach (var name in ModLoader.GetZoneList().Prepend("base-airship"))
             {
                 var shortName = name.Substring(name.IndexOf('-') + 1);
+                var mod = mods.First(m => m.name == shortName);
                 var info = new ZoneInfo
                 {
-                    Identifier = shortName, VisibleName = shortName, ZoneMod = name, Autotilers = autotilers, AvailableObjectives = objectives,
+                    Identifier = shortName, VisibleName = mod.VisibleName, LevelPrefix = mod.LevelPrefix, ShowLevelIntro = mod.ShowLevelIntro,
+                    ZoneMod = name, Autotilers = autotilers, AvailableObjectives = objectives,
                     BossObjective = boss.gameObject, BackgroundColor = Color.black, ZoneMusic = AudioClip.Create(shortName + "_music", 44100, 1, 44100, false),
                     LevelSprite = Blank()
                 };

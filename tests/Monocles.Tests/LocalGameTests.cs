@@ -32,13 +32,14 @@ namespace Monocles.Tests
 
         // Each floor's objective completes as its enemies die (what killall does) and opens the way down; both players
         // stepping onto it arrive on the next floor (the shop floor sells an item); the last floor's way out leads to the results, a button back to the airship.
+        // The dungeon is the run's one zone: with it finished the next loop starts, and the airship's way leads to the dungeon again.
         [Fact]
         public void FloorsLeadDownToResultsAndBackToAirship()
         {
             EnterLocalGame();
             EnterDungeon();
             int shops = 0;
-            for (int floor = 0; floor < 5; floor++)
+            for (int floor = 0; floor < 4; floor++)
             {
                 int layer = (int)ZoneLayer.Level_0 + floor;
                 Assert.All(Players(), p => Assert.Equal(layer, p.gameObject.layer));
@@ -64,7 +65,7 @@ namespace Monocles.Tests
                 }
                 var way = Object.FindObjectsOfType<ZoneTransition>().Single(t => t.gameObject.layer == layer && (t.IsVictoryTrigger || t.ToLayer == (ZoneLayer)(layer + 1)));
                 Assert.False(way.IsLocked);
-                Assert.Equal(floor == 4, way.IsVictoryTrigger);
+                Assert.Equal(floor == 3, way.IsVictoryTrigger);
                 foreach (var player in Players())
                 {
                     player.transform.position = way.transform.position;
@@ -74,11 +75,12 @@ namespace Monocles.Tests
             }
             Assert.Equal(1, shops);
             Assert.Equal("level_results", SceneManager.GetActiveScene().name);
-            Assert.Equal(1, PersistentGameInfo.Instance.GetCompletedZoneCount());
+            Assert.Equal(1, PersistentGameInfo.Instance.LoopCount);
             EngineHost.RunFrames(130);
             Program.Do("press Action1");
             Assert.Equal("airship", PersistentGameInfo.Instance.GetCurrentZone());
             Assert.Equal(2, Players().Length);
+            Assert.Contains(Object.FindObjectsOfType<HubTransition>(), t => t.ZoneToLoad == "base-dungeon" && !t.IsLocked);
         }
 
         // Player 1 walks, shoots the nearest enemy it can see, collects a coin and dies of an enemy's hit;
@@ -189,7 +191,7 @@ namespace Monocles.Tests
 
         // The way in typed as a player types it, then the walk of both players onto the airship's way to the dungeon.
         const string WayIn = "click StartLocalMultiplayer\npress Action1\npress Action1\npress2 Action1\npress2 DPadRight\npress2 Action1\npress Action1\n"
-            + "press Action4\npress Action4\npress Action1\nhold LeftStickRight 1.8\nhold LeftStickUp 1.6\nhold2 LeftStickRight 1.6\nhold2 LeftStickUp 1.6\n";
+            + "press Action4\npress Action4\npress Action1\nhold LeftStickLeft 1.6\nhold LeftStickUp 1.6\nhold2 LeftStickLeft 1.8\nhold2 LeftStickUp 1.6\n";
 
         // The example run in a process of its own (the test host holds assemblies whose types the console cannot list).
         static string Play(string lines)

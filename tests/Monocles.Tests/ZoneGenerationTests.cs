@@ -66,8 +66,8 @@ namespace Monocles.Tests
             Example.LocalGameData.AddCatalogs(null);
             var zone = Generate("base-dungeon", 7);
 
-            Assert.Equal(new[] { 9, 10, 11, 12, 13 }, zone.Floors.Select(f => f.Layer));
-            Assert.True(zone.Floors[4].IsBossMap);
+            Assert.Equal(new[] { 9, 10, 11, 12 }, zone.Floors.Select(f => f.Layer));
+            Assert.True(zone.Floors[3].IsBossMap);
             foreach (var floor in zone.Floors)
             {
                 Assert.True(floor.IsTraversable(floor.StartingPosition.X, floor.StartingPosition.Y));
@@ -75,14 +75,16 @@ namespace Monocles.Tests
                 var level = TagSystem.GameObjectForTag(Zone.ToTag(floor.Layer));
                 Assert.Same(floor, level.GetComponent<MapObject>().Map);
                 Assert.NotNull(level.GetComponentInChildren<Vizier.Tilemap>().Layers);
+                // The floor's walls stand on its own walls layer: they block its players alone
+                Assert.Contains(level.GetComponentsInChildren<BoxCollider>(), c => c.gameObject.layer == floor.Layer + 5);
                 var transitions = level.GetComponentsInChildren<ZoneTransition>();
-                if (floor.Layer < 13)
+                if (floor.Layer < 12)
                 {
                     var down = transitions.Single(t => t.ToLayer == (ZoneLayer) floor.Layer + 1);
                     Assert.Equal(new Vector3(zone.Floors[floor.Layer - 8].StartingPosition.X, zone.Floors[floor.Layer - 8].StartingPosition.Y), down.Position);
-                    Assert.Equal(floor.Layer != 12, down.IsLocked);
+                    Assert.Equal(floor.Layer != 10, down.IsLocked);
                 }
-                if (floor.Layer < 12)
+                if (floor.Layer == 9 || floor.Layer == 11)
                 {
                     var enemies = TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == floor.Layer && e.transform.parent != null).ToList();
                     Assert.NotEmpty(enemies);
@@ -90,8 +92,8 @@ namespace Monocles.Tests
                     Assert.Contains(level.GetComponentsInChildren<Prop>(), p => p.name == "Crate(Clone)");
                 }
             }
-            Assert.Equal(3, TagSystem.GameObjectForTag("level_3").GetComponentsInChildren<ShopTable>().Count(t => t.Item != null));
-            Assert.Contains(TagSystem.GameObjectForTag("level_4").GetComponentsInChildren<ZoneTransition>(), t => t.IsVictoryTrigger);
+            Assert.Equal(3, TagSystem.GameObjectForTag("level_1").GetComponentsInChildren<ShopTable>().Count(t => t.Item != null));
+            Assert.Contains(TagSystem.GameObjectForTag("level_3").GetComponentsInChildren<ZoneTransition>(), t => t.IsVictoryTrigger);
 
             var first = Snapshot(zone);
             Object.Destroy(TagSystem.GameObjectForTag("zone"));

@@ -71,6 +71,7 @@ public class HubBuilder
     var go = new GameObject("map");
 
     go.transform.parent = parent.transform;
+    go.layer = parent.layer;
 
     var tilemap = go.AddComponent<Tilemap>();
     tilemap.Tileset = atlas;

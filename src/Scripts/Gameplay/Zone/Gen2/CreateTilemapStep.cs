@@ -29,6 +29,7 @@ namespace Alsatix.Monocles.Gen2
 
             var go = new GameObject("map");
             go.transform.parent = parent.transform;
+            go.layer = parent.layer;
             go.AddComponent<Tilemap>().Tileset = tileset;
             go.AddComponent<BetterTags.Tag>().AddTag("map");
             return tileset != null;

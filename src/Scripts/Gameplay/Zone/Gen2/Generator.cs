@@ -22,7 +22,8 @@ namespace Alsatix.Monocles.Gen2
 
         public Zone Generate()
         {
-            Zone = new Zone();
+            var info = Context.GetData<ZoneInfo>(Context.INFO);
+            Zone = new Zone { ShowIntro = info.ShowLevelIntro, LevelPrefix = info.LevelPrefix, VisibleName = info.VisibleName };
             foreach (var phase in Phases)
             {
                 foreach (var step in phase.Steps.OrderBy(s => s.Priority))

@@ -315,6 +315,13 @@ namespace Alsatix.Monocles
         void EquipRelic(int player, int slot, string relic, int coinsSpent)
         {
             Players[player].EquippedRelics[slot] = relic == null ? null : new RelicInstance { RelicName = relic, CoinsSpent = coinsSpent };
+            // The live player wears the choice at once (its relic dialog shows it)
+            foreach (var go in BetterTags.TagSystem.AllGameObjectsForTag("player"))
+            {
+                var live = go.GetComponent<Player>();
+                if (live.GetPlayerNumber() == player)
+                    live.UpdateRelics(Players[player].EquippedRelics);
+            }
         }
 
         public void CallAddItem(int player, string item)
