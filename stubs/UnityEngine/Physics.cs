@@ -99,7 +99,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public float mass = 1f;
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
         public void Sleep() { _sleeping = true; }
         public void WakeUp() { _sleeping = false; }
         public bool IsSleeping() => _sleeping;

@@ -5,13 +5,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum AnisotropicFiltering { Disable, Enable }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureReadWrite { Default }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
     public class Texture : Object
     {
@@ -35,7 +35,6 @@ namespace UnityEngine
             _pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
-        public void SetPixels(Color[] colors) { Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length)); }
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, _pixels.Length); i++) _pixels[i] = colors[i]; }
         public void Apply() { }
 
@@ -82,7 +81,6 @@ namespace UnityEngine
         readonly System.Collections.Generic.Dictionary<string, object> _props = new System.Collections.Generic.Dictionary<string, object>();
         public Shader shader;
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; _props = new System.Collections.Generic.Dictionary<string, object>(source._props); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Color color { get => _props.TryGetValue("_Color", out object c) ? (Color)c : Color.white; set => SetColor("_Color", value); }
         public void SetTexture(string name, Texture value) { _props[name] = value; }
@@ -114,7 +112,6 @@ namespace UnityEngine
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public int sortingOrder, sortingLayerID;
         public string sortingLayerName = "Default";
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
     public class SpriteRenderer : Renderer
@@ -269,7 +266,7 @@ namespace UnityEngine.Analytics
 {
     using System.Collections.Generic;
 
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled }
+    public enum AnalyticsResult { Ok }
 
     public static class Analytics
     {
@@ -295,7 +292,6 @@ namespace UnityEngine
         public AudioClip audioClip;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
     }
 
     public class BitStream { }
