@@ -94,7 +94,6 @@ namespace InControl
 
         public InputControl Action1 => GetControl(InputControlType.Action1);
         public InputControl Action2 => GetControl(InputControlType.Action2);
-        public InputControl Action3 => GetControl(InputControlType.Action3);
         public InputControl Action4 => GetControl(InputControlType.Action4);
         public InputControl DPadUp => GetControl(InputControlType.DPadUp);
         public InputControl DPadDown => GetControl(InputControlType.DPadDown);

@@ -14,8 +14,6 @@ namespace TinyJSON
 
 		public static explicit operator string(Variant v) => v?.ToString();
 		public static explicit operator float(Variant v) => (float)Decoder.Make(v, typeof(float));
-		public static explicit operator int(Variant v) => (int)Decoder.Make(v, typeof(int));
-		public static explicit operator bool(Variant v) => (bool)Decoder.Make(v, typeof(bool));
 	}
 
 	public sealed class ProxyString : Variant
@@ -54,8 +52,6 @@ namespace TinyJSON
 	{
 		readonly Dictionary<string, Variant> _fields = new Dictionary<string, Variant>();
 		internal void Set(string key, Variant value) => _fields[key] = value;
-		public int Count => _fields.Count;
-		public IEnumerable<string> Keys => _fields.Keys;
 		public override Variant this[string key] => _fields[key];
 		public bool TryGetValue(string key, out Variant value) => _fields.TryGetValue(key, out value);
 		public IEnumerator<KeyValuePair<string, Variant>> GetEnumerator() => _fields.GetEnumerator();
