@@ -39,12 +39,10 @@ public class EventDelegate
 public class UIButton : MonoBehaviour
 {
     public bool isEnabled = true;
-    public bool isHovered;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     public void OnHover(bool isOver)
     {
-        isHovered = isOver;
     }
 
     public void OnClick()

@@ -21,11 +21,8 @@ public class UIScrollView : MonoBehaviour
 
 public class UICenterOnChild : MonoBehaviour
 {
-    public GameObject centeredObject;
-
     public void CenterOn(Transform target)
     {
-        centeredObject = target != null ? target.gameObject : null;
     }
 }
 

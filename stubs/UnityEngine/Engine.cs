@@ -23,14 +23,13 @@ namespace UnityEngine
     {
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Root;
         internal readonly string Name;
         internal object Wait;
         internal float ResumeAt;
         internal int YieldFrame;
         internal bool YieldedAtEnd, Done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator root, string name) { Owner = owner; Root = root; Name = name; Stack.Push(root); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator root, string name) { Owner = owner; Name = name; Stack.Push(root); }
 
         internal void Stop()
         {

@@ -79,8 +79,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly System.Collections.Generic.Dictionary<string, object> _props = new System.Collections.Generic.Dictionary<string, object>();
-        public Shader shader;
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Color color { get => _props.TryGetValue("_Color", out object c) ? (Color)c : Color.white; set => SetColor("_Color", value); }
         public void SetTexture(string name, Texture value) { _props[name] = value; }
@@ -106,8 +105,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        bool _enabled = true;
-        public bool enabled { get => _enabled; set => _enabled = value; }
+        public bool enabled = true;
         public Material sharedMaterial;
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public int sortingOrder, sortingLayerID;
@@ -159,7 +157,6 @@ namespace UnityEngine
     {
         public float intensity = 1f, range = 10f;
         public int cullingMask = -1;
-        public Color color = Color.white;
     }
 
     public class ParticleSystem : Component
