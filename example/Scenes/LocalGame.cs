@@ -235,6 +235,7 @@ namespace Monocles.Example
             var menu = pause.AddComponent<PauseMenu>();
             menu.Root = New("Root", pause);
             menu.FocusMgr = Focus(menu.Root, 0, Button(menu.Root, "Resume", menu, "OnResume"), Button(menu.Root, "Quit to title", menu, "OnQuit"));
+            menu.FocusMgr.IgnoreTimeScale = true;
             menu.Root.SetActive(false);
 
             var over = New("GameOver");

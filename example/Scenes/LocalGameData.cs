@@ -422,6 +422,7 @@ namespace Monocles.Example
         {
             var props = ScriptableObject.CreateInstance<PropGenerator>();
             var crate = Prefab("Crate");
+            crate.AddComponent<BoxCollider>();
             crate.AddComponent<Prop>();
             props.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = crate } };
             var tiler = ScriptableObject.CreateInstance<Autotiler>();
@@ -435,6 +436,7 @@ namespace Monocles.Example
                 ZoneTransitionPrefab = Transition("transition", false), VictoryTransitionPrefab = Transition("victory", true),
                 EntrancePrefab = Prefab("entrance"), ShopTablePrefab = Prefab("shop table")
             };
+            tiler.Info.EntrancePrefab.AddComponent<BoxCollider>();
             tiler.Info.EntrancePrefab.AddComponent<Prop>();
             Renderer(tiler.Info.EntrancePrefab);
             var table = tiler.Info.ShopTablePrefab.AddComponent<ShopTable>();

@@ -41,6 +41,7 @@ namespace Monocles.Example
 
             InputUpdaterPrefab = Prefab("InputUpdater", "input_updater", true);
             InputUpdaterPrefab.AddComponent<InControl.InControlManager>();
+            InputUpdaterPrefab.AddComponent<QuitListener>();
 
             ConsolePrefab = Prefab("Console", "console", true);
             var console = ConsolePrefab.AddComponent<CommandExecutor>();
