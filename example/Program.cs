@@ -27,7 +27,12 @@ namespace Monocles.Example
             {
                 Do(line);
             }
-            // Closing the game as the Unity player does: OnApplicationQuit, then every object is destroyed.
+            Close();
+        }
+
+        // Closing the game as the Unity player does: OnApplicationQuit, then every object is destroyed.
+        public static void Close()
+        {
             Application.Quit();
             EngineHost.RunFrame();
             EngineHost.Reset();

@@ -9,10 +9,14 @@ using UnityEngine.SceneManagement;
 namespace Monocles.Example
 {
     // Prints what a player would see change after a frame: the scene, the objects kept across scenes,
-    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music and the console's new lines.
+    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music and the console's new lines;
+    // and, as the renderer's stand-in, the world rounded to tiles: each player's floor, tile and health, and on the
+    // players' floors each enemy, loot, prop and bullet appearing, its tile when it moves a tile, and its going.
     public static class View
     {
         static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
+        static readonly Dictionary<Component, (int id, string tile)> _things = new Dictionary<Component, (int, string)>(ReferenceEqualityComparer.Instance);
+        static int _nextThing;
         static string _scene;
         static int _consoleLines;
 
@@ -21,6 +25,7 @@ namespace Monocles.Example
             _shown.Clear();
             _scene = null;
             _consoleLines = 0;
+            _things.Clear();
         }
 
         public static void Show()
@@ -31,6 +36,7 @@ namespace Monocles.Example
                 _scene = scene;
                 foreach (string key in _shown.Keys.Where(k => k.Contains('#')).ToList())
                     _shown.Remove(key);
+                _things.Clear();
                 Print("== scene " + scene);
             }
             var roots = SceneManager.GetActiveScene().GetRootGameObjects();
@@ -48,6 +54,9 @@ namespace Monocles.Example
                 See(r, "selected", r.CurrentSelection == null ? "none" : r.CurrentSelection.Label.text);
             foreach (var f in Object.FindObjectsOfType<FocusManager>())
                 See(f, "focus", f.GetCurrent().name);
+            foreach (var l in Object.FindObjectsOfType<LoopGameIndicators>().Where(l => l.transform.childCount > 0))
+                See(l, "seals", l.transform.childCount.ToString());
+            ShowWorld();
             See("screen", Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : " windowed"));
             var music = Object.FindObjectOfType<MusicPlayer>();
             var source = music == null ? null : music.GetComponent<AudioSource>();
@@ -65,6 +74,45 @@ namespace Monocles.Example
                     Print("console: " + Regex.Replace(lines[_consoleLines], @"\[([0-9A-Fa-f]{6}|-)\]", "").TrimEnd());
             }
         }
+
+        static string Tile(Component c) => Mathf.RoundToInt(c.transform.position.x) + "," + Mathf.RoundToInt(c.transform.position.y);
+
+        static void ShowWorld()
+        {
+            var players = Object.FindObjectsOfType<Player>();
+            foreach (var p in players.Where(p => p.IsDead || p.GetDestroyable().CurrentHP > 0))
+            {
+                var bubble = p.GetComponentInChildren<TombstoneBubble>();
+                See(p, "P" + (p.GetPlayerNumber() + 1), "floor " + (p.gameObject.layer - 8) + ", tile " + Tile(p) + ", health " + p.GetDestroyable().CurrentHP
+                    + (p.IsDead ? ", dead" : "") + (bubble != null && bubble.Renderer.enabled ? ", tombstone bubble" : ""));
+            }
+            var floors = players.Select(p => p.gameObject.layer).ToHashSet();
+            var seen = Object.FindObjectsOfType<Enemy>().Cast<Component>().Concat(Object.FindObjectsOfType<LootPickup>()).Concat(Object.FindObjectsOfType<Prop>())
+                .Concat(Object.FindObjectsOfType<Bullet>()).Where(c => c is Bullet || floors.Contains(c.gameObject.layer)).ToHashSet();
+            foreach (var c in _things.Keys.ToList().Where(c => !seen.Contains(c)))
+            {
+                if (c == null)
+                    Print(Kind(c) + " " + _things[c].id + " gone");
+                _things.Remove(c);
+            }
+            foreach (var c in seen)
+            {
+                string tile = Tile(c);
+                if (!_things.TryGetValue(c, out var known))
+                {
+                    _things[c] = (++_nextThing, tile);
+                    string name = c is LootPickup loot && loot.LootInfo != null ? loot.LootInfo.Name : c is Enemy e ? e.VisibleName : c.name.Replace("(Clone)", "");
+                    Print(Kind(c) + " " + _nextThing + " (" + name.Substring(name.IndexOf('-') + 1) + ") at " + tile);
+                }
+                else if (known.tile != tile)
+                {
+                    _things[c] = (known.id, tile);
+                    Print(Kind(c) + " " + known.id + " at " + tile);
+                }
+            }
+        }
+
+        static string Kind(Component c) => c is Enemy ? "enemy" : c is LootPickup ? "loot" : c is Prop ? "prop" : "bullet";
 
         static void See(Object source, string what, string value)
         {

@@ -176,6 +176,7 @@ namespace Monocles.Example
 
             BuildHUD();
             BuildMenus();
+            BuildLoopScreens();
         }
 
         static void BuildHUD()
@@ -247,7 +248,7 @@ namespace Monocles.Example
             screen.RestartButton = restart.GetComponent<UIButton>();
             Focus(screen.MultiPlayerRoot, -1, restart, Button(screen.MultiPlayerRoot, "Main menu", screen, "OnMainMenu"));
             screen.WaitingLabel = Label(screen.MultiPlayerRoot, "Waiting", "Waiting for the host");
-            screen.PlayerStats = new GameOverPlayerStats[0];
+            screen.PlayerStats = GameOverStats(screen.MultiPlayerRoot);
             screen.MultiPlayerRoot.SetActive(false);
 
             var intro = New("LevelIntro");

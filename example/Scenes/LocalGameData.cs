@@ -294,8 +294,9 @@ namespace Monocles.Example
                 player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
                 player.Vibration.Player = player;
                 CreateRelicSwitching(go, player);
+                Scenes.TombstoneBubble(go, player);
 
-                CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id });
+                CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id, Palettes = player.PlayerColorSchemes.ToArray() });
             }
         }
 

@@ -20,7 +20,7 @@ namespace Monocles.Tests
 
         // The way in, as two players do it: the title, controls, character select (the second pad joins and picks
         // the next character), the story, and the airship: a generated zone with both players at its start.
-        static Player[] EnterLocalGame()
+        internal static Player[] EnterLocalGame()
         {
             Program.Start();
             foreach (var line in new[] { "click StartLocalMultiplayer", "press Action1", "press Action1", "press2 Action1", "press2 DPadRight", "press2 Action1", "press Action1", "press Action4", "press Action4", "press Action1" })
@@ -122,6 +122,7 @@ namespace Monocles.Tests
             players[0].GetDestroyable().TakeMeleeHit(hitter, 100, 0f);
             EngineHost.RunFrames(10);
             Assert.True(players[0].IsDead);
+            Assert.True(players[0].GetComponentInChildren<TombstoneBubble>().Renderer.enabled);
             var tomb = Object.FindObjectOfType<RespawnTarget>();
             Assert.Equal(6, info.LivesRemaining);
             Aim(Scenes.Gamepad2, tomb.transform.position - players[1].transform.position);
@@ -180,7 +181,7 @@ namespace Monocles.Tests
         }
 
         // Both players walk onto the airship's way to the dungeon, which loads its first floor.
-        static void EnterDungeon()
+        internal static void EnterDungeon()
         {
             var at = Object.FindObjectsOfType<HubTransition>().First(t => t.ZoneToLoad == "base-dungeon").transform.position;
             Walk(() => at, () => PersistentGameInfo.Instance.GetCurrentZone() != "airship");
