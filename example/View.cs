@@ -39,6 +39,7 @@ namespace Monocles.Example
                 _things.Clear();
                 Print("== scene " + scene);
             }
+            ShowWorld();
             var roots = SceneManager.GetActiveScene().GetRootGameObjects();
             var kept = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && !roots.Contains(t.gameObject)).Select(t => t.name);
             See("kept", string.Join(", ", kept.OrderBy(n => n)));
@@ -56,7 +57,6 @@ namespace Monocles.Example
                 See(f, "focus", f.GetCurrent().name);
             foreach (var l in Object.FindObjectsOfType<LoopGameIndicators>().Where(l => l.transform.childCount > 0))
                 See(l, "seals", l.transform.childCount.ToString());
-            ShowWorld();
             See("screen", Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : " windowed"));
             var music = Object.FindObjectOfType<MusicPlayer>();
             var source = music == null ? null : music.GetComponent<AudioSource>();
