@@ -170,6 +170,7 @@ namespace Monocles.Example
 
             BuildHUD();
             BuildMenus();
+            BuildLoopScreens();
         }
 
         static void BuildDirectionIndicators()
@@ -240,6 +241,7 @@ namespace Monocles.Example
             var menu = pause.AddComponent<PauseMenu>();
             menu.Root = New("Root", pause);
             menu.FocusMgr = Focus(menu.Root, 0, Button(menu.Root, "Resume", menu, "OnResume"), Button(menu.Root, "Quit to title", menu, "OnQuit"));
+            menu.FocusMgr.IgnoreTimeScale = true;
             menu.Root.SetActive(false);
 
             var over = New("GameOver");
@@ -251,7 +253,7 @@ namespace Monocles.Example
             screen.RestartButton = restart.GetComponent<UIButton>();
             Focus(screen.MultiPlayerRoot, -1, restart, Button(screen.MultiPlayerRoot, "Main menu", screen, "OnMainMenu"));
             screen.WaitingLabel = Label(screen.MultiPlayerRoot, "Waiting", "Waiting for the host");
-            screen.PlayerStats = new GameOverPlayerStats[0];
+            screen.PlayerStats = GameOverStats(screen.MultiPlayerRoot);
             screen.MultiPlayerRoot.SetActive(false);
 
             var intro = New("LevelIntro");

@@ -294,8 +294,9 @@ namespace Monocles.Example
                 player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
                 player.Vibration.Player = player;
                 CreateRelicSwitching(go, player);
+                Scenes.TombstoneBubble(go, player);
 
-                CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id });
+                CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id, Palettes = player.PlayerColorSchemes.ToArray() });
             }
         }
 
@@ -426,6 +427,7 @@ namespace Monocles.Example
         {
             var props = ScriptableObject.CreateInstance<PropGenerator>();
             var crate = Prefab("Crate");
+            crate.AddComponent<BoxCollider>();
             crate.AddComponent<Prop>();
             props.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = crate } };
             var tiler = ScriptableObject.CreateInstance<Autotiler>();
@@ -439,6 +441,7 @@ namespace Monocles.Example
                 ZoneTransitionPrefab = Transition("transition", false), VictoryTransitionPrefab = Transition("victory", true),
                 EntrancePrefab = Prefab("entrance"), ShopTablePrefab = Prefab("shop table")
             };
+            tiler.Info.EntrancePrefab.AddComponent<BoxCollider>();
             tiler.Info.EntrancePrefab.AddComponent<Prop>();
             Renderer(tiler.Info.EntrancePrefab);
             var table = tiler.Info.ShopTablePrefab.AddComponent<ShopTable>();

@@ -20,7 +20,7 @@ namespace Monocles.Tests
 
         // The way in, as two players do it: the title, controls, character select (the second pad joins and picks
         // the next character), the story, and the airship: a generated zone with both players at its start.
-        static Player[] EnterLocalGame()
+        internal static Player[] EnterLocalGame()
         {
             Program.Start();
             foreach (var line in new[] { "click StartLocalMultiplayer", "press Action1", "press Action1", "press2 Action1", "press2 DPadRight", "press2 Action1", "press Action1", "press Action4", "press Action4", "press Action1" })
@@ -124,6 +124,7 @@ namespace Monocles.Tests
             players[0].GetDestroyable().TakeMeleeHit(hitter, 100, 0f);
             EngineHost.RunFrames(10);
             Assert.True(players[0].IsDead);
+            Assert.True(players[0].GetComponentInChildren<TombstoneBubble>().Renderer.enabled);
             var tomb = Object.FindObjectOfType<RespawnTarget>();
             Assert.Equal(6, info.LivesRemaining);
             Aim(Scenes.Gamepad2, tomb.transform.position - players[1].transform.position);
@@ -182,7 +183,7 @@ namespace Monocles.Tests
         }
 
         // Both players walk onto the airship's way to the dungeon, which loads its first floor.
-        static void EnterDungeon()
+        internal static void EnterDungeon()
         {
             var at = Object.FindObjectsOfType<HubTransition>().First(t => t.ZoneToLoad == "base-dungeon").transform.position;
             Walk(() => at, () => PersistentGameInfo.Instance.GetCurrentZone() != "airship");
@@ -193,7 +194,7 @@ namespace Monocles.Tests
         const string WayIn = "click StartLocalMultiplayer\npress Action1\npress Action1\npress2 Action1\npress2 DPadRight\npress2 Action1\npress Action1\n"
             + "press Action4\npress Action4\npress Action1\nhold LeftStickLeft 1.6\nhold LeftStickUp 1.6\nhold2 LeftStickLeft 1.8\nhold2 LeftStickUp 1.6\n";
 
-        // The example run in a process of its own (the test host holds assemblies whose types the console cannot list).
+        // The example run in a process of its own (the test host holds assemblies whose types the console cannot list), less the world's lines.
         static string Play(string lines)
         {
             var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
@@ -203,6 +204,7 @@ namespace Monocles.Tests
             game.StandardInput.Close();
             string shown = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
+            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ ).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
             return shown.Substring(shown.IndexOf("Creating system for zone: base-dungeon"));
         }
 
