@@ -9,10 +9,12 @@ using UnityEngine.SceneManagement;
 namespace Monocles.Example
 {
     // Prints what a player would see change after a frame: the scene, the objects kept across scenes,
-    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music and the console's new lines.
+    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music, the console's new lines, the heat bars,
+    // and the mods' particle effects and animations that have emitted or played in this scene.
     public static class View
     {
         static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
+        static readonly SortedSet<string> _particles = new SortedSet<string>(), _animations = new SortedSet<string>();
         static string _scene;
         static int _consoleLines;
 
@@ -21,6 +23,8 @@ namespace Monocles.Example
             _shown.Clear();
             _scene = null;
             _consoleLines = 0;
+            _particles.Clear();
+            _animations.Clear();
         }
 
         public static void Show()
@@ -31,6 +35,8 @@ namespace Monocles.Example
                 _scene = scene;
                 foreach (string key in _shown.Keys.Where(k => k.Contains('#')).ToList())
                     _shown.Remove(key);
+                _particles.Clear();
+                _animations.Clear();
                 Print("== scene " + scene);
             }
             var roots = SceneManager.GetActiveScene().GetRootGameObjects();
@@ -64,6 +70,13 @@ namespace Monocles.Example
                 for (; _consoleLines < lines.Count; _consoleLines++)
                     Print("console: " + Regex.Replace(lines[_consoleLines], @"\[([0-9A-Fa-f]{6}|-)\]", "").TrimEnd());
             }
+            foreach (var o in Object.FindObjectsOfType<OverheatUI>())
+                See(o, o.name, !o.Backing.enabled ? "no gun" : o.OverheatIcon.enabled ? "OVERHEAT" : "ok");
+            _particles.UnionWith(Object.FindObjectsOfType<DataDrivenParticleEffect>().Where(p => p.Particles != null && p.Particles.Any(x => x.Alive)).Select(p => p.Data.Name));
+            See("particles emitted", string.Join(", ", _particles));
+            _animations.UnionWith(Object.FindObjectsOfType<ActorAnimator>().Where(a => a.IsPlaying && a.AnimInfo != null && a.AnimInfo.Count > 0).Select(a => a.ActiveAnimationSet.Forward.Name)
+                .Concat(Object.FindObjectsOfType<SpriteAnimator>().Where(a => a.ToPlay != null).Select(a => a.ToPlay.Name)));
+            See("animations played", string.Join(", ", _animations));
         }
 
         static void See(Object source, string what, string value)

@@ -223,9 +223,21 @@ namespace Monocles.Example
                 ph.GunSprite02 = New("Gun2", ph.MainRoot).AddComponent<UISprite>();
                 ph.GunSprite01.atlas = ph.GunSprite02.atlas = atlas;
                 ph.Relics = Enumerable.Range(0, 3).Select(r => New("Relic" + r, ph.MainRoot).AddComponent<UI2DSprite>()).ToArray();
-                ph.OverheatIndicators = new OverheatUI[0];
+                ph.OverheatIndicators = Enumerable.Range(0, 2).Select(g => Overheat(ph.MainRoot, p + "heat " + (g + 1), g)).ToArray();
                 hud.PlayerHUDs.Add(ph);
             }
+        }
+
+        // A gun's heat bar, with the icon shown while it overheats.
+        static OverheatUI Overheat(GameObject parent, string name, int gun)
+        {
+            var ui = New(name, parent).AddComponent<OverheatUI>();
+            ui.GunIndex = gun;
+            ui.Backing = ui.gameObject.AddComponent<UISprite>();
+            ui.ProgressBar = New("Bar", ui.gameObject).AddComponent<UISprite>();
+            ui.OverheatIcon = New("Icon", ui.gameObject).AddComponent<UISprite>();
+            ui.Backing.enabled = ui.ProgressBar.enabled = ui.OverheatIcon.enabled = false;
+            return ui;
         }
 
         static void BuildMenus()

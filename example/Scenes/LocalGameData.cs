@@ -124,6 +124,15 @@ namespace Monocles.Example
             }
         }
 
+        // The animations the scripts play, each the mod's animation of that name ("<collection>-<name>", e.g. base-placeholder-idle).
+        public static void AnimateFromMod(Actor actor, string collection, params string[] names)
+        {
+            var animator = actor.GetComponent<ActorAnimator>() ?? actor.gameObject.AddComponent<ActorAnimator>();
+            animator.Actor = actor;
+            animator.EventHandler = actor.gameObject;
+            animator.AnimInfo = names.Select(n => new AnimationSetInfo { Name = n, ForwardAnimName = collection + "-" + n, BackwardAnimName = collection + "-" + n }).ToList();
+        }
+
         static GameObject CreateEnemy(string name)
         {
             var enemy = Prefab(name);
@@ -143,7 +152,7 @@ namespace Monocles.Example
             bt.ExplosionPrefab = Prefab("Enemy Remains");
             Renderer(bt.ExplosionPrefab);
             enemy.GetComponent<Destroyable>().HP = 10;
-            Animate(bt, "attack", "hit", "spawn", "die");
+            AnimateFromMod(bt, "base-placeholder", "idle", "run", "attack");
             return enemy;
         }
 
@@ -163,6 +172,7 @@ namespace Monocles.Example
             bullet.VelocityCurve = bullet.ScaleOverTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
             bullet.TagsToHit = targetTags.Select(t => new HitTagSettings { Tag = t, Damage = damage, ShouldDamage = true }).ToList();
             bullet.BulletLevels = new[] { bullet.Renderer.sprite };
+            bullet.ParticleTrail = "base-bullet_trail";
             return go;
         }
 
@@ -191,8 +201,10 @@ namespace Monocles.Example
                     gun.SelectedSprite = (string)data["selected_sprite"];
                     gun.UnselectedSprite = (string)data["unselected_sprite"];
                     gun.HeatBuffer = 100f;
-                    gun.HeatPerBullet = 1f;
-                    gun.CooldownPerSecond = 10f;
+                    gun.HeatPerBullet = 8f;
+                    gun.CooldownPerSecond = 50f;
+                    gun.CooldownDelay = 0.5f;
+                    gun.OverheatPenalty = 1.5f;
                     gun.Bullet = bullet;
                     gun.FireSFX = Sound;
                     go.AddComponent<AudioSource>();
@@ -349,10 +361,13 @@ namespace Monocles.Example
             var pickup = loot.AddComponent<LootPickup>();
             pickup.PickupSFX = Sound;
             pickup.Sprite = Renderer(loot);
+            pickup.Anim = loot.AddComponent<SpriteAnimator>();
+            pickup.Anim.Renderer = pickup.Sprite;
+            pickup.OnPickupParticles = "base-loot_pickup";
             pickup.HighlightObject = Child(loot, "highlight");
             pickup.HighlightSprite = Renderer(pickup.HighlightObject);
             pickup.TierColors = new List<Color> { Color.white, Color.white, Color.green, Color.blue };
-            pickup.TierParticles = new List<string> { null, "base-gun_overheat", "base-gun_overheat", "base-gun_overheat" };
+            pickup.TierParticles = new List<string> { null, "base-loot_tier", "base-loot_tier", "base-loot_tier" };
             loot.AddComponent<ShopItem>().LootItem = pickup;
         }
 

@@ -1,0 +1,59 @@
+using System.Linq;
+using Alsatix.Monocles;
+using BetterTags;
+using Monocles.Example;
+using UnityEngine;
+using Xunit;
+
+namespace Monocles.Tests
+{
+    [Collection("Mods")]
+    public class EffectsTests
+    {
+        public EffectsTests()
+        {
+            EngineHost.Reset();
+            TestEnv.UseRepoRoot();
+        }
+
+        // In the dungeon, player 1's bullets trail the base mod's emitting particles; the enemies play the mod's idle animation,
+        // and its attack animation, whose "fire" frame fires the enemy's bullet.
+        [Fact]
+        public void PlayedZoneRunsModParticlesAndAnimations()
+        {
+            LocalGameTests.EnterLocalGame();
+            LocalGameTests.EnterDungeon();
+            var player = LocalGameTests.Players()[0];
+            var map = TagSystem.GameObjectForTag("zone").GetComponent<ZoneObject>().GetMapForLayer(player.gameObject.layer);
+            var way = new[] { new Vector3(1f, 0f), new Vector3(-1f, 0f), new Vector3(0f, 1f), new Vector3(0f, -1f) }.First(w => new[] { 1f, 2f }.All(d =>
+                map.GetTopmostTile((int)(player.transform.position + w * d).x, (int)(player.transform.position + w * d).y) != Mapgen.Common.TileType.Wall));
+
+            LocalGameTests.Aim(Program.Gamepad, way);
+            EngineHost.RunFrames(6);
+            LocalGameTests.Aim(Program.Gamepad, Vector3.zero);
+            Assert.Contains(Object.FindObjectsOfType<Bullet>(), b => b.TagsToHit.Any(t => t.Tag == "enemy") && b.GetComponentInChildren<DataDrivenParticleEffect>() is DataDrivenParticleEffect trail
+                && trail.Data.Name == "base-bullet_trail" && trail.Particles.Any(p => p.Alive));
+            EngineHost.RunFrames(120);
+
+            var enemies = TagSystem.AllGameObjectsForTag("enemy").Select(e => e.GetComponent<BehaviorTreeEnemy>()).Where(e => e != null).ToList();
+            Assert.Contains(enemies, e => e.GetComponent<ActorAnimator>().ActiveAnimationSet.Forward.Name == "base-placeholder-idle");
+            // An enemy of this floor, set out of its attack range in sight of player 1 across open floor, comes closer and attacks.
+            var at = player.transform.position;
+            var enemy = enemies.First(e => e.gameObject.layer == player.gameObject.layer);
+            var animator = enemy.GetComponent<ActorAnimator>();
+            enemy.transform.position = Enumerable.Range(0, map.Width * map.Height).Select(i => new Vector3(i % map.Width + 0.5f, i / map.Width + 0.5f))
+                .First(s => Vector3.Distance(s, at) is > 7.5f and < 9f && Enumerable.Range(0, 19).Select(k => at + (s - at) * (k / 18f))
+                    .All(v => map.GetTopmostTile((int)v.x, (int)v.y) != Mapgen.Common.TileType.Wall) && !Physics.Raycast(s, at - s, 9f, 1 << (player.gameObject.layer + 5)));
+            bool attacked = false;
+            Bullet shot = null;
+            for (int frame = 0; frame < 1800 && shot == null; frame++)
+            {
+                EngineHost.RunFrame();
+                attacked |= animator.IsPlaying && animator.ActiveAnimationSet.Forward.Name == "base-placeholder-attack";
+                shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.TagsToHit.Any(t => t.Tag == "player") && Vector3.Distance(b.transform.position, enemy.transform.position + new Vector3(0f, 0.5f)) < 0.5f);
+            }
+            Assert.True(attacked);
+            Assert.NotNull(shot);
+        }
+    }
+}
