@@ -31,7 +31,7 @@ namespace Alsatix.Monocles
 
         private void Start()
         {
-            if (Data != null)
+            if (Data != null && _verts == null)
             {
                 InitializeEffect();
             }
