@@ -9,13 +9,15 @@ using UnityEngine.SceneManagement;
 namespace Monocles.Example
 {
     // Prints what a player would see change after a frame: the scene, the objects kept across scenes,
-    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music and the console's new lines;
-    // and, as the renderer's stand-in, the world rounded to tiles: each player's floor, tile and health, and on the
-    // players' floors each enemy, loot, prop and bullet appearing, its tile when it moves a tile, and its going.
+    // the screen's labels, buttons, sliders, toggles and focus, the screen mode, the music, the console's new lines, the heat bars,
+    // and the mods' particle effects and animations that have emitted or played in this scene; and, as the renderer's stand-in,
+    // the world rounded to tiles: each player's floor, tile and health, and on the players' floors each enemy, loot, prop and
+    // bullet appearing, its tile when it moves a tile, and its going.
     public static partial class View
     {
         static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
         static readonly Dictionary<Component, (int id, string tile)> _things = new Dictionary<Component, (int, string)>(ReferenceEqualityComparer.Instance);
+        static readonly SortedSet<string> _particles = new SortedSet<string>(), _animations = new SortedSet<string>();
         static int _nextThing;
         static string _scene;
         static int _consoleLines;
@@ -26,6 +28,8 @@ namespace Monocles.Example
             _scene = null;
             _consoleLines = 0;
             _things.Clear();
+            _particles.Clear();
+            _animations.Clear();
         }
 
         public static void Show()
@@ -37,6 +41,8 @@ namespace Monocles.Example
                 foreach (string key in _shown.Keys.Where(k => k.Contains('#')).ToList())
                     _shown.Remove(key);
                 _things.Clear();
+                _particles.Clear();
+                _animations.Clear();
                 Print("== scene " + scene);
             }
             ShowWorld();
@@ -74,6 +80,13 @@ namespace Monocles.Example
                 for (; _consoleLines < lines.Count; _consoleLines++)
                     Print("console: " + Regex.Replace(lines[_consoleLines], @"\[([0-9A-Fa-f]{6}|-)\]", "").TrimEnd());
             }
+            foreach (var o in Object.FindObjectsOfType<OverheatUI>())
+                See(o, o.name, !o.Backing.enabled ? "no gun" : o.OverheatIcon.enabled ? "OVERHEAT" : "ok");
+            _particles.UnionWith(Object.FindObjectsOfType<DataDrivenParticleEffect>().Where(p => p.Particles != null && p.Particles.Any(x => x.Alive)).Select(p => p.Data.Name));
+            See("particles emitted", string.Join(", ", _particles));
+            _animations.UnionWith(Object.FindObjectsOfType<ActorAnimator>().Where(a => a.IsPlaying && a.AnimInfo != null && a.AnimInfo.Count > 0).Select(a => a.ActiveAnimationSet.Forward.Name)
+                .Concat(Object.FindObjectsOfType<SpriteAnimator>().Where(a => a.ToPlay != null).Select(a => a.ToPlay.Name)));
+            See("animations played", string.Join(", ", _animations));
         }
 
         static string Tile(Component c) => Mathf.RoundToInt(c.transform.position.x) + "," + Mathf.RoundToInt(c.transform.position.y);

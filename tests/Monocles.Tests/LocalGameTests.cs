@@ -165,7 +165,7 @@ namespace Monocles.Tests
         }
 
         // The right stick pointed along dir (zero: released), which aims and fires the gun.
-        static void Aim(InControl.InputDevice pad, Vector3 dir)
+        internal static void Aim(InControl.InputDevice pad, Vector3 dir)
         {
             dir = dir.normalized;
             pad.SetControl(InControl.InputControlType.RightStickRight, Mathf.Max(dir.x, 0f));
@@ -229,7 +229,7 @@ namespace Monocles.Tests
             Assert.DoesNotContain("Exception", shown);
         }
 
-        static Player[] Players() => Object.FindObjectsOfType<Player>().OrderBy(p => p.GetPlayerNumber()).ToArray();
+        internal static Player[] Players() => Object.FindObjectsOfType<Player>().OrderBy(p => p.GetPlayerNumber()).ToArray();
 
         static void Stick(InControl.InputDevice pad, float x, float y)
         {
