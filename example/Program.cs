@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Alsatix.Monocles;
 using InControl;
 using UnityEngine;
@@ -8,7 +9,7 @@ namespace Monocles.Example
 {
     // The start: does what the Unity player does. It loads the first scene, runs frames, turns each line typed
     // on standard input into what a player does, and prints what the player would see change (View).
-    //   click <Handler>   sends that message to the scene's objects, as an NGUI button does
+    //   click <Handler>   clicks the shown NGUI button that sends that handler (a disabled one does nothing)
     //   press <Control>   presses a gamepad control (InControl.InputControlType) for a frame
     //   quit              ends
     //   anything else     is typed into the game's console and submitted
@@ -60,9 +61,14 @@ namespace Monocles.Example
             }
             if (words[0] == "click" && words.Length == 2)
             {
-                foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
+                var button = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => b.onClick.Any(d => d.methodName == words[1]));
+                if (button == null)
                 {
-                    root.BroadcastMessage(words[1], SendMessageOptions.DontRequireReceiver);
+                    System.Console.WriteLine("no button: " + words[1]);
+                }
+                else
+                {
+                    button.SendMessage("OnClick");
                 }
             }
             else if (words[0] == "press" && words.Length == 2)

@@ -366,6 +366,7 @@ namespace Monocles.Example
             var boss = Prefab("boss objective").AddComponent<KillSpecificMonsterObjective>();
             boss.ToSpawn = EnemyPrefab;
             var objectives = new List<GameObject> { killAll.gameObject, Prefab("exit objective").AddComponent<SimpleExitObjective>().gameObject };
+            objectives.Append(boss.gameObject).ToList().ForEach(o => o.AddComponent<NetworkedObject>());
             var autotilers = new List<Autotiler> { CreateAutotiler() };
             ZoneCatalog = ScriptableObject.CreateInstance<ZoneCatalog>();
             ZoneCatalog.Entries = new List<ZoneCatalogEntry>();
@@ -385,6 +386,7 @@ namespace Monocles.Example
             ZonePrefab = Prefab("zone");
             Tag(ZonePrefab, "zone");
             var zone = ZonePrefab.AddComponent<ZoneObject>();
+            zone.Zone = new Zone();
             zone.MapObjects = new List<MapObject>();
             for (var i = 0; i < 5; i++)
             {
@@ -422,6 +424,7 @@ namespace Monocles.Example
         {
             var props = ScriptableObject.CreateInstance<PropGenerator>();
             var crate = Prefab("Crate");
+            crate.AddComponent<NetworkedObject>();
             crate.AddComponent<Prop>();
             props.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = crate } };
             var tiler = ScriptableObject.CreateInstance<Autotiler>();
@@ -435,8 +438,10 @@ namespace Monocles.Example
                 ZoneTransitionPrefab = Transition("transition", false), VictoryTransitionPrefab = Transition("victory", true),
                 EntrancePrefab = Prefab("entrance"), ShopTablePrefab = Prefab("shop table")
             };
+            tiler.Info.EntrancePrefab.AddComponent<NetworkedObject>();
             tiler.Info.EntrancePrefab.AddComponent<Prop>();
             Renderer(tiler.Info.EntrancePrefab);
+            tiler.Info.ShopTablePrefab.AddComponent<NetworkedObject>();
             var table = tiler.Info.ShopTablePrefab.AddComponent<ShopTable>();
             table.ItemAttachPoint = Child(table.gameObject, "attach point");
             return tiler;

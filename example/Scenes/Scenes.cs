@@ -59,7 +59,9 @@ namespace Monocles.Example
             MusicPlayerPrefab.AddComponent<MusicPlayer>().DefaultMusic = AudioClip.Create("title_music", 44100, 1, 44100, false);
 
             ErrorDialogPrefab = EngineHost.CreatePrefab("ErrorDialog");
-            ErrorDialogPrefab.AddComponent<ErrorDialog>().Details = Label(ErrorDialogPrefab, "Details", "");
+            var errorDialog = ErrorDialogPrefab.AddComponent<ErrorDialog>();
+            errorDialog.Details = Label(ErrorDialogPrefab, "Details", "");
+            New("Close", ErrorDialogPrefab).AddComponent<UIButton>().onClick.Add(new EventDelegate(errorDialog, "OnClose"));
 
             DisconnectListenerPrefab = Prefab("DisconnectListener", "disconnect_listener", true);
             DisconnectListenerPrefab.AddComponent<GameDisconnectListener>().ErrorUIPrefab = ErrorDialogPrefab;

@@ -1,3 +1,4 @@
+using Alsatix.Networking;
 using UnityEngine;
 
 namespace Alsatix.Monocles.Gen2
@@ -15,6 +16,11 @@ namespace Alsatix.Monocles.Gen2
 
         public override bool Process(Generator gen, Context ctx)
         {
+            if (!gen.IsAuthority())
+            {
+                return true;
+            }
+
             var mapObject = ctx.GetData<MapObject>(Context.MAP_OBJECT);
             foreach (var root in new[] { mapObject.PropRoot, mapObject.EnemyRoot })
             {
@@ -24,7 +30,7 @@ namespace Alsatix.Monocles.Gen2
                     var pos = child.transform.position;
                     if (!ctx.Map.IsTraversable(Mathf.FloorToInt(pos.x), Mathf.FloorToInt(pos.y)))
                     {
-                        Object.Destroy(child);
+                        NetworkManager.Destroy(child);
                     }
                 }
             }
