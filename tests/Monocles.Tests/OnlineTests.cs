@@ -85,6 +85,7 @@ namespace Monocles.Tests
             Until(() => bob.Shown.Contains("== scene controls\n"), alice, bob);
             alice.Do("press Action1");
             Until(() => bob.Shown.Contains("== scene character_select\n"), alice, bob);
+            Until(() => false, alice, bob, 2);
             alice.Do("press Action1");
             bob.Do("press Action1");
             Until(() => alice.Shown.Contains("== scene story_intro\n"), alice, bob);
