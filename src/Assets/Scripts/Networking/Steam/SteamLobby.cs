@@ -201,7 +201,7 @@ namespace Alsatix.Networking.Steam {
                         Players.Remove(leavingPlayer);
                     }
 
-                    _activeSession.DestroyConnection(param.m_ulSteamIDUserChanged);
+                    _activeSession?.DestroyConnection(param.m_ulSteamIDUserChanged);
                     break;
             }
 
