@@ -63,6 +63,7 @@ namespace Monocles.Example
             EnemyList = ScriptableObject.CreateInstance<EnemyList>();
             EnemyList.Prefabs = new List<GameObject> { EnemyPrefab };
             CreateBullet("Enemy Bullet", 1, "player");
+            Enemies.Create(EnemyList);
             CreateGuns();
             CreateCharacters();
             CreateLoot();
@@ -97,7 +98,7 @@ namespace Monocles.Example
             (go.GetComponent<Tag>() ?? go.AddComponent<Tag>()).m_tagList.Add(tag);
         }
 
-        static SpriteRenderer Renderer(GameObject go)
+        public static SpriteRenderer Renderer(GameObject go)
         {
             var r = go.AddComponent<SpriteRenderer>();
             r.sprite = Blank();
@@ -364,7 +365,7 @@ namespace Monocles.Example
             killAll.MaxRequiredEnemies = 10;
             killAll.RequiredPercentage = 0.5f;
             var boss = Prefab("boss objective").AddComponent<KillSpecificMonsterObjective>();
-            boss.ToSpawn = EnemyPrefab;
+            boss.ToSpawn = Enemies.Boss;
             var objectives = new List<GameObject> { killAll.gameObject, Prefab("exit objective").AddComponent<SimpleExitObjective>().gameObject };
             var autotilers = new List<Autotiler> { CreateAutotiler() };
             ZoneCatalog = ScriptableObject.CreateInstance<ZoneCatalog>();

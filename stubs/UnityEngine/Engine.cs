@@ -296,7 +296,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             for (int pass = 0; pass < 10 && Objects.Count > 0; pass++)
-                foreach (GameObject go in Objects.ToArray())
+                foreach (GameObject go in Objects.OrderBy(o => o._prefab).ToArray())
                     if (go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in Objects) go._destroyed = true;
             Objects.Clear();
@@ -411,7 +411,7 @@ namespace UnityEngine
             return clone;
         }
 
-        // Trigger and collision messages
+        // Trigger and collision messages (colliders of one rigidbody never meet each other)
         internal static bool LayersMeet(int a, int b)
         {
             bool fa = a >= 9 && a <= 18, fb = b >= 9 && b <= 18;
@@ -446,7 +446,7 @@ namespace UnityEngine
                 for (int j = 0; j < all.Length; j++)
                 {
                     Collider b = all[j];
-                    if (j == i || j < i && b.attachedRigidbody != null || a.gameObject == b.gameObject) continue;
+                    if (j == i || j < i && b.attachedRigidbody != null || a.attachedRigidbody == b.attachedRigidbody) continue;
                     if (!LayersMeet(a.gameObject.layer, b.gameObject.layer) || Ignored.Contains((a, b)) || Ignored.Contains((b, a))) continue;
                     if (a.Overlaps(b)) now.Add((a, b));
                 }
