@@ -450,6 +450,7 @@ namespace Monocles.Example
             go.AddComponent<BoxCollider>().isTrigger = true;
             var transition = go.AddComponent<ZoneTransition>();
             transition.IsVictoryTrigger = victory;
+            transition.IsLocked = victory; // the way out opens once the last floor's objective is complete
             transition.UpSprite = Renderer(go);
             transition.DownSprite = transition.LockSprite = transition.NotifierSprite = transition.UpSprite;
             return go;

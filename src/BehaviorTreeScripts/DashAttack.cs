@@ -144,8 +144,8 @@ namespace Alsatix.Monocles
                 parent.CallChangeAnimation(AttackAnim, false);
                 if (ShowDashEffect)
                 {
-                    parent.CallSpawnEffect(DashEffectPrefab, 0f,
-                                            DashEffectXOffset, DashEffectYOffset);
+                    parent.CallSpawnEffect(DashEffectPrefab, DashEffectXOffset,
+                                            DashEffectYOffset, 0f);
                 }
 
                 return SetCurrentState(ReturnState.Running);

@@ -161,8 +161,7 @@ namespace Alsatix.Monocles
 		[ServerRpc]
 		private void SpawnBullet(string prefab, float xOffset, float yOffset, float angle)
 		{
-			var pos = transform.position;
-			var bullObj = NetworkManager.SpawnLocalObject(prefab, new Vector3(pos.x + xOffset, pos.y + yOffset, 0f), Quaternion.Euler(0, 0, angle));
+			var bullObj = SpawnAt(prefab, xOffset, yOffset, angle);
 			bullObj.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
 			var bul = bullObj.GetComponent<Bullet>();
 			bul.ShotBy = gameObject;
@@ -185,13 +184,19 @@ namespace Alsatix.Monocles
 		[ServerRpc]
 		private void SpawnEffect(string prefab, float x, float y, float angle)
 		{
-			var pos = transform.position;
-			var effect = NetworkManager.SpawnLocalObject(prefab, new Vector3(pos.x + x, pos.y + y, 0f), Quaternion.Euler(0, 0, angle));
+			var effect = SpawnAt(prefab, x, y, angle);
 			if (ShouldFlip)
 			{
 				effect.transform.localScale = transform.localScale;
 			}
 			effect.SetLayer(gameObject.layer, true);
+		}
+
+		// A local copy of the named prefab at this enemy's position plus (x, y), turned by angle degrees.
+		private GameObject SpawnAt(string prefab, float x, float y, float angle)
+		{
+			var pos = transform.position;
+			return NetworkManager.SpawnLocalObject(prefab, new Vector3(pos.x + x, pos.y + y, 0f), Quaternion.Euler(0, 0, angle));
 		}
 
 		public void CallPlayMusic()
