@@ -353,12 +353,12 @@ namespace Monocles.Example
         }
 
         // What the players see of the enemies on their floor, printed after each frame (View): each kind of enemy the first
-        // time it spawns, moves, changes state, plays an animation, fires, hits a player or dies there; the players' hit points,
-        // the boss's health bar and whether the floor's ways out are open.
+        // time it spawns, moves, changes state, plays an animation, fires, hits a player or dies there; the boss's health bar
+        // and whether the floor's ways out are open.
         static readonly Dictionary<Enemy, (string Kind, Vector3 From)> _seen = new Dictionary<Enemy, (string, Vector3)>();
         static readonly HashSet<string> _told = new HashSet<string>();
         static readonly HashSet<Bullet> _bullets = new HashSet<Bullet>();
-        static readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
+        static readonly Dictionary<string, string> _shown = new Dictionary<string, string>(), _hp = new Dictionary<string, string>();
         static int _layer = -1;
 
         public static void Show()
@@ -412,13 +412,12 @@ namespace Monocles.Example
             }
             foreach (var player in players)
             {
-                string name = "P" + (player.GetPlayerNumber() + 1);
-                int hp = player.GetDestroyable().CurrentHP;
-                if (_shown.TryGetValue(name, out var old) && int.Parse(old) > hp)
+                string name = "P" + (player.GetPlayerNumber() + 1), hp = player.GetDestroyable().CurrentHP.ToString();
+                if (_hp.TryGetValue(name, out var old) && int.Parse(old) > int.Parse(hp))
                 {
                     Tell(Nearest(player.transform.position, 1.5f), "hits " + name);
                 }
-                See(name, hp.ToString(), name + " hp: " + hp);
+                _hp[name] = hp;
             }
             var bar = Object.FindObjectOfType<BossHealthBar>();
             if (bar != null && bar.ToTrack != null)
