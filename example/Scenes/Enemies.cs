@@ -295,6 +295,7 @@ namespace Monocles.Example
             var boss = Enemy<SkullBoss>("skull_boss", 100, "laser=enemy-loop");
             boss.GetComponent<SphereCollider>().radius = 0.8f;
             boss.CanKnockback = false;
+            boss.ViewRange = 15f;
             boss.BossMusic = AudioClip.Create("skull_boss_music", 44100, 1, 44100, false);
             boss.LaughSFX = Sound;
             boss.OrbPrefab = orb;

@@ -163,7 +163,7 @@ namespace Monocles.Example
             bullet.MaxHitCount = 1;
             bullet.VelocityCurve = bullet.ScaleOverTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
             bullet.TagsToHit = targetTags.Select(t => new HitTagSettings { Tag = t, Damage = damage, ShouldDamage = true }).ToList();
-            bullet.BulletLevels = new[] { bullet.Renderer.sprite };
+            bullet.BulletLevels = Enumerable.Repeat(bullet.Renderer.sprite, 4).ToArray(); // one for each combo level
             return go;
         }
 
@@ -290,14 +290,25 @@ namespace Monocles.Example
                 player.DashCloudPrefab = "Dash Cloud";
                 var combo = Child(go, "combo effect").AddComponent<SpriteAnimator>();
                 combo.Renderer = Renderer(combo.gameObject);
-                combo.AnimationList = new List<SpriteAnimation>();
+                combo.AnimationList = new[] { "Weapon Combo Up", "Weapon Combo Down" }.Select(ComboAnimation).ToList();
                 player.ComboEffect = combo;
+                player.ComboUpSFX = player.ComboDownSFX = Sound;
                 player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
                 player.Vibration.Player = player;
                 CreateRelicSwitching(go, player);
 
                 CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id });
             }
+        }
+
+        // What the combo effect shows when a player's combo level goes up or down: one blank frame.
+        static SpriteAnimation ComboAnimation(string name)
+        {
+            var anim = ScriptableObject.CreateInstance<SpriteAnimation>();
+            anim.name = anim.Name = name;
+            anim.Type = SpriteAnimationType.OneShot;
+            anim.Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame { Sprite = Blank(), Duration = 0.25f } };
+            return anim;
         }
 
         static void CreateRelicSwitching(GameObject go, Player player)
