@@ -170,8 +170,8 @@ namespace Monocles.Example
             crab.BossMusic = AudioClip.Create("boss_music", 44100, 1, 44100, false);
             crab.BulletPrefab = crab.LeftClawPrefab = crab.RightClawPrefab = _bullet;
             crab.BulletSpawnTransform = Point(crab.gameObject, "mouth", 0f, 0f);
-            crab.LeftClawFirePoint = Point(crab.gameObject, "left claw", -0.5f, 0f);
-            crab.RightClawFirePoint = Point(crab.gameObject, "right claw", 0.5f, 0f);
+            crab.LeftClawFirePoint = Point(crab.gameObject, "left claw", -0.3f, 0f);
+            crab.RightClawFirePoint = Point(crab.gameObject, "right claw", 0.3f, 0f);
             crab.ColliderSetDash = crab.ColliderSetStandard = new GameObject[0];
             crab.DashSpeed = 8f;
             crab.DashTime = 0.5f;
@@ -179,7 +179,7 @@ namespace Monocles.Example
             crab.MainSFXSource = crab.GetComponent<AudioSource>();
             crab.WalkSound = Loop(crab.gameObject, "walk sound");
             crab.BulletFireSFX = crab.ClawFireSFX = crab.DashSFX = crab.ScreechSFX = Sound;
-            crab.Speed = 1f;
+            crab.Speed = 0.5f;
             return crab.gameObject;
         }
 

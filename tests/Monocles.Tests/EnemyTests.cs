@@ -39,12 +39,17 @@ namespace Monocles.Tests
             Fight(LocalGameTests.EnterLocalGame(), new Vector3(3f, 0f), true, "slime_beast", "speyeball", "snaknubis", "sand_pharaoh", "scorpeyeon");
         }
 
-        // The bosses, with their health bar and music: the crab's claws, bullets and dashes; the skull's laser, orbs and shield.
+        // The bosses, with their health bar and music: the crab (high in its arena) with its claws, bullets and dashes; the skull
+        // with its laser, orbs and shield.
         [Fact]
         public void BossesHurtPlayersAndDieWhenShot()
         {
             var players = LocalGameTests.EnterLocalGame();
-            Fight(players, new Vector3(0f, 8f), true, "crabby_bastard");
+            foreach (var player in players)
+            {
+                player.transform.position += new Vector3(0f, 5f);
+            }
+            Fight(players, new Vector3(0f, 3f), true, "crabby_bastard");
             Fight(players, new Vector3(4f, 0f), false, "skull_boss");
         }
 

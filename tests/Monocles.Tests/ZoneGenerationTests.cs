@@ -86,7 +86,7 @@ namespace Monocles.Tests
                 {
                     var enemies = TagSystem.AllGameObjectsForTag("enemy").Where(e => e.layer == floor.Layer && e.transform.parent != null).ToList();
                     Assert.NotEmpty(enemies);
-                    Assert.All(enemies, e => Assert.Equal("placeholder(Clone)", e.name));
+                    Assert.All(enemies, e => Assert.NotNull(EnemyCatalog.GetPrefabByName(e.name.Replace("(Clone)", ""))));
                     Assert.Contains(level.GetComponentsInChildren<Prop>(), p => p.name == "Crate(Clone)");
                 }
             }
