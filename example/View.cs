@@ -68,6 +68,7 @@ namespace Monocles.Example
             var source = music == null ? null : music.GetComponent<AudioSource>();
             See("music", source == null || !source.isPlaying ? "none" : source.clip.name);
             ShowMore();
+            Enemies.Show();
             var console = Object.FindObjectOfType<CommandExecutor>();
             if (console != null)
             {

@@ -63,6 +63,7 @@ namespace Monocles.Example
             EnemyList = ScriptableObject.CreateInstance<EnemyList>();
             EnemyList.Prefabs = new List<GameObject> { EnemyPrefab };
             CreateBullet("Enemy Bullet", 1, "player");
+            Enemies.Create(EnemyList);
             CreateGuns();
             CreateCharacters();
             CreateLoot();
@@ -97,7 +98,7 @@ namespace Monocles.Example
             (go.GetComponent<Tag>() ?? go.AddComponent<Tag>()).m_tagList.Add(tag);
         }
 
-        static SpriteRenderer Renderer(GameObject go)
+        public static SpriteRenderer Renderer(GameObject go)
         {
             var r = go.AddComponent<SpriteRenderer>();
             r.sprite = Blank();
@@ -171,7 +172,7 @@ namespace Monocles.Example
             bullet.MaxHitCount = 1;
             bullet.VelocityCurve = bullet.ScaleOverTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
             bullet.TagsToHit = targetTags.Select(t => new HitTagSettings { Tag = t, Damage = damage, ShouldDamage = true }).ToList();
-            bullet.BulletLevels = new[] { bullet.Renderer.sprite };
+            bullet.BulletLevels = Enumerable.Repeat(bullet.Renderer.sprite, 4).ToArray(); // one for each combo level
             bullet.ParticleTrail = "base-bullet_trail";
             return go;
         }
@@ -301,8 +302,9 @@ namespace Monocles.Example
                 player.DashCloudPrefab = "Dash Cloud";
                 var combo = Child(go, "combo effect").AddComponent<SpriteAnimator>();
                 combo.Renderer = Renderer(combo.gameObject);
-                combo.AnimationList = new List<SpriteAnimation>();
+                combo.AnimationList = new[] { "Weapon Combo Up", "Weapon Combo Down" }.Select(ComboAnimation).ToList();
                 player.ComboEffect = combo;
+                player.ComboUpSFX = player.ComboDownSFX = Sound;
                 player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
                 player.Vibration.Player = player;
                 CreateRelicSwitching(go, player);
@@ -310,6 +312,16 @@ namespace Monocles.Example
 
                 CharacterCatalog.Entries.Add(new CharacterCatalogEntry { Id = id, Prefab = go, SampleSprite = Blank(), CharacterSelectName = id, Palettes = player.PlayerColorSchemes.ToArray() });
             }
+        }
+
+        // What the combo effect shows when a player's combo level goes up or down: one blank frame.
+        static SpriteAnimation ComboAnimation(string name)
+        {
+            var anim = ScriptableObject.CreateInstance<SpriteAnimation>();
+            anim.name = anim.Name = name;
+            anim.Type = SpriteAnimationType.OneShot;
+            anim.Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame { Sprite = Blank(), Duration = 0.25f } };
+            return anim;
         }
 
         static void CreateRelicSwitching(GameObject go, Player player)
@@ -380,7 +392,7 @@ namespace Monocles.Example
             killAll.MaxRequiredEnemies = 10;
             killAll.RequiredPercentage = 0.5f;
             var boss = Prefab("boss objective").AddComponent<KillSpecificMonsterObjective>();
-            boss.ToSpawn = EnemyPrefab;
+            boss.ToSpawn = Enemies.Boss;
             var objectives = new List<GameObject> { killAll.gameObject, Prefab("exit objective").AddComponent<SimpleExitObjective>().gameObject };
             objectives.Append(boss.gameObject).ToList().ForEach(o => o.AddComponent<NetworkedObject>());
             var autotilers = new List<Autotiler> { CreateAutotiler() };
@@ -476,6 +488,7 @@ namespace Monocles.Example
             go.AddComponent<BoxCollider>().isTrigger = true;
             var transition = go.AddComponent<ZoneTransition>();
             transition.IsVictoryTrigger = victory;
+            transition.IsLocked = victory; // the way out opens once the last floor's objective is complete
             transition.UpSprite = Renderer(go);
             transition.DownSprite = transition.LockSprite = transition.NotifierSprite = transition.UpSprite;
             return go;
