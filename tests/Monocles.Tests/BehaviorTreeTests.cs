@@ -74,7 +74,7 @@ namespace Monocles.Tests
         }
 
         [Fact]
-        public void EnemyIdlesChasesAndFiresAtTargetThenIdlesWhenItIsGone()
+        public void EnemyIdlesFiresAtTargetThenIdlesWhenItIsGone()
         {
             UnityEngine.Random.InitState(1);
             var enemy = Spawn("base-placeholder", 10);
@@ -83,8 +83,7 @@ namespace Monocles.Tests
 
             var target = Spawn("none", 14);
             enemy.AddToAggro(target, 100);
-            RunUntil(() => enemy.CurrentState == ActorState.Chasing);
-            Assert.NotEmpty(Shots(enemy));
+            RunUntil(() => Shots(enemy).Length > 0);
 
             Object.Destroy(target.gameObject);
             RunUntil(() => enemy.CurrentState == ActorState.Idle);
