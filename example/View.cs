@@ -52,6 +52,7 @@ namespace Monocles.Example
             var music = Object.FindObjectOfType<MusicPlayer>();
             var source = music == null ? null : music.GetComponent<AudioSource>();
             See("music", source == null || !source.isPlaying ? "none" : source.clip.name);
+            ZoneContent.Show();
             var console = Object.FindObjectOfType<CommandExecutor>();
             if (console != null)
             {

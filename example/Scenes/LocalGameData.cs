@@ -67,6 +67,7 @@ namespace Monocles.Example
             CreateCharacters();
             CreateLoot();
             CreateZones();
+            ZoneContent.Create();
         }
 
         public static Sprite Blank()
@@ -97,7 +98,7 @@ namespace Monocles.Example
             (go.GetComponent<Tag>() ?? go.AddComponent<Tag>()).m_tagList.Add(tag);
         }
 
-        static SpriteRenderer Renderer(GameObject go)
+        internal static SpriteRenderer Renderer(GameObject go)
         {
             var r = go.AddComponent<SpriteRenderer>();
             r.sprite = Blank();
@@ -147,7 +148,7 @@ namespace Monocles.Example
             return enemy;
         }
 
-        static GameObject CreateBullet(string name, int damage, params string[] targetTags)
+        internal static GameObject CreateBullet(string name, int damage, params string[] targetTags)
         {
             var go = Prefab(name);
             var collider = go.AddComponent<SphereCollider>();

@@ -22,6 +22,8 @@ namespace Alsatix.Monocles {
         }
 
         public override ReturnState Tick(Context c) {
+            if (_finished) return _finalState;
+
             var parent = c.Get<BehaviorTreeEnemy>("parent");
 
             parent.CallSpawnBullet(BulletPrefab, XOffset, YOffset, Angle);

@@ -56,6 +56,7 @@ namespace Mapgen.SectionedMap
 
 			var result = CreateMap();
 			PlaceExits(result);
+			ConnectCells(result);
 
 			return result;
 		}
@@ -657,6 +658,44 @@ namespace Mapgen.SectionedMap
 					map.EndCell = c;
 				}
 			}
+		}
+
+		// Each pair of sections the layout joins is a connection between their cells: the floor tiles along their border.
+		private void ConnectCells(Map map)
+		{
+			foreach (var r in _requirements)
+			{
+				if (r.East) Connect(map, r.x, r.y, 1, 0);
+				if (r.North) Connect(map, r.x, r.y, 0, 1);
+			}
+		}
+
+		private void Connect(Map map, int sx, int sy, int dx, int dy)
+		{
+			var connection = new Connection();
+			connection.A = CellForSection(map, sx, sy);
+			connection.B = CellForSection(map, sx + dx, sy + dy);
+			var edge = new Point((sx + dx) * _params.SectionWidth - dx, (sy + dy) * _params.SectionHeight - dy);
+			var length = dx == 1 ? _params.SectionHeight : _params.SectionWidth;
+			for (var i = 0; i < length; i++)
+			{
+				var p = new Point(edge.X + i * dy, edge.Y + i * dx);
+				if (map.GetTopmostTile(p.X, p.Y) == TileType.Floor && map.GetTopmostTile(p.X + dx, p.Y + dy) == TileType.Floor)
+				{
+					connection.Points.Add(p);
+				}
+			}
+			if (connection.A != null && connection.B != null && connection.Points.Count > 1)
+			{
+				connection.A.Connections.Add(connection);
+				connection.B.Connections.Add(connection);
+			}
+		}
+
+		private Cell CellForSection(Map map, int sx, int sy)
+		{
+			var center = new Point(sx * _params.SectionWidth + _params.SectionWidth / 2, sy * _params.SectionHeight + _params.SectionHeight / 2);
+			return map.Cells.Find(c => c.Bounds.ContainsPoint(center));
 		}
 
 		private Point ExitLocationForSection(int sx, int sy)
