@@ -20,7 +20,7 @@ namespace Monocles.Tests
 
         // The way in, as two players do it: the title, controls, character select (the second pad joins and picks
         // the next character), the story, and the airship: a generated zone with both players at its start.
-        static Player[] EnterLocalGame()
+        internal static Player[] EnterLocalGame()
         {
             Program.Start();
             foreach (var line in new[] { "click StartLocalMultiplayer", "press Action1", "press Action1", "press2 Action1", "press2 DPadRight", "press2 Action1", "press Action1", "press Action4", "press Action4", "press Action1" })
@@ -162,7 +162,7 @@ namespace Monocles.Tests
         }
 
         // The right stick pointed along dir (zero: released), which aims and fires the gun.
-        static void Aim(InControl.InputDevice pad, Vector3 dir)
+        internal static void Aim(InControl.InputDevice pad, Vector3 dir)
         {
             dir = dir.normalized;
             pad.SetControl(InControl.InputControlType.RightStickRight, Mathf.Max(dir.x, 0f));
@@ -180,7 +180,7 @@ namespace Monocles.Tests
         }
 
         // Both players walk onto the airship's way to the dungeon, which loads its first floor.
-        static void EnterDungeon()
+        internal static void EnterDungeon()
         {
             var at = Object.FindObjectsOfType<HubTransition>().First(t => t.ZoneToLoad == "base-dungeon").transform.position;
             Walk(() => at, () => PersistentGameInfo.Instance.GetCurrentZone() != "airship");
@@ -225,7 +225,7 @@ namespace Monocles.Tests
             Assert.DoesNotContain("Exception", shown);
         }
 
-        static Player[] Players() => Object.FindObjectsOfType<Player>().OrderBy(p => p.GetPlayerNumber()).ToArray();
+        internal static Player[] Players() => Object.FindObjectsOfType<Player>().OrderBy(p => p.GetPlayerNumber()).ToArray();
 
         static void Stick(InControl.InputDevice pad, float x, float y)
         {

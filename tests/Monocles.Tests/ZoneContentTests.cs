@@ -1,0 +1,129 @@
+using System.Linq;
+using Alsatix.Monocles;
+using Monocles.Example;
+using UnityEngine;
+using Xunit;
+
+namespace Monocles.Tests
+{
+    [Collection("Mods")]
+    public class ZoneContentTests
+    {
+        public ZoneContentTests()
+        {
+            EngineHost.Reset();
+            TestEnv.UseRepoRoot();
+        }
+
+        const int Floor = (int)ZoneLayer.Level_0;
+
+        // The dungeon's first floor with only the given objective, its own enemies and traps gone (the test places its own).
+        static Player[] EnterFloor(string objective)
+        {
+            LocalGameTests.EnterLocalGame();
+            var objectives = LocalGameData.ZoneCatalog.Entries[0].Info.AvailableObjectives;
+            objectives.RemoveAll(o => o.name != objective);
+            LocalGameTests.EnterDungeon();
+            foreach (var trap in Object.FindObjectsOfType<Trap>())
+                Object.Destroy(trap.gameObject);
+            return LocalGameTests.Players();
+        }
+
+        // A direction along which the floor is free from the given distance to the given length.
+        static Vector3 FreeWay(Vector3 from, int length, int start = 1)
+        {
+            var map = Object.FindObjectOfType<ZoneObject>().GetMapForLayer(Floor);
+            return new[] { new Vector3(0f, 1f), new Vector3(0f, -1f), new Vector3(-1f, 0f), new Vector3(1f, 0f) }.First(d =>
+                Enumerable.Range(start, length - start + 1).All(i => map.GetTopmostTile((int)(from + d * i).x, (int)(from + d * i).y) == Mapgen.Common.TileType.Floor));
+        }
+
+        static void KillEnemies(System.Func<Enemy, bool> which)
+        {
+            foreach (var enemy in Object.FindObjectsOfType<Enemy>().Where(e => e.gameObject.layer == Floor && which(e)).ToList())
+                enemy.GetComponent<Destroyable>().CallDie();
+            EngineHost.RunFrames(2);
+        }
+
+        // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,
+        // contact, bullets or its clones); the player's bullets kill it.
+        [Fact]
+        public void BruteAttacksPlayerInRangeAndDiesWhenShot()
+        {
+            var players = EnterFloor("kill all objective");
+            KillEnemies(e => true);
+            var player = players[0];
+            players[1].transform.position = player.transform.position;
+            EngineHost.RunFrames(200); // past the players' respite at the floor's start
+            var brute = Object.Instantiate(EnemyCatalog.GetPrefabByName("brute"), player.transform.position + FreeWay(player.transform.position, 3) * 3f, Quaternion.identity);
+            brute.GetComponent<Enemy>().CallSetLayerRecursively(Floor);
+            brute.GetComponent<Enemy>().CallSetParent("level_0_enemies");
+            var hp = player.GetDestroyable();
+            for (int frame = 0; frame < 1200 && hp.CurrentHP == hp.GetMaxHP(); frame++)
+                EngineHost.RunFrame();
+            Assert.True(hp.CurrentHP < hp.GetMaxHP());
+
+            for (int frame = 0; frame < 1800 && brute != null; frame++)
+            {
+                if (player.IsDead)
+                    player = players[1];
+                LocalGameTests.Aim(player == players[0] ? Program.Gamepad : Scenes.Gamepad2, brute.transform.position - player.transform.position);
+                EngineHost.RunFrame();
+            }
+            LocalGameTests.Aim(Program.Gamepad, Vector3.zero);
+            LocalGameTests.Aim(Scenes.Gamepad2, Vector3.zero);
+            Assert.True(brute == null);
+        }
+
+        // The keygun lies on the floor; a player picks it up, shoots the door across the way out with it, and the
+        // objective completes and takes the keygun back.
+        [Fact]
+        public void KeygunOpensDoorAndCompletesObjective()
+        {
+            var player = EnterFloor("door and key objective")[0];
+            var objective = Object.FindObjectOfType<DoorAndKeyObjective>();
+            var key = Object.FindObjectsOfType<LootPickup>().Single(l => l.LootInfo.GunType == "keygun");
+            player.transform.position = key.transform.position;
+            EngineHost.RunFrames(5);
+            Program.Do("press Action1");
+            Assert.True(player.Inventory.HasKeygun());
+
+            var door = Object.FindObjectOfType<Door>();
+            var way = FreeWay(door.transform.position, 3, 2);
+            player.transform.position = door.transform.position + way * 2.5f;
+            for (int frame = 0; frame < 600 && door != null; frame++)
+            {
+                LocalGameTests.Aim(Program.Gamepad, -way);
+                EngineHost.RunFrame();
+            }
+            LocalGameTests.Aim(Program.Gamepad, Vector3.zero);
+            EngineHost.RunFrames(10);
+            Assert.True(door == null);
+            Assert.True(objective.IsObjectiveCompleted());
+            Assert.False(player.Inventory.HasKeygun());
+        }
+
+        // Each of the set's monsters killed lights one more indicator at the way out; the last one completes the objective.
+        [Fact]
+        public void KillingTheSetLightsIndicatorsAndCompletesObjective()
+        {
+            EnterFloor("kill set objective");
+            var objective = Object.FindObjectOfType<KillSetOfMonstersObjective>();
+            var indicators = Object.FindObjectsOfType<UnlockIndicator>();
+            Assert.Matches(@"Vanquish \d sweeper\.", objective.GetObjectiveText());
+            Assert.All(indicators, i => Assert.True(i.IsLocked()));
+            KillEnemies(e => !e.name.StartsWith("sweeper"));
+            Assert.False(objective.IsObjectiveCompleted());
+
+            // Sweepers of the floor's own spawn groups may be among them: a kill of the set lights one indicator as the count drops.
+            foreach (var sweeper in Object.FindObjectsOfType<Enemy>().Where(e => e.gameObject.layer == Floor).ToList())
+            {
+                sweeper.GetComponent<Destroyable>().CallDie();
+                EngineHost.RunFrames(2);
+                var left = System.Text.RegularExpressions.Regex.Match(objective.GetObjectiveText(), @"Vanquish (\d)");
+                Assert.Equal(indicators.Length, indicators.Count(i => !i.IsLocked()) + (left.Success ? int.Parse(left.Groups[1].Value) : 0));
+            }
+            Assert.True(objective.IsObjectiveCompleted());
+            Assert.All(indicators, i => Assert.False(i.IsLocked()));
+        }
+    }
+}
