@@ -52,7 +52,6 @@ namespace Monocles.Example
             var music = Object.FindObjectOfType<MusicPlayer>();
             var source = music == null ? null : music.GetComponent<AudioSource>();
             See("music", source == null || !source.isPlaying ? "none" : source.clip.name);
-            ZoneContent.Show();
             var console = Object.FindObjectOfType<CommandExecutor>();
             if (console != null)
             {
@@ -65,6 +64,7 @@ namespace Monocles.Example
                 for (; _consoleLines < lines.Count; _consoleLines++)
                     Print("console: " + Regex.Replace(lines[_consoleLines], @"\[([0-9A-Fa-f]{6}|-)\]", "").TrimEnd());
             }
+            ZoneContent.Show();
         }
 
         static void See(Object source, string what, string value)

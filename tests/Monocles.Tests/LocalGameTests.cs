@@ -215,7 +215,7 @@ namespace Monocles.Tests
             Assert.Contains("Lives: 8\nconsole: > addlives 2\n", shown);
             Assert.Contains("console: > addlives two\nconsole: Error excuting console command\n", shown);
             Assert.Contains("console: > setloop 1\nconsole: Setting loop to 1, good luck.\n", shown);
-            Assert.Contains("console: > warp 2\nconsole: Warping to depth 2\nObjective: ", shown);
+            Assert.Matches(@"console: > warp 2\nconsole: Warping to depth 2\n(.*\n)*?Objective: ", shown);
             Assert.Contains("console: > warp 9\nconsole: Error excuting console command\n", shown);
             Assert.Contains("PickupName: KEYGUN\nconsole: > spawn_all_guns\n", shown);
             Assert.Contains("PickupName: EXTRA LIFE\nconsole: > spawn_all_items\n", shown);
