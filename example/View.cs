@@ -88,6 +88,7 @@ namespace Monocles.Example
             _animations.UnionWith(Object.FindObjectsOfType<ActorAnimator>().Where(a => a.IsPlaying && a.AnimInfo != null && a.AnimInfo.Count > 0).Select(a => a.ActiveAnimationSet.Forward.Name)
                 .Concat(Object.FindObjectsOfType<SpriteAnimator>().Where(a => a.ToPlay != null).Select(a => a.ToPlay.Name)));
             See("animations played", string.Join(", ", _animations));
+            ZoneContent.Show();
         }
 
         static string Tile(Component c) => Mathf.RoundToInt(c.transform.position.x) + "," + Mathf.RoundToInt(c.transform.position.y);

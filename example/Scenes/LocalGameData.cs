@@ -68,6 +68,7 @@ namespace Monocles.Example
             CreateCharacters();
             CreateLoot();
             CreateZones();
+            ZoneContent.Create();
         }
 
         public static Sprite Blank()
@@ -157,7 +158,7 @@ namespace Monocles.Example
             return enemy;
         }
 
-        static GameObject CreateBullet(string name, int damage, params string[] targetTags)
+        internal static GameObject CreateBullet(string name, int damage, params string[] targetTags)
         {
             var go = Prefab(name);
             var collider = go.AddComponent<SphereCollider>();
