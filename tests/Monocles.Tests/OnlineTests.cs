@@ -65,8 +65,9 @@ namespace Monocles.Tests
         }
 
         // Two games as the README plays them, each an example process of its own (the engine stand-in holds one game) and its
-        // own Steam user of a shared folder: Alice hosts, Bob joins, both pick, and both walk onto the airship's way down,
-        // Bob first. The host's way down starts only when both players stand on it in the host's game, so Bob's move shows there.
+        // own Steam user of a shared folder: Alice hosts, Bob joins, both pick, and both walk onto the airship's way down (its left
+        // port), Bob first, up past Alice who stands on his left. The host's way down starts only when both players stand on it in
+        // the host's game, so Bob's move shows there.
         [Fact]
         public void OnlineGameGoesFromTheLobbyIntoTheSameDungeonInBothGames()
         {
@@ -91,9 +92,9 @@ namespace Monocles.Tests
             Until(() => alice.Shown.Contains("== scene story_intro\n"), alice, bob);
             alice.Do("click CallSkip");
             Until(() => alice.Shown.Contains("P2 name: Bob\n") && bob.Shown.Contains("P2 name: Bob\n"), alice, bob);
-            bob.Do("hold LeftStickRight 1.6", "hold LeftStickUp 1.6");
+            bob.Do("hold LeftStickUp 1.6", "hold LeftStickLeft 1.8");
             Until(() => false, alice, bob, 2);
-            alice.Do("hold LeftStickRight 1.8", "hold LeftStickUp 1.6");
+            alice.Do("hold LeftStickLeft 1.6", "hold LeftStickUp 1.6");
             Until(() => alice.Shown.Contains("music: dungeon_music\n") && bob.Shown.Contains("music: dungeon_music\n"), alice, bob);
 
             foreach (var game in new[] { alice, bob })
