@@ -295,7 +295,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             for (int pass = 0; pass < 10 && Objects.Count > 0; pass++)
-                foreach (GameObject go in Objects.OrderBy(o => o.IsPrefab).ToArray())
+                foreach (GameObject go in Objects.OrderBy(o => o.IsPrefab).ThenBy(o => o.SurvivesLoad).ToArray())
                     if (go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in Objects) go._destroyed = true;
             Objects.Clear();
