@@ -41,6 +41,9 @@ namespace Monocles.Tests
             var at = player.transform.position;
             var enemy = enemies.First(e => e.gameObject.layer == player.gameObject.layer);
             var animator = enemy.GetComponent<ActorAnimator>();
+            // The floor's other enemies go: one that hits it (a Skullclops' dash hits whatever it meets) would become its target.
+            foreach (var other in TagSystem.AllGameObjectsForTag("enemy").Where(o => o.layer == enemy.gameObject.layer && o != enemy.gameObject).ToList())
+                Object.Destroy(other);
             enemy.transform.position = Enumerable.Range(0, map.Width * map.Height).Select(i => new Vector3(i % map.Width + 0.5f, i / map.Width + 0.5f))
                 .First(s => Vector3.Distance(s, at) is > 7.5f and < 9f && Enumerable.Range(0, 19).Select(k => at + (s - at) * (k / 18f))
                     .All(v => map.GetTopmostTile((int)v.x, (int)v.y) != Mapgen.Common.TileType.Wall) && !Physics.Raycast(s, at - s, 9f, 1 << (player.gameObject.layer + 5)));
