@@ -196,7 +196,7 @@ namespace Monocles.Tests
         const string WayIn = "click StartLocalMultiplayer\npress Action1\npress Action1\npress2 Action1\npress2 DPadRight\npress2 Action1\npress Action1\n"
             + "press Action4\npress Action4\npress Action1\nhold LeftStickLeft 1.6\nhold LeftStickUp 1.6\nhold2 LeftStickLeft 1.8\nhold2 LeftStickUp 1.6\n";
 
-        // The example run in a process of its own (the test host holds assemblies whose types the console cannot list), less the world's lines.
+        // The example run in a process of its own (the test host holds assemblies whose types the console cannot list), less the world's lines (which vary with the zone).
         static string Play(string lines)
         {
             var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
@@ -206,7 +206,7 @@ namespace Monocles.Tests
             game.StandardInput.Close();
             string shown = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
-            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ ).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
+            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|P\d HP|(enemy|loot|prop|bullet) \d+ |enemy \w+: |\w+ \d+: |beam of |boss health|way down|victory way|animations played|particles emitted).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
             return shown.Substring(shown.IndexOf("Creating system for zone: base-dungeon"));
         }
 
