@@ -146,6 +146,8 @@ namespace Monocles.Example
             killSet.MinSpawnCount = 2;
             killSet.MaxSpawnCount = 4;
             killSet.ClearSpaceRadius = 1;
+            doorObjective.gameObject.AddComponent<Alsatix.Networking.NetworkedObject>();
+            killSet.gameObject.AddComponent<Alsatix.Networking.NetworkedObject>();
             LocalGameData.ZoneCatalog.Entries[0].Info.AvailableObjectives.AddRange(new[] { doorObjective.gameObject, killSet.gameObject });
         }
 

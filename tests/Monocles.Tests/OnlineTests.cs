@@ -68,7 +68,7 @@ namespace Monocles.Tests
         // own Steam user of a shared folder: Alice hosts, Bob joins, both pick, and both walk onto the airship's way down (its left
         // port), Bob first, up past Alice who stands on his left. The host's way down starts only when both players stand on it in
         // the host's game, so Bob's move shows there.
-        [Fact(Skip = "flaky under load: two lockstep example processes, timing-dependent walk onto the way down (see the closing note)")]
+        [Fact]
         public void OnlineGameGoesFromTheLobbyIntoTheSameDungeonInBothGames()
         {
             string steam = Path.Combine(Path.GetTempPath(), "monocles-steam-online-" + Environment.ProcessId);
@@ -103,6 +103,7 @@ namespace Monocles.Tests
                 Assert.Contains("P1 name: Alice\n", dungeon);
                 Assert.Contains("P2 name: Bob\n", dungeon);
                 Assert.Matches(@"\nObjective: \[\w+\]OBJECTIVE", dungeon);
+                Assert.DoesNotContain("ERR: ", game.Shown);
             }
             Assert.NotEmpty(OnlineGame.Generated(alice.Shown));
             Assert.Equal(OnlineGame.Generated(alice.Shown), OnlineGame.Generated(bob.Shown));
@@ -116,7 +117,7 @@ namespace Monocles.Tests
                 host.Do();
                 client.Do();
             }
-            Assert.True(rounds < 40 || done());
+            Assert.True(rounds < 40 || done(), "host:\n" + host.Shown + "\nclient:\n" + client.Shown);
         }
     }
 
@@ -129,7 +130,7 @@ namespace Monocles.Tests
 
         public OnlineGame(ulong id, string name, string steamFolder)
         {
-            var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
             start.Environment["MONOCLES_STEAM_ID"] = id.ToString();
             start.Environment["MONOCLES_STEAM_NAME"] = name;
@@ -137,6 +138,8 @@ namespace Monocles.Tests
             _process = Process.Start(start);
             _process.OutputDataReceived += (sender, e) => { lock (_shown) _shown.Append(e.Data).Append('\n'); };
             _process.BeginOutputReadLine();
+            _process.ErrorDataReceived += (sender, e) => { lock (_shown) _shown.Append("ERR: ").Append(e.Data).Append('\n'); };
+            _process.BeginErrorReadLine();
         }
 
         public string Shown { get { lock (_shown) return _shown.ToString(); } }
