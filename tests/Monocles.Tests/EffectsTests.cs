@@ -18,7 +18,7 @@ namespace Monocles.Tests
 
         // In the dungeon, player 1's bullets trail the base mod's emitting particles; the enemies play the mod's idle animation,
         // and its attack animation, whose "fire" frame fires the enemy's bullet.
-        [Fact(Skip = "flaky on a random zone: the engine stand-in can leave a walking enemy stuck at a tile corner (see the closing note)")]
+        [Fact]
         public void PlayedZoneRunsModParticlesAndAnimations()
         {
             LocalGameTests.EnterLocalGame();
@@ -37,9 +37,9 @@ namespace Monocles.Tests
 
             var enemies = TagSystem.AllGameObjectsForTag("enemy").Select(e => e.GetComponent<BehaviorTreeEnemy>()).Where(e => e != null).ToList();
             Assert.Contains(enemies, e => e.GetComponent<ActorAnimator>().ActiveAnimationSet.Forward.Name == "base-placeholder-idle");
-            // An enemy of this floor, set in its attack range in sight of player 1 across open floor, attacks.
+            // A placeholder enemy of this floor (the floor's other behaviour-tree enemies play other animations), set in its attack range in sight of player 1 across open floor, attacks.
             var at = player.transform.position;
-            var enemy = enemies.First(e => e.gameObject.layer == player.gameObject.layer);
+            var enemy = enemies.First(e => e.gameObject.layer == player.gameObject.layer && e.BehaviorTreeName == "base-placeholder");
             var animator = enemy.GetComponent<ActorAnimator>();
             // The floor's other enemies go: one that hits it (a Skullclops' dash hits whatever it meets) would become its target.
             foreach (var other in TagSystem.AllGameObjectsForTag("enemy").Where(o => o.layer == enemy.gameObject.layer && o != enemy.gameObject).ToList())
