@@ -46,7 +46,7 @@ namespace Monocles.Tests
 
         // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,
         // contact, bullets or its clones); the player's bullets kill it.
-        [Fact(Skip = "flaky on a random zone: the brute does not always reach the player (see the closing note)")]
+        [Fact(Skip = "flaky on a random zone: after its clone branch (ChimneySweepSpawnClones) sets it at the map's centre, the brute walking back on the player's pathing map can sway for good between two tiles beside props (DijkstraMap.GetLowestNeighbor takes a neighbour no lower than its own tile)")]
         public void BruteAttacksPlayerInRangeAndDiesWhenShot()
         {
             var players = EnterFloor("kill all objective");
