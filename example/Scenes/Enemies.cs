@@ -40,19 +40,9 @@ namespace Monocles.Example
         // loops, then one set for each name given: "name" a one-shot, "name=animation" the base mod's animation of that name.
         static T Enemy<T>(string name, int hp, params string[] animations) where T : Enemy
         {
-            var go = LocalGameData.Prefab(name);
-            LocalGameData.Tag(go, "enemy");
-            go.AddComponent<NetworkedObject>();
-            go.AddComponent<SphereCollider>().radius = 0.4f;
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<AudioSource>();
-            var enemy = go.AddComponent<T>();
-            enemy.Renderer = LocalGameData.Renderer(go);
-            enemy.VisibleName = name;
-            enemy.Speed = 2f;
-            enemy.ViewRange = 10f;
+            var enemy = LocalGameData.EnemyBody<T>(name, hp, 2f);
+            var go = enemy.gameObject;
             enemy.PlayerScanRate = 0.25f;
-            enemy.ContactDamage = 1;
             enemy.MeleeDamage = 1;
             enemy.AttackTime = 2f;
             enemy.AttackSpeed = 8f;
@@ -60,9 +50,6 @@ namespace Monocles.Example
             enemy.KnockbackDistance = 4f;
             enemy.KnockbackTime = 0.15f;
             enemy.MovementLerpMultiplier = 10f;
-            enemy.DeathRattleSFX = Sound;
-            enemy.ExplosionPrefab = _remains;
-            go.GetComponent<Destroyable>().HP = hp;
             var animator = go.GetComponent<ActorAnimator>() ?? go.AddComponent<ActorAnimator>();
             animator.Actor = enemy;
             animator.EventHandler = go;
@@ -111,23 +98,23 @@ namespace Monocles.Example
             return LocalGameData.Child(parent, name).AddComponent<ParticleSystem>();
         }
 
-        // What a bomb demon leaves when it dies: a blast that hurts the players around it.
-        static GameObject Explosion()
+        // A blast that hurts the players around it (what a bomb demon or a bomber leaves when it dies).
+        internal static Explosion Explosion(string name, int damage, float knockback)
         {
-            var go = LocalGameData.Prefab("Bomb Explosion");
+            var go = LocalGameData.Prefab(name);
             LocalGameData.Renderer(go);
             var explosion = go.AddComponent<Explosion>();
-            explosion.ExplosionDamage = 2;
+            explosion.ExplosionDamage = damage;
             explosion.Radius = 1.5f;
-            explosion.KnockbackForce = 4f;
+            explosion.KnockbackForce = knockback;
             explosion.FilterTags = new[] { "player" };
-            return go;
+            return explosion;
         }
 
         static GameObject BombDemon()
         {
             var demon = Enemy<BombDemon>("bomb_demon", 5);
-            demon.ExplosionPrefab = Explosion();
+            demon.ExplosionPrefab = Explosion("Bomb Explosion", 2, 4f).gameObject;
             return demon.gameObject;
         }
 

@@ -137,24 +137,32 @@ namespace Monocles.Example
 
         static GameObject CreateEnemy(string name)
         {
-            var enemy = Prefab(name);
-            Tag(enemy, "enemy");
-            enemy.AddComponent<NetworkedObject>();
-            enemy.AddComponent<SphereCollider>().radius = 0.4f;
-            enemy.AddComponent<Rigidbody>();
-            enemy.AddComponent<AudioSource>();
-            var bt = enemy.AddComponent<BehaviorTreeEnemy>();
+            Renderer(Prefab("Enemy Remains"));
+            var bt = EnemyBody<BehaviorTreeEnemy>(name, 10, 2f);
             bt.BehaviorTreeName = "base-placeholder";
-            bt.Renderer = Renderer(enemy);
-            bt.Speed = 2f;
-            bt.ViewRange = 10f;
-            bt.VisibleName = name;
-            bt.ContactDamage = 1;
-            bt.DeathRattleSFX = Sound;
-            bt.ExplosionPrefab = Prefab("Enemy Remains");
-            Renderer(bt.ExplosionPrefab);
-            enemy.GetComponent<Destroyable>().HP = 10;
             AnimateFromMod(bt, "base-placeholder", "idle", "run", "attack");
+            return bt.gameObject;
+        }
+
+        // An enemy of type T as every enemy prefab has it: tagged, networked, a solid body, hit points, blank art, the
+        // players seen within 10 tiles, a touch that hurts, a death rattle and the remains it leaves.
+        internal static T EnemyBody<T>(string name, int hp, float speed) where T : Enemy
+        {
+            var go = Prefab(name);
+            Tag(go, "enemy");
+            go.AddComponent<NetworkedObject>();
+            go.AddComponent<SphereCollider>().radius = 0.4f;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<AudioSource>();
+            var enemy = go.AddComponent<T>();
+            enemy.Renderer = Renderer(go);
+            enemy.VisibleName = name;
+            enemy.Speed = speed;
+            enemy.ViewRange = 10f;
+            enemy.ContactDamage = 1;
+            enemy.DeathRattleSFX = Sound;
+            enemy.ExplosionPrefab = NetworkManager.FindPrefab("Enemy Remains");
+            go.GetComponent<Destroyable>().HP = hp;
             return enemy;
         }
 

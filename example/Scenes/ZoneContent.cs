@@ -56,21 +56,10 @@ namespace Monocles.Example
         // The animations a behaviour-tree enemy plays, from the base mod's zone_enemies collection (the attack's "fire" frame).
         static GameObject BtEnemy(string name, int hp, float speed, GameObject remains)
         {
-            var enemy = Prefab(name, "enemy");
-            enemy.AddComponent<Alsatix.Networking.NetworkedObject>();
-            enemy.AddComponent<SphereCollider>().radius = 0.4f;
-            enemy.AddComponent<Rigidbody>();
-            enemy.AddComponent<AudioSource>();
-            var bt = enemy.AddComponent<BehaviorTreeEnemy>();
+            var bt = LocalGameData.EnemyBody<BehaviorTreeEnemy>(name, hp, speed);
+            var enemy = bt.gameObject;
             bt.BehaviorTreeName = "base-" + name;
-            bt.Renderer = LocalGameData.Renderer(enemy);
-            bt.Speed = speed;
-            bt.ViewRange = 10f;
-            bt.VisibleName = name;
-            bt.ContactDamage = 1;
-            bt.DeathRattleSFX = Sound;
-            bt.ExplosionPrefab = remains ?? LocalGameData.EnemyPrefab.GetComponent<Enemy>().ExplosionPrefab;
-            enemy.GetComponent<Destroyable>().HP = hp;
+            bt.ExplosionPrefab = remains ?? bt.ExplosionPrefab;
             var animator = enemy.GetComponent<ActorAnimator>();
             animator.Actor = bt;
             animator.EventHandler = enemy;
@@ -87,13 +76,7 @@ namespace Monocles.Example
         // players in it) and the sweeper's beam.
         static GameObject Blast()
         {
-            var blast = Prefab("Bomber Blast");
-            LocalGameData.Renderer(blast);
-            var explosion = blast.AddComponent<Explosion>();
-            explosion.Radius = 1.5f;
-            explosion.ExplosionDamage = 1;
-            explosion.KnockbackForce = 0.5f;
-            explosion.FilterTags = new[] { "player" };
+            var blast = Enemies.Explosion("Bomber Blast", 1, 0.5f).gameObject;
             var particles = blast.AddComponent<AutoDestructParticles>();
             particles.Particles = blast.AddComponent<ParticleSystem>();
             particles.Particles.duration = 0.3f;
@@ -227,20 +210,22 @@ namespace Monocles.Example
             return animation;
         }
 
-        // What the players see of the floor they are on, near them: each enemy and its state (moving, attacking, dashing),
-        // its beam and its death, the traps' spikes, the chests and doors (gone once opened or broken) and the players' health.
+        // What the players see of the floor they are on, near them: each enemy and its state (moving, attacking, dashing) with
+        // the animation it plays (a dash, a clone's fade-in), its beam and its death, the traps' spikes and whom they hurt, and the chests and doors (gone once opened or broken); the players' health is View's.
         static readonly Dictionary<Object, string> _seen = new Dictionary<Object, string>();
         static readonly Dictionary<Object, string> _names = new Dictionary<Object, string>();
+        static readonly Dictionary<Player, int> _hp = new Dictionary<Player, int>();
         static ZoneObject _zone;
 
         public static void Show()
         {
             var zone = Object.FindObjectOfType<ZoneObject>();
-            if (zone != _zone)
+            if (!ReferenceEquals(zone, _zone))
             {
                 _zone = zone;
                 _seen.Clear();
                 _names.Clear();
+                _hp.Clear();
             }
             foreach (var gone in _seen.Keys.Where(k => k == null).ToList())
             {
@@ -251,14 +236,11 @@ namespace Monocles.Example
                 _seen.Remove(gone);
             }
             var players = Object.FindObjectsOfType<Player>();
-            foreach (var p in players.Where(p => p.GetDestroyable().CurrentHP > 0 || _seen.ContainsKey(p)))
-            {
-                See(p, "P" + (p.GetPlayerNumber() + 1) + " HP", p.GetDestroyable().CurrentHP.ToString());
-            }
             bool Near(Component c, float range) => players.Any(p => p.gameObject.layer == c.gameObject.layer && Vector3.Distance(p.transform.position, c.transform.position) < range);
             foreach (var e in Object.FindObjectsOfType<Enemy>().Where(e => e.CurrentState != ActorState.Unset && (Near(e, 10f) || _seen.ContainsKey(e))))
             {
-                See(e, null, e.CurrentState.ToString());
+                var animation = e.GetComponent<ActorAnimator>().ActiveAnimationSet?.Name;
+                See(e, null, e.CurrentState + (animation == null || animation == "idle" || animation == "run" ? "" : ", " + animation));
             }
             foreach (var b in Object.FindObjectsOfType<Beam>().Where(b => b.Owner != null && _seen.ContainsKey(b.Owner)))
             {
@@ -267,6 +249,17 @@ namespace Monocles.Example
             foreach (var t in Object.FindObjectsOfType<Trap>().Where(t => Near(t, 2f)))
             {
                 See(t, null, t.GetComponent<Collider>().enabled ? "spikes up" : "spikes down");
+            }
+            foreach (var p in players)
+            {
+                int hp = p.GetDestroyable().CurrentHP;
+                var trap = Object.FindObjectsOfType<Trap>().FirstOrDefault(t => _hp.TryGetValue(p, out int old) && old > hp && Near(t, 2f)
+                    && Vector3.Distance(t.transform.position, p.transform.position) < 1f);
+                if (trap != null)
+                {
+                    Print(_names[trap] + ": hits P" + (p.GetPlayerNumber() + 1));
+                }
+                _hp[p] = hp;
             }
             foreach (var prop in Object.FindObjectsOfType<Prop>().Where(p => (p is TreasureChest || p.GetComponent<Door>() != null) && Near(p, 8f)))
             {
