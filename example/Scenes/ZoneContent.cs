@@ -254,7 +254,7 @@ namespace Monocles.Example
             {
                 int hp = p.GetDestroyable().CurrentHP;
                 var trap = Object.FindObjectsOfType<Trap>().FirstOrDefault(t => _hp.TryGetValue(p, out int old) && old > hp && Near(t, 2f)
-                    && Vector3.Distance(t.transform.position, p.transform.position) < 1f);
+                    && t.Animator.ToPlay != null && t.Animator.ToPlay.Name == t.ActiveAnimation && Vector3.Distance(t.transform.position, p.transform.position) < 1f);
                 if (trap != null)
                 {
                     Print(_names[trap] + ": hits P" + (p.GetPlayerNumber() + 1));

@@ -116,6 +116,9 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
+
+        // A new sprite renderer draws with the default sprite material, as Unity's does.
+        public SpriteRenderer() { sharedMaterial = new Material((Shader)null) { name = "Sprites-Default" }; }
     }
 
     public class MeshRenderer : Renderer { }
