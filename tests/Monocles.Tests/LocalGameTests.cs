@@ -206,7 +206,7 @@ namespace Monocles.Tests
             game.StandardInput.Close();
             string shown = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
-            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ |enemy \w+: |\w+ \d+: |beam of |boss health|way down|victory way|animations played|particles emitted).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
+            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ |enemy \w+: |(treasure chest|\w+) \d+: |beam of |boss health|way down|victory way|animations played|particles emitted).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
             return shown.Substring(shown.IndexOf("Creating system for zone: base-dungeon"));
         }
 
