@@ -39,7 +39,13 @@ namespace Monocles.Tests
             Assert.Contains(enemies, e => e.GetComponent<ActorAnimator>().ActiveAnimationSet.Forward.Name == "base-placeholder-idle");
             // A placeholder enemy of this floor (the floor's other behaviour-tree enemies play other animations), set in its attack range in sight of player 1 across open floor, attacks.
             var at = player.transform.position;
-            var enemy = enemies.First(e => e.gameObject.layer == player.gameObject.layer && e.BehaviorTreeName == "base-placeholder");
+            var enemy = enemies.FirstOrDefault(e => e.gameObject.layer == player.gameObject.layer && e.BehaviorTreeName == "base-placeholder");
+            if (enemy == null) // a floor without one: one is spawned there as its spawn groups would
+            {
+                enemy = Object.Instantiate(EnemyCatalog.GetPrefabByName("placeholder"), at, Quaternion.identity).GetComponent<BehaviorTreeEnemy>();
+                enemy.CallSetLayerRecursively(player.gameObject.layer);
+                EngineHost.RunFrames(2);
+            }
             var animator = enemy.GetComponent<ActorAnimator>();
             // The floor's other enemies go: one that hits it (a Skullclops' dash hits whatever it meets) would become its target.
             foreach (var other in TagSystem.AllGameObjectsForTag("enemy").Where(o => o.layer == enemy.gameObject.layer && o != enemy.gameObject).ToList())
