@@ -29,12 +29,22 @@ namespace Monocles.Tests
             return LocalGameTests.Players();
         }
 
-        // A direction along which the floor is free from the given distance to the given length.
+        // A direction along which the floor is free from the given distance to the given length (none: zero).
         static Vector3 FreeWay(Vector3 from, int length, int start = 1)
         {
             var map = Object.FindObjectOfType<ZoneObject>().GetMapForLayer(Floor);
-            return new[] { new Vector3(0f, 1f), new Vector3(0f, -1f), new Vector3(-1f, 0f), new Vector3(1f, 0f) }.First(d =>
+            return new[] { new Vector3(0f, 1f), new Vector3(0f, -1f), new Vector3(-1f, 0f), new Vector3(1f, 0f) }.FirstOrDefault(d =>
                 Enumerable.Range(start, length - start + 1).All(i => map.GetTopmostTile((int)(from + d * i).x, (int)(from + d * i).y) == Mapgen.Common.TileType.Floor));
+        }
+
+        // The players go after the enemy as players would, to stand 3 tiles from it when it is more than 5 away.
+        static void Follow(Player[] players, GameObject enemy)
+        {
+            var at = enemy.transform.position;
+            var way = FreeWay(at, 3);
+            if ((at - players[0].transform.position).magnitude > 5f && way != Vector3.zero)
+                foreach (var player in players)
+                    player.transform.position = at + way * 3f;
         }
 
         static void KillEnemies(System.Func<Enemy, bool> which)
@@ -46,7 +56,7 @@ namespace Monocles.Tests
 
         // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,
         // contact, bullets or its clones); the player's bullets kill it.
-        [Fact(Skip = "flaky on a random zone: after its clone branch (ChimneySweepSpawnClones) sets it at the map's centre, the brute walking back on the player's pathing map can sway for good between two tiles beside props (DijkstraMap.GetLowestNeighbor takes a neighbour no lower than its own tile)")]
+        [Fact(Skip = "flaky on a random zone, about 1 run in 14: the clone branch (ChimneySweepSpawnClones) sets the brute on a ring about the map's centre, which can lie in a wall, where the engine stand-in holds it (Unity's physics would push it out); once, the node waited for good for its fade_in's end")]
         public void BruteAttacksPlayerInRangeAndDiesWhenShot()
         {
             var players = EnterFloor("kill all objective");
@@ -59,18 +69,21 @@ namespace Monocles.Tests
             brute.GetComponent<Enemy>().CallSetParent("level_0_enemies");
             var hp = player.GetDestroyable();
             for (int frame = 0; frame < 1200 && hp.CurrentHP == hp.GetMaxHP(); frame++)
+            {
+                Follow(players, brute);
                 EngineHost.RunFrame();
+            }
             Assert.True(hp.CurrentHP < hp.GetMaxHP());
+            foreach (var p in players)
+                p.GetDestroyable().CallSetTemporaryInvincibility(60f);
 
             for (int frame = 0; frame < 1800 && brute != null; frame++)
             {
-                if (player.IsDead)
-                    player = players[1];
-                LocalGameTests.Aim(player == players[0] ? Program.Gamepad : Scenes.Gamepad2, brute.transform.position - player.transform.position);
+                Follow(players, brute);
+                LocalGameTests.Aim(Program.Gamepad, brute.transform.position - player.transform.position);
                 EngineHost.RunFrame();
             }
             LocalGameTests.Aim(Program.Gamepad, Vector3.zero);
-            LocalGameTests.Aim(Scenes.Gamepad2, Vector3.zero);
             Assert.True(brute == null);
         }
 

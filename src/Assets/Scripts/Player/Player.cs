@@ -784,8 +784,8 @@ namespace Alsatix.Monocles {
                     CreatePathingMap();
                 }
                 if(PathingMap != null) {
-                    PathX = Mathf.RoundToInt(pos.x);
-                    PathY = Mathf.RoundToInt(pos.y);
+                    PathX = Mathf.FloorToInt(pos.x);
+                    PathY = Mathf.FloorToInt(pos.y);
                     if((PathX != LastPathX || PathY != LastPathY) && (gameObject.layer == PathingMap.Layer)) {
                         ThreadPool.QueueUserWorkItem(UpdatePathingMap);
                         LastPathX = PathX;
