@@ -102,6 +102,13 @@ namespace Monocles.Tests
             Hold(Program.Gamepad, InControl.InputControlType.LeftStickRight, 0.3f);
             Assert.True(body.position.x > from.x + 1f);
 
+            // The enemies' way to him starts from the tile he stands on, also right of its middle.
+            var tile = new Vector3(Mathf.Floor(body.position.x), Mathf.Floor(body.position.y));
+            body.position = tile + new Vector3(0.7f, 0.3f);
+            EngineHost.RunFrames(2);
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(0f, players[0].PathingMap.GetWeight((int)tile.x, (int)tile.y));
+
             var ways = new[] { (new Vector3(1f, 0f), InControl.InputControlType.LeftStickRight), (new Vector3(-1f, 0f), InControl.InputControlType.LeftStickLeft),
                 (new Vector3(0f, 1f), InControl.InputControlType.LeftStickUp), (new Vector3(0f, -1f), InControl.InputControlType.LeftStickDown) };
             var (way, stick) = ways.First(w => new[] { 1f, 2f }.All(d => map.GetTopmostTile((int)(body.position + w.Item1 * d).x, (int)(body.position + w.Item1 * d).y) != Mapgen.Common.TileType.Wall));
