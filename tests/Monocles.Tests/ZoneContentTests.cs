@@ -41,8 +41,10 @@ namespace Monocles.Tests
         static void Follow(Player[] players, GameObject enemy)
         {
             var at = enemy.transform.position;
+            if ((at - players[0].transform.position).magnitude <= 5f)
+                return;
             var way = FreeWay(at, 3);
-            if ((at - players[0].transform.position).magnitude > 5f && way != Vector3.zero)
+            if (way != Vector3.zero)
                 foreach (var player in players)
                     player.transform.position = at + way * 3f;
         }
