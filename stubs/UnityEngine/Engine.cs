@@ -429,9 +429,12 @@ namespace UnityEngine
         {
             var all = LiveColliders().ToArray();
             var solid = all.Where(c => !c.isTrigger && (c.attachedRigidbody == null || c.attachedRigidbody.isKinematic)).ToArray();
+            var boxes = solid.Select(c => c.bounds).ToArray();
             foreach (Rigidbody rb in Objects.Where(go => go.InScene && go.activeInHierarchy).SelectMany(go => go._components.OfType<Rigidbody>()).ToArray())
             {
-                if (rb.isKinematic || rb.IsSleeping() || rb.velocity == Vector3.zero) continue;
+                if (rb.isKinematic) continue;
+                PushOut(rb, solid, boxes);
+                if (rb.IsSleeping() || rb.velocity == Vector3.zero) continue;
                 Vector3 step = rb.velocity * Time.deltaTime;
                 Move(rb, new Vector3(step.x, 0, 0), solid);
                 Move(rb, new Vector3(0, step.y, 0), solid);
@@ -458,16 +461,43 @@ namespace UnityEngine
             _contacts.UnionWith(now);
         }
 
-        // Moves a rigidbody along one axis unless its solid colliders would newly overlap a static solid one.
-        static void Move(Rigidbody rb, Vector3 delta, Collider[] solid)
+        // The pairs of a rigidbody's solid colliders and the static solid ones they overlap.
+        static HashSet<(Collider, Collider)> Overlapping(Rigidbody rb, Collider[] solid)
         {
-            Transform t = rb.transform;
             var own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
             bool Blocked(Collider c, Collider o) => rb.detectCollisions && o.attachedRigidbody != rb && LayersMeet(c.gameObject.layer, o.gameObject.layer)
                 && !Ignored.Contains((c, o)) && !Ignored.Contains((o, c)) && c.Overlaps(o);
-            var before = own.SelectMany(c => solid.Where(o => Blocked(c, o)).Select(o => (c, o))).ToHashSet();
-            t.position += delta;
-            if (own.Any(c => solid.Any(o => !before.Contains((c, o)) && Blocked(c, o)))) t.position -= delta;
+            return own.SelectMany(c => solid.Where(o => Blocked(c, o)).Select(o => (c, o))).ToHashSet();
+        }
+
+        // Moves a rigidbody along one axis unless its solid colliders would newly overlap a static solid one.
+        static void Move(Rigidbody rb, Vector3 delta, Collider[] solid)
+        {
+            var before = Overlapping(rb, solid);
+            rb.transform.position += delta;
+            if (!before.IsSupersetOf(Overlapping(rb, solid))) rb.transform.position -= delta;
+        }
+
+        // A body set inside static solids (jumped or spawned there) is pushed toward the nearest free place within 5 units,
+        // at up to 10 units a second, as Unity's depenetration does.
+        static void PushOut(Rigidbody rb, Collider[] solid, Bounds[] boxes)
+        {
+            Transform t = rb.transform;
+            Vector3 start = t.position;
+            var near = solid.Where((o, i) => Math.Abs(boxes[i].center.x - start.x) < boxes[i].extents.x + 6f && Math.Abs(boxes[i].center.y - start.y) < boxes[i].extents.y + 6f).ToArray();
+            if (Overlapping(rb, near).Count == 0) return;
+            for (float r = 0.05f; r <= 5f; r += 0.05f)
+                for (int i = 0; i < 16; i++)
+                {
+                    Vector3 way = new Vector3(Mathf.Cos(i * Mathf.PI / 8), Mathf.Sin(i * Mathf.PI / 8), 0);
+                    t.position = start + way * r;
+                    if (Overlapping(rb, near).Count == 0)
+                    {
+                        t.position = start + way * Math.Min(r, 10f * Time.deltaTime);
+                        return;
+                    }
+                }
+            t.position = start;
         }
 
         static void Contact(Collider a, Collider b, string phase)

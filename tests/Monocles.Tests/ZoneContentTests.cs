@@ -58,7 +58,7 @@ namespace Monocles.Tests
 
         // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,
         // contact, bullets or its clones); the player's bullets kill it.
-        [Fact(Skip = "flaky on a random zone, about 1 run in 14: the clone branch (ChimneySweepSpawnClones) sets the brute on a ring about the map's centre, which can lie in a wall, where the engine stand-in holds it (Unity's physics would push it out); once, the node waited for good for its fade_in's end")]
+        [Fact(Skip = "flaky on a random zone, about 1 run in 36: unhit, the brute can stay in its WhileNotHit branch (base-mod tree), whose bullets fly at a fixed 45 degrees past a player standing straight from it, and whose clones did not reach the players within the 20 s")]
         public void BruteAttacksPlayerInRangeAndDiesWhenShot()
         {
             var players = EnterFloor("kill all objective");
