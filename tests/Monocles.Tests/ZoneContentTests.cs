@@ -37,16 +37,28 @@ namespace Monocles.Tests
                 Enumerable.Range(start, length - start + 1).All(i => map.GetTopmostTile((int)(from + d * i).x, (int)(from + d * i).y) == Mapgen.Common.TileType.Floor));
         }
 
-        // The players go after the enemy as players would, to stand 3 tiles from it when it is more than 5 away.
-        static void Follow(Player[] players, GameObject enemy)
+        // Where the brute's fixed-angle bullets fly (45 degrees up-right from half a tile above it) if the floor is free
+        // there for 3 tiles (none: zero).
+        static Vector3 BulletsWay(Vector3 from)
+        {
+            var map = Object.FindObjectOfType<ZoneObject>().GetMapForLayer(Floor);
+            return Enumerable.Range(0, 8).All(i => map.GetTopmostTile((int)(from.x + i * 0.5f), (int)(from.y + 0.5f + i * 0.5f)) == Mapgen.Common.TileType.Floor)
+                ? new Vector3(2.5f, 3f) : Vector3.zero;
+        }
+
+        // The players go after the enemy as players would, to stand 3 tiles from it (in its bullets' way where that is
+        // free) when it is more than 5 away.
+        static void Follow(Player[] players, GameObject enemy, bool always = false)
         {
             var at = enemy.transform.position;
-            if ((at - players[0].transform.position).magnitude <= 5f)
+            if ((at - players[0].transform.position).magnitude <= 5f && !always)
                 return;
-            var way = FreeWay(at, 3);
+            var way = BulletsWay(at);
+            if (way == Vector3.zero)
+                way = FreeWay(at, 3) * 3f;
             if (way != Vector3.zero)
                 foreach (var player in players)
-                    player.transform.position = at + way * 3f;
+                    player.transform.position = at + way;
         }
 
         static void KillEnemies(System.Func<Enemy, bool> which)
@@ -58,7 +70,7 @@ namespace Monocles.Tests
 
         // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,
         // contact, bullets or its clones); the player's bullets kill it.
-        [Fact(Skip = "flaky on a random zone, about 1 run in 36: unhit, the brute can stay in its WhileNotHit branch (base-mod tree), whose bullets fly at a fixed 45 degrees past a player standing straight from it, and whose clones did not reach the players within the 20 s")]
+        [Fact]
         public void BruteAttacksPlayerInRangeAndDiesWhenShot()
         {
             var players = EnterFloor("kill all objective");
@@ -69,6 +81,7 @@ namespace Monocles.Tests
             var brute = Object.Instantiate(EnemyCatalog.GetPrefabByName("brute"), player.transform.position + FreeWay(player.transform.position, 3) * 3f, Quaternion.identity);
             brute.GetComponent<Enemy>().CallSetLayerRecursively(Floor);
             brute.GetComponent<Enemy>().CallSetParent("level_0_enemies");
+            Follow(players, brute, true);
             var hp = player.GetDestroyable();
             for (int frame = 0; frame < 1200 && hp.CurrentHP == hp.GetMaxHP(); frame++)
             {
