@@ -467,6 +467,7 @@ namespace Monocles.Example
             var crate = Prefab("Crate");
             crate.AddComponent<BoxCollider>();
             crate.AddComponent<NetworkedObject>();
+            crate.AddComponent<Destroyable>().HP = 10;
             crate.AddComponent<Prop>();
             props.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = crate } };
             var tiler = ScriptableObject.CreateInstance<Autotiler>();
@@ -482,6 +483,7 @@ namespace Monocles.Example
             };
             tiler.Info.EntrancePrefab.AddComponent<BoxCollider>();
             tiler.Info.EntrancePrefab.AddComponent<NetworkedObject>();
+            tiler.Info.EntrancePrefab.AddComponent<Destroyable>().Invincible = true;
             tiler.Info.EntrancePrefab.AddComponent<Prop>();
             Renderer(tiler.Info.EntrancePrefab);
             tiler.Info.ShopTablePrefab.AddComponent<NetworkedObject>();

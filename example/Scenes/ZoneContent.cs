@@ -98,7 +98,7 @@ namespace Monocles.Example
             var beam = Prefab("BeamPrefab");
             beam.AddComponent<Alsatix.Networking.NetworkedObject>();
             beam.AddComponent<NetTransformComponent>();
-            beam.AddComponent<Beam>();
+            beam.AddComponent<Beam>().TagsToHit = new List<string>();
         }
 
         // The door-and-key objective (its doors come from the autotiler; the keygun's bullets break them) and the kill-a-set one.
@@ -181,6 +181,7 @@ namespace Monocles.Example
             var spikes = trapObject.AddComponent<SphereCollider>();
             spikes.isTrigger = true;
             spikes.enabled = false;
+            trapObject.AddComponent<Destroyable>().Invincible = true;
             trapObject.AddComponent<Prop>();
             var trap = trapObject.AddComponent<Trap>();
             trap.Damage = 1;

@@ -94,9 +94,11 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        bool _sleeping;
-        public bool isKinematic, detectCollisions = true;
+        bool _sleeping, _kinematic;
+        public bool detectCollisions = true;
         public Vector3 velocity;
+        // A body made kinematic keeps no velocity, as in Unity.
+        public bool isKinematic { get => _kinematic; set { _kinematic = value; if (value) velocity = Vector3.zero; } }
         public float mass = 1f;
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void Sleep() { _sleeping = true; }

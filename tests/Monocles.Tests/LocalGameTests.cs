@@ -87,7 +87,7 @@ namespace Monocles.Tests
 
         // Player 1 walks, shoots the nearest enemy it can see, collects a coin and dies of an enemy's hit;
         // player 2 shoots the tombstone, which spends a life and brings player 1 back. Then a dash, the pause menu,
-        // and the game over once both are down, whose restart starts again from the airship.
+        // and the game over once both are down (player 1 has died twice), whose restart starts again from the airship.
         [Fact]
         public void PlayersMoveFireCollectCoinsAndLoseALife()
         {
@@ -167,6 +167,7 @@ namespace Monocles.Tests
             }
             var over = TagSystem.GameObjectForTag("game_over_ui").GetComponent<GameOverScreen>();
             Assert.True(over.MultiPlayerRoot.activeSelf && over.RestartButton.gameObject.activeSelf);
+            Assert.Equal("2", over.PlayerStats[0].DeathsLabel.text);
             Program.Do("click OnRestart");
             Assert.Equal("airship", info.GetCurrentZone());
             Assert.Equal(6, info.LivesRemaining);

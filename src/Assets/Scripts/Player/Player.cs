@@ -164,6 +164,7 @@ namespace Alsatix.Monocles {
             _sinceLastHit = 0.0f;
 
             ++_kills;
+            GameStats.IncrementPlayerKills(_playerIndex, 1);
             ComboCount = Mathf.Clamp(ComboCount + 1, 0, GetKillsPerComboLevel() * MaxComboLevel);
             if( ComboCount % GetKillsPerComboLevel() == 0) {
                 int oldLevel = ComboLevel;
@@ -509,6 +510,7 @@ namespace Alsatix.Monocles {
             _rigidbody.Sleep();
             SetRespawning();
             _deaths++;
+            GameStats.IncrementPlayerDeaths(_playerIndex, 1);
             UpdateInfrequentValues();
             ClearItems();
             
@@ -1175,6 +1177,7 @@ namespace Alsatix.Monocles {
         public void AddCoins(int amt) {
             if(amt > 0) {
                 _coins += amt;
+                GameStats.IncrementPlayerCoins(_playerIndex, amt);
             }
             Inventory.Coins += amt;
         }
