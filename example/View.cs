@@ -105,10 +105,9 @@ namespace Monocles.Example
             var floors = players.Select(p => p.gameObject.layer).ToHashSet();
             var seen = Object.FindObjectsOfType<Enemy>().Cast<Component>().Concat(Object.FindObjectsOfType<LootPickup>()).Concat(Object.FindObjectsOfType<Prop>())
                 .Concat(Object.FindObjectsOfType<Bullet>()).Where(c => c is Bullet || floors.Contains(c.gameObject.layer)).ToHashSet();
-            foreach (var c in _things.Keys.ToList().Where(c => !seen.Contains(c)))
+            Forget(_things, (c, known) => Print(Kind(c) + " " + known.id + " gone"));
+            foreach (var c in _things.Keys.Where(c => !seen.Contains(c)).ToList())
             {
-                if (c == null)
-                    Print(Kind(c) + " " + _things[c].id + " gone");
                 _things.Remove(c);
             }
             foreach (var c in seen)
@@ -129,6 +128,16 @@ namespace Monocles.Example
         }
 
         static string Kind(Component c) => c is Enemy ? "enemy" : c is LootPickup ? "loot" : c is Prop ? "prop" : "bullet";
+
+        // A printer's objects that are destroyed: each is told with what the printer held of it, and forgotten.
+        internal static void Forget<TObject, TValue>(Dictionary<TObject, TValue> known, System.Action<TObject, TValue> tell) where TObject : Object
+        {
+            foreach (var gone in known.Keys.Where(k => k == null).ToList())
+            {
+                tell(gone, known[gone]);
+                known.Remove(gone);
+            }
+        }
 
         static void See(Object source, string what, string value)
         {

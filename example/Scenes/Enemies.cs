@@ -393,11 +393,7 @@ namespace Monocles.Example
                 }
             }
             _bullets.RemoveWhere(b => b == null);
-            foreach (var gone in _seen.Keys.Where(e => e == null).ToList())
-            {
-                Tell(_seen[gone].Kind, "dies");
-                _seen.Remove(gone);
-            }
+            View.Forget(_seen, (gone, seen) => Tell(seen.Kind, "dies"));
             foreach (var player in players)
             {
                 string name = "P" + (player.GetPlayerNumber() + 1), hp = player.GetDestroyable().CurrentHP.ToString();

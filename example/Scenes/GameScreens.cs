@@ -56,12 +56,9 @@ namespace Monocles.Example
             bubble.Renderer.sprite = LocalGameData.Blank();
             bubble.Renderer.sharedMaterial = new Material((Shader)null);
             bubble.Renderer.enabled = false;
-            var anim = ScriptableObject.CreateInstance<SpriteAnimation>();
-            anim.name = anim.Name = "bubble";
-            anim.Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame { Sprite = bubble.Renderer.sprite, Duration = 0.25f } };
             bubble.Anim = bubble.gameObject.AddComponent<SpriteAnimator>();
             bubble.Anim.Renderer = bubble.Renderer;
-            bubble.Anim.AnimationList = new List<SpriteAnimation> { anim };
+            bubble.Anim.AnimationList = new List<SpriteAnimation> { LocalGameData.Animation("bubble", SpriteAnimationType.OneShot, (0.25f, null)) };
         }
     }
 }

@@ -311,7 +311,7 @@ namespace Monocles.Example
                 player.DashCloudPrefab = "Dash Cloud";
                 var combo = Child(go, "combo effect").AddComponent<SpriteAnimator>();
                 combo.Renderer = Renderer(combo.gameObject);
-                combo.AnimationList = new[] { "Weapon Combo Up", "Weapon Combo Down" }.Select(ComboAnimation).ToList();
+                combo.AnimationList = new[] { "Weapon Combo Up", "Weapon Combo Down" }.Select(name => Animation(name, SpriteAnimationType.OneShot, (0.25f, null))).ToList();
                 player.ComboEffect = combo;
                 player.ComboUpSFX = player.ComboDownSFX = Sound;
                 player.Vibration = Child(go, "vibration").AddComponent<VibrationController>();
@@ -323,14 +323,14 @@ namespace Monocles.Example
             }
         }
 
-        // What the combo effect shows when a player's combo level goes up or down: one blank frame.
-        static SpriteAnimation ComboAnimation(string name)
+        // An animation of blank frames (a frame's message is sent to its object as the frame shows).
+        public static SpriteAnimation Animation(string name, SpriteAnimationType type, params (float duration, string message)[] frames)
         {
-            var anim = ScriptableObject.CreateInstance<SpriteAnimation>();
-            anim.name = anim.Name = name;
-            anim.Type = SpriteAnimationType.OneShot;
-            anim.Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame { Sprite = Blank(), Duration = 0.25f } };
-            return anim;
+            var animation = ScriptableObject.CreateInstance<SpriteAnimation>();
+            animation.name = animation.Name = name;
+            animation.Type = type;
+            animation.Frames = frames.Select(f => new SpriteAnimationFrame { Sprite = Blank(), Duration = f.duration, Message = f.message }).ToList();
+            return animation;
         }
 
         static void CreateRelicSwitching(GameObject go, Player player)

@@ -171,7 +171,7 @@ namespace Monocles.Example
             treasure.Animator = chest.AddComponent<SpriteAnimator>();
             treasure.Animator.Renderer = LocalGameData.Renderer(chest);
             treasure.Animator.EventHandler = chest;
-            treasure.Animator.AnimationList = new List<SpriteAnimation> { Animation("treasure chest large-open", SpriteAnimationType.OneShot, (0.3f, null)) };
+            treasure.Animator.AnimationList = new List<SpriteAnimation> { LocalGameData.Animation("treasure chest large-open", SpriteAnimationType.OneShot, (0.3f, null)) };
             var large = ScriptableObject.CreateInstance<PropGenerator>();
             large.Entries = new List<PropGenerator.PropGeneratorEntry> { new PropGenerator.PropGeneratorEntry { Chance = 2, PropPrefab = crate }, new PropGenerator.PropGeneratorEntry { Chance = 1, PropPrefab = chest } };
             props.LargeProps = large;
@@ -194,23 +194,13 @@ namespace Monocles.Example
             trap.Animator.EventHandler = trapObject;
             trap.Animator.AnimationList = new List<SpriteAnimation>
             {
-                Animation(trap.IdleAnimation, SpriteAnimationType.Loop, (0.5f, null)),
-                Animation(trap.ActiveAnimation, SpriteAnimationType.OneShot, (0.2f, null), (0.1f, "PlayClip"), (0.4f, "ActivateTrigger"), (0.1f, "DeactivateTrigger"))
+                LocalGameData.Animation(trap.IdleAnimation, SpriteAnimationType.Loop, (0.5f, null)),
+                LocalGameData.Animation(trap.ActiveAnimation, SpriteAnimationType.OneShot, (0.2f, null), (0.1f, "PlayClip"), (0.4f, "ActivateTrigger"), (0.1f, "DeactivateTrigger"))
             };
             var click = trapObject.AddComponent<AnimationSoundTrigger>();
             click.SFXName = Sound;
             click.ToPlay = trapObject.AddComponent<AudioSource>();
             props.SmallProps.Entries.Add(new PropGenerator.PropGeneratorEntry { Chance = 0.05f, PropPrefab = trapObject });
-        }
-
-        // A prop's animation (a frame's message is sent to the prop as the frame shows), blank art.
-        static SpriteAnimation Animation(string name, SpriteAnimationType type, params (float duration, string message)[] frames)
-        {
-            var animation = ScriptableObject.CreateInstance<SpriteAnimation>();
-            animation.name = animation.Name = name;
-            animation.Type = type;
-            animation.Frames = frames.Select(f => new SpriteAnimationFrame { Sprite = LocalGameData.Blank(), Duration = f.duration, Message = f.message }).ToList();
-            return animation;
         }
 
         // What the players see of the floor they are on, near them: each enemy and its state (moving, attacking, dashing) with
@@ -230,14 +220,13 @@ namespace Monocles.Example
                 _names.Clear();
                 _hp.Clear();
             }
-            foreach (var gone in _seen.Keys.Where(k => k == null).ToList())
+            View.Forget(_seen, (gone, seen) =>
             {
                 if (gone is Enemy || gone is Door || gone is TreasureChest)
                 {
                     Print(_names[gone] + (gone is Enemy ? ": dies" : gone is Door ? ": broken" : ": opened"));
                 }
-                _seen.Remove(gone);
-            }
+            });
             var players = Object.FindObjectsOfType<Player>();
             bool Near(Component c, float range) => players.Any(p => p.gameObject.layer == c.gameObject.layer && Vector3.Distance(p.transform.position, c.transform.position) < range);
             foreach (var e in Object.FindObjectsOfType<Enemy>().Where(e => e.CurrentState != ActorState.Unset && (Near(e, 10f) || _seen.ContainsKey(e))))

@@ -74,24 +74,6 @@ namespace Monocles.Tests
         }
 
         [Fact]
-        public void KeyboardPlaysThroughInControlManager()
-        {
-            EngineHost.Reset();
-            Application.persistentDataPath = Directory.CreateTempSubdirectory("monocles-addons").FullName;
-            string name = KeyboardControls.KeyboardControlsName;
-            new GameObject("input_updater").AddComponent<InControlManager>();
-            var keyboard = InputManager.Devices.Single(d => d.Name == name);
-
-            EngineHost.KeyDown(KeyCode.Space);
-            EngineHost.RunFrame();
-            bool pressed = keyboard.Action1.WasPressed;
-            EngineHost.KeyUp(KeyCode.Space);
-
-            Assert.True(pressed);
-            Assert.Same(keyboard, InputManager.ActiveDevice);
-        }
-
-        [Fact]
         public void KeyboardControlsWriteTheirDefaultsAndReadBackTheEditedFile()
         {
             Application.persistentDataPath = Directory.CreateTempSubdirectory("monocles-addons").FullName;

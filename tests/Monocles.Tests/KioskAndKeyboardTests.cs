@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -85,15 +84,7 @@ namespace Monocles.Tests
         [Fact]
         public void GenerationStressTestGeneratesEverySeed()
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.ArgumentList.Add(typeof(Program).Assembly.Location);
-            start.ArgumentList.Add("generation_stress_test");
-            start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
-            using var game = Process.Start(start);
-            game.StandardInput.Write("click Nothing\n");
-            game.StandardInput.Close();
-            string shown = game.StandardOutput.ReadToEnd();
-            game.WaitForExit();
+            string shown = TestEnv.RunExample("click Nothing\n", "generation_stress_test");
 
             for (int seed = 1; seed <= 5; seed++)
             {
@@ -116,12 +107,16 @@ namespace Monocles.Tests
             Assert.Equal(1000, counts.Sum(m => int.Parse(m.Groups[2].Value)));
         }
 
+        // What the mod tester shows of the mods it loads and validates (a process of its own: the catalogs of this one are filled).
         [Fact]
         public void ModTesterLoadsTheBaseMod()
         {
-            Program.Start("mod_tester");
-            Assert.NotNull(Catalog<LootTable>.GetEntryByName("base-lvl0_default"));
-            Assert.NotEmpty(Catalog<ParticleData>.GetAllEntries());
+            string shown = TestEnv.RunExample("click Nothing\n", "mod_tester");
+
+            Assert.Contains("Checking mod: base\n", shown);
+            Assert.Contains("Loaded Level Set: base-dungeon_floor\n", shown);
+            Assert.Contains("Validation results: 0 errors.\n", shown);
+            Assert.Contains("== scene mod_tester\n", shown);
         }
 
         // The hub's pathing map: zero at the start, growing away from it, walls at -1.

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using Alsatix.Monocles;
 using BetterTags;
@@ -174,14 +173,14 @@ namespace Monocles.Tests
             Assert.Equal(2, Players().Count(p => !p.IsDead));
         }
 
-        // The right stick pointed along dir (zero: released), which aims and fires the gun.
-        internal static void Aim(InControl.InputDevice pad, Vector3 dir)
+        // The right stick pointed along dir (zero: released), which aims and fires the gun; with walk, the left stick, which walks.
+        internal static void Aim(InControl.InputDevice pad, Vector3 dir, bool walk = false)
         {
             dir = dir.normalized;
-            pad.SetControl(InControl.InputControlType.RightStickRight, Mathf.Max(dir.x, 0f));
-            pad.SetControl(InControl.InputControlType.RightStickLeft, Mathf.Max(-dir.x, 0f));
-            pad.SetControl(InControl.InputControlType.RightStickUp, Mathf.Max(dir.y, 0f));
-            pad.SetControl(InControl.InputControlType.RightStickDown, Mathf.Max(-dir.y, 0f));
+            pad.SetControl(walk ? InControl.InputControlType.LeftStickRight : InControl.InputControlType.RightStickRight, Mathf.Max(dir.x, 0f));
+            pad.SetControl(walk ? InControl.InputControlType.LeftStickLeft : InControl.InputControlType.RightStickLeft, Mathf.Max(-dir.x, 0f));
+            pad.SetControl(walk ? InControl.InputControlType.LeftStickUp : InControl.InputControlType.RightStickUp, Mathf.Max(dir.y, 0f));
+            pad.SetControl(walk ? InControl.InputControlType.LeftStickDown : InControl.InputControlType.RightStickDown, Mathf.Max(-dir.y, 0f));
         }
 
         static void Hold(InControl.InputDevice pad, InControl.InputControlType control, float seconds)
@@ -204,17 +203,10 @@ namespace Monocles.Tests
         const string WayIn = "click StartLocalMultiplayer\npress Action1\npress Action1\npress2 Action1\npress2 DPadRight\npress2 Action1\npress Action1\n"
             + "press Action4\npress Action4\npress Action1\nhold LeftStickLeft 1.6\nhold LeftStickUp 1.6\nhold2 LeftStickLeft 1.8\nhold2 LeftStickUp 1.6\n";
 
-        // The example run in a process of its own (the test host holds assemblies whose types the console cannot list), less the world's lines (which vary with the zone).
+        // The example run in a process of its own, less the world's lines (which vary with the zone).
         static string Play(string lines)
         {
-            var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
-            using var game = Process.Start(start);
-            game.StandardInput.Write(lines);
-            game.StandardInput.Close();
-            string shown = game.StandardOutput.ReadToEnd();
-            game.WaitForExit();
-            shown = System.Text.RegularExpressions.Regex.Replace(shown, @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ |enemy \w+: |(treasure chest|\w+) \d+: |beam of |boss health|way down|victory way|animations played|particles emitted).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
+            string shown = System.Text.RegularExpressions.Regex.Replace(TestEnv.RunExample(lines), @"^(P\d: floor|(enemy|loot|prop|bullet) \d+ |enemy \w+: |(treasure chest|\w+) \d+: |beam of |boss health|way down|victory way|animations played|particles emitted).*\n", "", System.Text.RegularExpressions.RegexOptions.Multiline);
             return shown.Substring(shown.IndexOf("Creating system for zone: base-dungeon"));
         }
 
@@ -241,14 +233,6 @@ namespace Monocles.Tests
 
         internal static Player[] Players() => Object.FindObjectsOfType<Player>().OrderBy(p => p.GetPlayerNumber()).ToArray();
 
-        static void Stick(InControl.InputDevice pad, float x, float y)
-        {
-            pad.SetControl(InControl.InputControlType.LeftStickRight, Mathf.Max(x, 0f));
-            pad.SetControl(InControl.InputControlType.LeftStickLeft, Mathf.Max(-x, 0f));
-            pad.SetControl(InControl.InputControlType.LeftStickUp, Mathf.Max(y, 0f));
-            pad.SetControl(InControl.InputControlType.LeftStickDown, Mathf.Max(-y, 0f));
-        }
-
         // Both players steer their sticks towards target until a condition holds (at most 10 s).
         static void Walk(System.Func<Vector3> target, System.Func<bool> until)
         {
@@ -259,13 +243,13 @@ namespace Monocles.Tests
                 {
                     Vector3 to = target() - player.transform.position;
                     var dir = to.magnitude < 0.2f ? Vector3.zero : to.normalized;
-                    Stick(pads[player.GetPlayerNumber()], dir.x, dir.y);
+                    Aim(pads[player.GetPlayerNumber()], dir, true);
                 }
                 EngineHost.RunFrame();
             }
             foreach (var pad in pads)
             {
-                Stick(pad, 0f, 0f);
+                Aim(pad, Vector3.zero, true);
             }
             EngineHost.RunFrames(30);
         }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Alsatix.Monocles;
@@ -18,17 +17,11 @@ namespace Monocles.Tests
             TestEnv.UseRepoRoot();
         }
 
-        // Run as a player would (a process of its own: the test host holds assemblies whose types the console cannot list).
+        // Run as a player would.
         [Fact]
         public void FirstSceneLeadsToTitleWhoseConsoleAnswers()
         {
-            var start = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
-            using var game = Process.Start(start);
-            game.StandardInput.Write("list\nwarpp 2\nclick QuitGame\nreload_sounds\n");
-            game.StandardInput.Close();
-            string shown = game.StandardOutput.ReadToEnd();
-            game.WaitForExit();
+            string shown = TestEnv.RunExample("list\nwarpp 2\nclick QuitGame\nreload_sounds\n");
 
             Assert.Contains("== scene title_screen\n", shown);
             Assert.Contains("VersionLabel: " + VersionInfo.GeneratedVersion + "\n", shown);

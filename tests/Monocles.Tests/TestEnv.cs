@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -27,6 +28,25 @@ namespace Monocles.Tests
             }
             Environment.CurrentDirectory = dir.FullName;
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "monocles-tests-" + Environment.ProcessId);
+        }
+
+        // The example run as a player starts it, in a process of its own (the test host holds assemblies whose types the
+        // console cannot list): the lines typed, what it shows.
+        public static string RunExample(string lines, params string[] args)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(typeof(Monocles.Example.Program).Assembly.Location);
+            foreach (var arg in args)
+            {
+                start.ArgumentList.Add(arg);
+            }
+            start.Environment["MONOCLES_DATA_PATH"] = Application.persistentDataPath;
+            using var game = Process.Start(start);
+            game.StandardInput.Write(lines);
+            game.StandardInput.Close();
+            string shown = game.StandardOutput.ReadToEnd();
+            game.WaitForExit();
+            return shown;
         }
 
         static string SourceFile([CallerFilePath] string file = "") => file;

@@ -508,9 +508,9 @@ namespace Alsatix.Monocles {
             _rigidbody.isKinematic = true;
             CallStopFiring();
             _rigidbody.Sleep();
+            GameStats.IncrementPlayerDeaths(_playerIndex, 1);
             SetRespawning();
             _deaths++;
-            GameStats.IncrementPlayerDeaths(_playerIndex, 1);
             UpdateInfrequentValues();
             ClearItems();
             
