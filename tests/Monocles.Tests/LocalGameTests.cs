@@ -217,17 +217,25 @@ namespace Monocles.Tests
                 + "unlock_all_relics\nreset_relics\nkillplayer 0\ntoggle_hud\nnet_info\ndebug_pathing yes\ndebug_draw true\nquit\n");
 
             Assert.Matches(@"\nObjective: \[(ffb71c\]OBJECTIVE|0bc97f\]OBJECTIVE COMPLETE):\[-\]\n\w", shown);
-            Assert.Contains("P1 coins: 50\nconsole: > addcoins 50\nconsole: Adding 50 coins to character monobot(Clone)\n", shown);
-            Assert.Contains("Lives: 8\nconsole: > addlives 2\n", shown);
+            // Each command's echo with its answers, and each screen value it changes on its own: the enemies may kill player 2 in between.
+            Assert.Contains("P1 coins: 50\n", shown);
+            Assert.Contains("console: > addcoins 50\nconsole: Adding 50 coins to character monobot(Clone)\n", shown);
+            Assert.Contains("Lives: 8\n", shown);
+            Assert.Contains("console: > addlives 2\nconsole: Adding 2 lives to pool\n", shown);
             Assert.Contains("console: > addlives two\nconsole: Error excuting console command\n", shown);
             Assert.Contains("console: > setloop 1\nconsole: Setting loop to 1, good luck.\n", shown);
             Assert.Contains("console: > warp 2\nconsole: Warping to depth 2\n", shown);
             Assert.Contains("console: > warp 9\nconsole: Error excuting console command\n", shown);
-            Assert.Contains("PickupName: KEYGUN\nconsole: > spawn_all_guns\n", shown);
-            Assert.Contains("PickupName: EXTRA LIFE\nconsole: > spawn_all_items\n", shown);
-            Assert.Contains("console: unlocking all relics...\nconsole: > reset_relics\nconsole: Resetting relic collection...\n", shown);
-            Assert.Contains("P1 respawn: DECEASED\nconsole: > killplayer 0\nconsole: You killed character monobot(Clone), you monster.\n", shown);
-            Assert.Contains("console: > debug_pathing yes\nconsole: Error: must pass true or false as a value\nconsole: Error excuting console command\nconsole: > debug_draw true\n", shown);
+            Assert.Contains("PickupName: KEYGUN\n", shown);
+            Assert.Contains("console: > spawn_all_guns\n", shown);
+            Assert.Contains("PickupName: EXTRA LIFE\n", shown);
+            Assert.Contains("console: > spawn_all_items\n", shown);
+            Assert.Contains("console: > unlock_all_relics\nconsole: unlocking all relics...\n", shown);
+            Assert.Contains("console: > reset_relics\nconsole: Resetting relic collection...\n", shown);
+            Assert.Contains("P1 respawn: DECEASED\n", shown);
+            Assert.Contains("console: > killplayer 0\nconsole: You killed character monobot(Clone), you monster.\n", shown);
+            Assert.Contains("console: > debug_pathing yes\nconsole: Error: must pass true or false as a value\nconsole: Error excuting console command\n", shown);
+            Assert.Matches("console: > debug_draw true\n(?!console: Error)", shown);
             Assert.DoesNotContain("Exception", shown);
         }
 
