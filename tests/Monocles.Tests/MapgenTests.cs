@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Alsatix.Monocles;
@@ -180,5 +181,22 @@ namespace Monocles.Tests
             Assert.Equal(TileType.Wall, map.GetTopmostTile(0, map.StartingPosition.Y));
             Assert.Equal(TileType.Wall, map.FindLayer("walls").GetTile(map.Width - 1, 0));
         }
+
+        [Fact]
+        public void MapObjectPivotIsReadWithItsDecimalPointInAnyLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var pivot = new CustomObjectProperties { pivot_x = "0.5", pivot_y = "0.25" }.GetPivot();
+                Assert.Equal((0.5f, 0.25f), (pivot.x, pivot.y));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Mapgen.Common
 {
@@ -20,10 +21,10 @@ namespace Mapgen.Common
 		public UnityEngine.Vector2 GetPivot() {
 			UnityEngine.Vector2 result = UnityEngine.Vector2.zero;
 			if (pivot_x != null) {
-				result.x = float.Parse (pivot_x);
+				result.x = float.Parse (pivot_x, CultureInfo.InvariantCulture);
 			}
 			if (pivot_y != null) {
-				result.y = float.Parse (pivot_y);
+				result.y = float.Parse (pivot_y, CultureInfo.InvariantCulture);
 			}
 			return result;
 		}
