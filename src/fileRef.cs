@@ -12,7 +12,7 @@ namespace Alsatix.Monocles
             var builder = new StringBuilder();
             builder.Append("graph map {\n");
             builder.Append("\tgraph [rotate=1, center=1, splines=true]\n");
-            builder.Append("\tnode [cfillcolor=\"#294b76\", fontcolor=\"white\", style=filled, shape=box]\n");
+            builder.Append("\tnode [fillcolor=\"#294b76\", fontcolor=\"white\", style=filled, shape=box]\n");
             builder.Append("\tedge [color=\"#666666\"]\n");
             builder.AppendFormat("\tseed [label=\"seed: {0}\", fillcolor=\"#4444CC\"]\n", seed);
             foreach (var item in z.Floors)
@@ -29,7 +29,7 @@ namespace Alsatix.Monocles
 
         private static void WriteConnections(StringBuilder buf, Zone z)
         {
-            var count = z.Floors.Count - 1;
+            var count = z.Floors.Count;
             for (var i = 0; i < count; i++)
             {
                 var currentFloor = z.Floors[i].Layer - 9;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Alsatix.Monocles;
@@ -198,5 +199,28 @@ namespace Monocles.Tests
             }
         }
 
+        [Fact]
+        public void ZoneDebugGraphJoinsEachFloorToTheNextByStairs()
+        {
+            var zone = new Zone();
+            for (var floor = 0; floor < 3; floor++)
+            {
+                var map = CaveMap(floor);
+                map.Layer = 9 + floor;
+                zone.Floors.Add(map);
+            }
+            try
+            {
+                Environment.CurrentDirectory = Directory.CreateTempSubdirectory().FullName;
+                ZoneDebugPrinter.WriteDebugOutput(zone, 7);
+                var stairs = File.ReadAllLines("map_graph.gv").Where(l => l.Contains("stairs")).ToList();
+                Assert.Equal(2, stairs.Count);
+                Assert.StartsWith($"\tcell1_{zone.Floors[1].EndCell.Id} -- cell2_{zone.Floors[2].StartCell.Id} ", stairs[1]);
+            }
+            finally
+            {
+                TestEnv.UseRepoRoot();
+            }
+        }
     }
 }
