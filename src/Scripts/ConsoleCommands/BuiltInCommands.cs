@@ -239,6 +239,10 @@ namespace Alsatix.Monocles
 			}
 			
 			var p = GetPlayerByNumber(playerIdx);
+			if(p == null)
+			{
+				return -1;
+			}
 			Destroyable d = p.GetComponent<Destroyable>();
 			d.CallAddHealth(-d.CurrentHP);
 			d.CallDie();

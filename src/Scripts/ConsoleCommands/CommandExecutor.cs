@@ -204,7 +204,15 @@ namespace Alsatix.Monocles
 				// remove first entry to handle commands with a bunch of arguments
 				var arr = new string[split.Length-1];
 				Array.Copy(split, 1, arr, 0, split.Length-1);
-				var result = cmd.Invoke(null, new object[] {arr, CommandOutput});
+				object result;
+				try
+				{
+					result = cmd.Invoke(null, new object[] {arr, CommandOutput});
+				}
+				catch(TargetInvocationException)
+				{
+					result = -1;
+				}
 				
 				OutputList.Add("[FFFF00]> " + toSubmit + "[-]");
 				if(CommandOutput.Length > 0)
