@@ -53,6 +53,7 @@ namespace Alsatix.Monocles
                     LoadMods("enemy_collection");
                     break;
                 case "zone":
+                    _zoneList = null;
                     Catalog<ZoneModInfo>.Clear();
                     Catalog<EnemySpawnGroup>.Clear();
                     LoadMods("zone");
@@ -91,6 +92,7 @@ namespace Alsatix.Monocles
             Catalog<ZoneModInfo>.Clear();
             Catalog<Powers.BehaviorTree>.Clear();
             Catalog<Item>.Clear();
+            _zoneList = null;
 
             Debug.Log(GetModPath());
 
