@@ -34,6 +34,7 @@ namespace Alsatix.Monocles
             {
                 if(Catalog<EnemySpawnGroup>.ContainsKey(item.GroupName) == false)
                 {
+                    errors.Add(new ValidationError(this, "Can't find spawn group: " + item.GroupName));
                     return false;
                 }
             }

@@ -13,7 +13,7 @@ namespace Alsatix.Monocles
         public static void LoadModData(Variant v, string baseModName, string modName, string path)
         {
             var zone = v.Make<ZoneModInfo>();
-            zone.name = $"{baseModName}-{zone.name}";
+            zone.name = string.IsNullOrEmpty(zone.name) ? "" : $"{baseModName}-{zone.name}";
 
             LoadTilesets(zone, baseModName, modName, path);
             LoadSpawnGroups(zone, baseModName, modName, path);
@@ -185,6 +185,12 @@ namespace Alsatix.Monocles
                 {
                     valid = false;
                 }
+            }
+
+            if (MapGeneratorAssets.Count == 0)
+            {
+                valid = false;
+                errors.Add(new ValidationError(this, "Missing map generator"));
             }
 
             if (EnemySpawnGroups != null)
