@@ -32,7 +32,11 @@ public class LootTester : MonoBehaviour
 		}
 		ModLoader.LoadAllMods();
 		var name = TableList.options[TableList.value].text;
-		var iterations = int.Parse(IterationsInput.text);
+		int iterations;
+		if (!int.TryParse(IterationsInput.text, out iterations)) {
+			ResultsLabel.text = "Iterations must be a whole number";
+			return;
+		}
 		_startedTest = StartCoroutine(PerformTest(name, iterations));
 	}
 
