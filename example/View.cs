@@ -28,6 +28,7 @@ namespace Monocles.Example
             _scene = null;
             _consoleLines = 0;
             _things.Clear();
+            _nextThing = 0;
             _particles.Clear();
             _animations.Clear();
         }
