@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Alsatix.Monocles;
@@ -179,6 +181,46 @@ namespace Monocles.Tests
             Assert.Equal(TileType.Floor, map.GetTopmostTile(map.StartingPosition.X, map.StartingPosition.Y));
             Assert.Equal(TileType.Wall, map.GetTopmostTile(0, map.StartingPosition.Y));
             Assert.Equal(TileType.Wall, map.FindLayer("walls").GetTile(map.Width - 1, 0));
+        }
+
+        [Fact]
+        public void MapObjectPivotIsReadWithItsDecimalPointInAnyLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var pivot = new CustomObjectProperties { pivot_x = "0.5", pivot_y = "0.25" }.GetPivot();
+                Assert.Equal((0.5f, 0.25f), (pivot.x, pivot.y));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ZoneDebugGraphJoinsEachFloorToTheNextByStairs()
+        {
+            var zone = new Zone();
+            for (var floor = 0; floor < 3; floor++)
+            {
+                var map = CaveMap(floor);
+                map.Layer = 9 + floor;
+                zone.Floors.Add(map);
+            }
+            try
+            {
+                Environment.CurrentDirectory = Directory.CreateTempSubdirectory().FullName;
+                ZoneDebugPrinter.WriteDebugOutput(zone, 7);
+                var stairs = File.ReadAllLines("map_graph.gv").Where(l => l.Contains("stairs")).ToList();
+                Assert.Equal(2, stairs.Count);
+                Assert.StartsWith($"\tcell1_{zone.Floors[1].EndCell.Id} -- cell2_{zone.Floors[2].StartCell.Id} ", stairs[1]);
+            }
+            finally
+            {
+                TestEnv.UseRepoRoot();
+            }
         }
     }
 }
