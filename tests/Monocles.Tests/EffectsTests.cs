@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Alsatix.Monocles;
 using BetterTags;
@@ -63,6 +64,34 @@ namespace Monocles.Tests
             }
             Assert.True(attacked);
             Assert.NotNull(shot);
+        }
+
+        // A burst larger than the effect holds emits what it holds; a looping burst emits again only while it plays.
+        [Fact]
+        public void LoopingBurstEmitsWhatItHoldsOnlyWhilePlaying()
+        {
+            ModLoader.LoadAllMods();
+            LocalGameData.Reset();
+            LocalGameData.AddCatalogs(null);
+            var effects = new[] { "played", "never played" }.Select(name =>
+            {
+                var effect = new GameObject(name).AddComponent<DataDrivenParticleEffect>();
+                effect.Data = new ParticleData { Name = name, MaterialName = "particle-material", SortingLayer = "Default", MaxParticles = 4, EmitType = ParticleEmitType.Burst,
+                    BurstCount = 6, Looping = true, Duration = 0.25f, Emitter = new ParticleEmitter(), ParticleLife = new Vector2(0.05f, 0.05f), SpriteType = ParticleSpriteType.Fixed, FixedSprite = "base-spark" };
+                return effect;
+            }).ToList();
+
+            effects[0].Play();
+            Assert.Equal(4, effects[0].Particles.Count(p => p.Alive));
+            effects[0].Stop();
+            bool emitted = false;
+            for (int frame = 0; frame < 60; frame++)
+            {
+                EngineHost.RunFrame();
+                emitted |= frame > 6 && effects.Any(e => e.Particles.Any(p => p.Alive));
+            }
+            Assert.False(emitted);
+        }
         }
     }
 }

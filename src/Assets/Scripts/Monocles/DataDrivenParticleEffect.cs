@@ -397,7 +397,7 @@ namespace Alsatix.Monocles
 
         public void Emit(int count)
         {
-            for (var i = 0; i < count; i++)
+            for (var i = 0; i < count && _available.Count > 0; i++)
             {
                 var idx = _available.Dequeue();
                 ResetParticleAtIndex(idx);
@@ -438,9 +438,8 @@ namespace Alsatix.Monocles
             if (_playing)
             {
                 EmitIfNeeded();
+                UpdateDuration();
             }
-
-            UpdateDuration();
 
             // Check to see if the system is complete
             if (!_playing && !_liveParticles && Data.DestroyOnFinish)
@@ -461,6 +460,11 @@ namespace Alsatix.Monocles
                 _liveParticles = UpdateParticles();
                 UpdateMesh();
             }
+        }
+
+        private void OnDestroy()
+        {
+            Destroy(_mesh);
         }
 
         private void Die()
