@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Alsatix.Monocles;
 using BetterTags;
+using Mapgen.Common;
 using Monocles.Example;
 using UnityEngine;
 using Xunit;
@@ -92,6 +93,121 @@ namespace Monocles.Tests
             }
             Assert.False(emitted);
         }
+
+        // An actor turning mid-animation shows the new direction's frames with that direction's material.
+        [Fact]
+        public void TurningMidAnimationTakesTheNewDirectionsMaterial()
+        {
+            var catalogs = new GameObject("catalogs").AddComponent<CatalogManager>();
+            catalogs.MaterialList = ScriptableObject.CreateInstance<MaterialList>();
+            catalogs.MaterialList.Materials = new[] { "front", "back" }.Select(n => new Material((Shader)null) { name = n }).ToList();
+            var go = new GameObject("actor");
+            go.SetActive(false);
+            var actor = go.AddComponent<GameStateTests.Target>();
+            actor.Renderer = go.AddComponent<SpriteRenderer>();
+            var animator = go.AddComponent<ActorAnimator>();
+            animator.Actor = actor;
+            animator.Animations = new List<AnimationSet> { new AnimationSet { Name = "walk", Forward = Walk("front"), Backward = Walk("back") } };
+            go.SetActive(true);
+
+            animator.Play("walk");
+            Assert.Equal("front", actor.Renderer.material.name);
+            actor.BackFacing = true;
+            animator.UpdateAnimator();
+            Assert.Equal("back", actor.Renderer.material.name);
+        }
+
+        static SpriteAnimation Walk(string material)
+        {
+            var walk = ScriptableObject.CreateInstance<SpriteAnimation>();
+            walk.MaterialName = material;
+            walk.Frames = new List<SpriteAnimationFrame> { new SpriteAnimationFrame(), new SpriteAnimationFrame() };
+            return walk;
+        }
+
+        // A trail's afterimages take the parent's rotation only where the trail inherits it.
+        [Fact]
+        public void TrailSpritesTakeTheParentsRotationOnlyWhenInheriting()
+        {
+            var actor = new GameObject("actor").AddComponent<GameStateTests.Target>();
+            actor.Renderer = actor.gameObject.AddComponent<SpriteRenderer>();
+            actor.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+            var trail = new GameObject("trail").AddComponent<ActorTrailEffect>();
+            trail.Parent = actor;
+            trail.Sprites = Enumerable.Range(0, 2).Select(i =>
+            {
+                var sprite = new GameObject("afterimage").AddComponent<ActorTrailSprite>();
+                sprite.Renderer = sprite.gameObject.AddComponent<SpriteRenderer>();
+                sprite.Renderer.material = new Material((Shader)null);
+                sprite.AlphaCurve = sprite.ColorCurve = sprite.FlashCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+                return sprite;
+            }).ToList();
+
+            trail.SetVisible(true);
+            EngineHost.RunFrames(3);
+            Assert.All(trail.Sprites, s => Assert.Equal(0f, s.transform.rotation.eulerAngles.z, 3));
+            trail.InheritRotation = true;
+            EngineHost.RunFrames(3);
+            Assert.All(trail.Sprites, s => Assert.Equal(90f, s.transform.rotation.eulerAngles.z, 3));
+        }
+
+        // A tile set on a built layer is listed for redrawing at the next update.
+        [Fact]
+        public void TileSetOnBuiltLayerIsRedrawnAtTheNextUpdate()
+        {
+            var tilemap = new GameObject("tilemap").AddComponent<Vizier.Tilemap>();
+            tilemap.Tileset = new Vizier.Tileset();
+            var layer = new Vizier.TilemapLayer(tilemap);
+            layer.CreateExplicitLayer(new MapLayer(4, 4));
+
+            layer.SetTile(1, 2, 7);
+            layer.UpdateAnimatedTiles(1f / 60f);
+
+            Assert.True(layer.IsDirty);
+            Assert.Equal(new[] { layer.GetTileOffset(1, 2) }, layer.GetDirtyTiles(out int count).Take(count));
+        }
+
+        // The visibility mask builds its mesh with no image effect in the scene, and hands its texture to one found later.
+        [Fact]
+        public void VisibilityMaskStartsWithoutImageEffectAndHandsItsTextureToOneFoundLater()
+        {
+            var mask = new GameObject("vis camera").AddComponent<VisibilityMask>();
+            mask.gameObject.AddComponent<Camera>();
+            mask.VisMeshObj = new GameObject("vis mesh");
+            mask.Filter = mask.VisMeshObj.AddComponent<MeshFilter>();
+            mask.Renderer = mask.VisMeshObj.AddComponent<MeshRenderer>();
+            mask.NumTris = 8;
+            EngineHost.RunFrame();
+            Assert.Equal(24, mask.Filter.mesh.vertices.Length);
+
+            var player = new GameObject("player");
+            player.SetActive(false);
+            mask.Follow = player.AddComponent<Player>();
+            var effect = new GameObject("effect").AddComponent<VisibilityImageEffect>();
+            effect.Enabled = true;
+            EngineHost.RunFrame();
+            Assert.Same(mask.RenderTex, effect.VisibilityTexture);
+        }
+
+        // Two players far apart side by side: the camera's field of view shows their width at the screen's aspect.
+        [Fact]
+        public void CameraFieldOfViewFitsPlayersAtTheScreensAspect()
+        {
+            var camera = new GameObject("camera").AddComponent<Camera>();
+            var follow = camera.gameObject.AddComponent<MultiplayerCamera>();
+            follow.FOVRange = new Vector2(1f, 179f);
+            follow.Players = new[] { 0f, 40f }.Select(x =>
+            {
+                var player = new GameObject("player").AddComponent<GameStateTests.Target>();
+                player.Renderer = player.gameObject.AddComponent<SpriteRenderer>();
+                player.transform.position = new Vector3(x, 0f);
+                return (Actor)player;
+            }).ToList();
+
+            EngineHost.RunFrames(600);
+            float vertical = 50f * Screen.height / Screen.width;
+            float expected = 2f * Mathf.Atan2(vertical / 2f, 10f) * Mathf.Rad2Deg;
+            Assert.InRange(camera.fieldOfView, expected - 0.5f, expected + 0.5f);
         }
     }
 }

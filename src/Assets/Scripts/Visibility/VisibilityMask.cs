@@ -22,7 +22,10 @@ namespace Alsatix.Monocles
 			GetComponent<Camera>().targetTexture = RenderTex;
 
 			ImgEffect = FindObjectOfType(typeof(VisibilityImageEffect)) as VisibilityImageEffect;
-			ImgEffect.VisibilityTexture = RenderTex;
+			if (ImgEffect != null)
+			{
+				ImgEffect.VisibilityTexture = RenderTex;
+			}
 
 			CreateMesh();
 			Renderer.sortingLayerName = "Fog";
@@ -77,6 +80,10 @@ namespace Alsatix.Monocles
 			if (ImgEffect == null)
 			{
 				ImgEffect = FindObjectOfType(typeof(VisibilityImageEffect)) as VisibilityImageEffect;
+				if (ImgEffect != null)
+				{
+					ImgEffect.VisibilityTexture = RenderTex;
+				}
 			}
 
 			if (ImgEffect == null || !ImgEffect.Enabled)

@@ -96,8 +96,6 @@ namespace Alsatix.Monocles {
                 s.transform.rotation = GetRotation();
             }
 
-            s.transform.rotation = GetRotation();
-
             if (Parent != null && Parent.GetType() == typeof(Player)) {
                 var player = Parent as Player;
                 s.Renderer.material.SetTexture("_PaletteImage", player.GetPlayerColorPalette());

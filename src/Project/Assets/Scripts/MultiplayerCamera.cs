@@ -287,7 +287,7 @@ namespace Alsatix.Monocles {
             rect.yMin = minY - FOVOffset;
             rect.yMax = maxY + FOVOffset;
 
-            int aspect = Screen.width / Screen.height;
+            float aspect = (float)Screen.width / Screen.height;
             float hCalc = rect.height * aspect;
             float vertical = rect.height;
             if (rect.width > hCalc)

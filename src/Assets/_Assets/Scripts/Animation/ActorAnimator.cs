@@ -67,6 +67,7 @@ public class ActorAnimator : MonoBehaviour
             _activeAnimation = current;
             _currentFrame = 0;
             _timeSinceLastFrame = 0.0f;
+            UpdateMaterialIfNeeded();
             UpdateFrame();
             return;
         }

@@ -118,12 +118,17 @@ namespace Vizier
 		public void SetTile(int x, int y, int value)
 		{
             _tiles[GetTileOffset(x, y)] = value;
+			// keeps room for the animated tiles that the next update adds
+			if (_dirtyTileCount + _animatedTiles.Count >= _dirtyTiles.Length)
+				System.Array.Resize(ref _dirtyTiles, _dirtyTiles.Length + _tiles.Length);
+			_dirtyTiles[_dirtyTileCount++] = GetTileOffset(x, y);
 			IsDirty = true;
 		}
 
 		public void ClearDirtyFlag()
 		{
 			IsDirty = false;
+			_dirtyTileCount = 0;
 		}
 
 		public Tileset GetTileset()
@@ -143,8 +148,6 @@ namespace Vizier
 
 		public void UpdateAnimatedTiles(float delta)
 		{
-			_dirtyTileCount = 0;
-
 			for (int i = 0; i < _animatedTiles.Count; i++)
 			{
 				TileAnimationState current = _animatedTiles[i];
