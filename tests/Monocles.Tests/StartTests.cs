@@ -48,6 +48,20 @@ namespace Monocles.Tests
             Assert.Equal(0.9f, Object.FindObjectOfType<AudioSettings>().MasterVolume.value, 3);
         }
 
+        // The settings screen's resolution list starts on the current resolution; stepping to the previous one selects it.
+        [Fact]
+        public void ResolutionListSelectsTheCurrentResolutionAndStepsFromIt()
+        {
+            Program.Start();
+            Program.Do("click SettingsPressed");
+            var list = Object.FindObjectOfType<ResolutionList>();
+            int current = System.Array.IndexOf(Screen.resolutions, Screen.currentResolution);
+
+            Assert.Equal(Screen.currentResolution, list.CurrentSelection.GetInfo());
+            list.HighlightPrev();
+            Assert.Equal(Screen.resolutions[System.Math.Max(current - 1, 0)], list.GetSelectedResolution());
+        }
+
         // As a new start of the game: GameSettings reads settings.json again.
         static void ForgetSettings()
         {

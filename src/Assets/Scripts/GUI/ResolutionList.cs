@@ -61,7 +61,7 @@ namespace Alsatix.Monocles
         void SelectItem(int idx)
         {
             Debug.LogFormat("Jump to {0} with count {1}", idx, CurrentListItems.Count);
-           Center.CenterOn(CurrentListItems[idx].transform);
+            SelectAtIndex(idx);
         }
 
         Resolution[] GetResolutions()
