@@ -33,6 +33,22 @@ namespace Monocles.Tests
             Assert.InRange(highlight.transform.localPosition.x, 0f, 0.5f);
         }
 
+        [Fact]
+        public void UVScrollerScrollsOnlyTheAxisThatHasASpeed()
+        {
+            EngineHost.Reset();
+            var scroller = new GameObject("scroller").AddComponent<TextureUVScroller>();
+            scroller.ToScroll = scroller.gameObject.AddComponent<UITexture>();
+            scroller.Speed = new Vector2(4f, 0f);
+            scroller.AlphaSpeed = 1f;
+            scroller.AlphaCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+
+            EngineHost.RunFrames(2, Frame);
+
+            Assert.Equal(2 * Frame / 4f, scroller.ToScroll.uvRect.x, 5);
+            Assert.Equal(0f, scroller.ToScroll.uvRect.y);
+        }
+
         class ClickCounter : MonoBehaviour
         {
             public int Count;

@@ -23,9 +23,11 @@ public class TextureUVScroller : MonoBehaviour
     void UpdateScroll()
     {
         var uv = ToScroll.uvRect;
-        uv.x += 1f / Speed.x * Time.deltaTime;
+        if (Speed.x != 0f)
+            uv.x += 1f / Speed.x * Time.deltaTime;
         uv.x = Mathf.Repeat(uv.x, 1f);
-        uv.y += 1f / Speed.y * Time.deltaTime;
+        if (Speed.y != 0f)
+            uv.y += 1f / Speed.y * Time.deltaTime;
         uv.y = Mathf.Repeat(uv.y, 1f);
         ToScroll.uvRect = uv;
     }
