@@ -28,6 +28,11 @@ namespace Auditory
 
         public void PlayLoopWithRandomizedStart()
         {
+            if (_source.isPlaying)
+            {
+                return;
+            }
+
             PlayLoop();
             if (_source.clip != null)
             {

@@ -27,6 +27,7 @@ public class HSVColor
         switch (i)
         {
             case 0:
+            case 6:
                 return new Color(v, z, x, 1f);
             case 1:
                 return new Color(y, v, x, 1f);

@@ -31,7 +31,7 @@ namespace Alsatix.Monocles
                 shouldRecreate = true;
             }
 
-            var needsDestruction = shouldRecreate && RenderTexture != null && RenderTexture.IsCreated();
+            var needsDestruction = shouldRecreate && RenderTexture != null;
             if (needsDestruction)
             {
                 Destroy(RenderTexture);

@@ -18,6 +18,11 @@ public class ScaleUpImageEffect : MonoBehaviour
         GetComponent<Camera>().targetTexture = _tex;
     }
 
+    private void OnDestroy()
+    {
+        Destroy(_tex);
+    }
+
     private void OnGUI()
     {
         if (_tex)
