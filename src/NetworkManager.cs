@@ -804,7 +804,10 @@ namespace Alsatix.Networking
                     continue;
                 }
 
-                networkedObject.ProcessRpc(reader);
+                // An rpc refused or not found leaves the rest of its bytes: the next one starts after them.
+                long next = stream.Position + size;
+                networkedObject.ProcessRpc(reader, message.Sender);
+                stream.Position = next;
             }
 
             MessageSystem.ReturnMessageObject(msgObj);

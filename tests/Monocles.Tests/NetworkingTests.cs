@@ -77,6 +77,9 @@ namespace Monocles.Tests
 
         [ServerRpc]
         void ServerOnly(int a) { Calls.Add($"ServerOnly {a}"); }
+
+        [OwnerRpc]
+        void OwnerOnly(int a) { Calls.Add($"OwnerOnly {a}"); }
     }
 
     [Collection("Steam")]
@@ -196,6 +199,30 @@ namespace Monocles.Tests
 
             Assert.Equal(new[] { "Ping 1  0,0,0" }, server.Calls);
             Assert.Empty(sender.Calls);
+        }
+
+        // A received rpc runs only from the sender its kind names: a server rpc from the server (Alice), an owner rpc from the
+        // object's owner (Bob); an index past the component's rpcs runs nothing.
+        [Fact]
+        public void ReceivedRpcRunsOnlyFromTheSenderItsKindAllows()
+        {
+            var (host, client) = Connected();
+            NetworkManager.Instance.SetActiveSession(client.Session);
+            RpcProbe probe = Probe(NetworkManager.Instance);
+            probe.GetNetworkedObject().OwnerId = SteamPair.Bob;
+
+            foreach (ulong sender in new[] { SteamPair.Alice, SteamPair.Bob })
+            {
+                foreach (string rpc in new[] { "ServerOnly", "OwnerOnly" })
+                {
+                    byte idx = 0;
+                    while (probe.GetRpcName(idx) != "RpcProbe." + rpc) idx++;
+                    probe.ProcessRpc(idx, new BinaryReader(new MemoryStream(BitConverter.GetBytes((int)sender))), sender);
+                }
+            }
+            probe.ProcessRpc(byte.MaxValue, new BinaryReader(new MemoryStream(new byte[4])), SteamPair.Alice);
+
+            Assert.Equal(new[] { "ServerOnly 1001", "OwnerOnly 1002" }, probe.Calls);
         }
     }
 }

@@ -48,6 +48,7 @@ namespace Alsatix.Networking {
         // A message without a handler goes back to the pool.
         public virtual bool ProcessMessage(string channel, Message msg) {
             IsConnectionLive = true;
+            msg.Sender = EndpointId;
             MessageTypeHandler handler;
             if (_handlers.TryGetValue(msg.GetType(), out handler)) {
                 return handler(channel, msg);

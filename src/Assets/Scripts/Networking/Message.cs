@@ -5,6 +5,9 @@ namespace Alsatix.Networking {
     // A message a Session sends; each subclass has a static MessageId, which Serialize writes first
     // and Deserialize does not read (the receiving Channel reads it to pick the type).
     public abstract class Message {
+        // The player a received message came from (set by the connection that hands it on).
+        public ulong Sender;
+
         public virtual void Clone(Message toClone) {
         }
 

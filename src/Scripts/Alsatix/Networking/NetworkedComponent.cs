@@ -231,10 +231,27 @@ namespace Alsatix.Networking
             }
         }
 
-        public void ProcessRpc(byte funcIdx, BinaryReader reader)
+        // Runs an rpc received from the player sender: a server rpc only from the server, an owner rpc only from the object's owner.
+        public void ProcessRpc(byte funcIdx, BinaryReader reader, ulong sender)
         {
             RpcLookupInfo lookupInfo = _rpcInfo[GetType()];
+            if (funcIdx >= lookupInfo.Rpcs.Length)
+            {
+                Debug.LogWarningFormat("Error trying to find rpc index {0} in component {1}", funcIdx, GetType().Name);
+                return;
+            }
+
             RpcEntry entry = lookupInfo.Rpcs[funcIdx];
+            switch (entry.Security)
+            {
+                case RpcSecurity.ServerOnly:
+                    if (sender != NetworkManager.Instance.GetOwnerId()) return;
+                    break;
+                case RpcSecurity.OwnerOnly:
+                    if (sender != NetworkObj.OwnerId) return;
+                    break;
+            }
+
             MethodInfo meth = entry.Method;
             ParameterInfo[] paramInfo = meth.GetParameters();
 

@@ -224,7 +224,7 @@ namespace Alsatix.Networking
             rpc.Stream.Position = endPos;
         }
 
-        public void ProcessRpc(BinaryReader reader)
+        public void ProcessRpc(BinaryReader reader, ulong sender)
         {
             byte compIdx = reader.ReadByte();
             if (compIdx >= _components.Count)
@@ -237,7 +237,7 @@ namespace Alsatix.Networking
 
             // Find RPC function.
             byte func = reader.ReadByte();
-            comp.ProcessRpc(func, reader);
+            comp.ProcessRpc(func, reader, sender);
         }
     }
 }
