@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Alsatix.Monocles;
+using BetterTags;
 using Alsatix.Networking;
 using Alsatix.Networking.Messages;
 using Alsatix.Networking.Steam;
@@ -223,6 +227,48 @@ namespace Monocles.Tests
             probe.ProcessRpc(byte.MaxValue, new BinaryReader(new MemoryStream(new byte[4])), SteamPair.Alice);
 
             Assert.Equal(new[] { "ServerOnly 1001", "OwnerOnly 1002" }, probe.Calls);
+        }
+
+        static object Invoke(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        // The host's game waits for every player's game to be ready before it builds the level: Bob, ready, leaves before
+        // that, and Carol is not ready yet, so not all are.
+        [Fact]
+        public void PlayerWhoLeavesBeforeTheLevelIsBuiltNoLongerCountsAsReady()
+        {
+            TestEnv.UseRepoRoot();
+            EngineHost.Reset();
+            NetworkManager.Instance.SetActiveSession(SteamPair.Host().Session);
+            PersistentGameInfo.ResetAll();
+            var info = new GameObject("persistent info");
+            info.AddComponent<NetworkedObject>().RegisterWithManager(NetworkManager.Instance);
+            var game = info.AddComponent<PersistentGameInfo>();
+            game.CallAddUser("Alice", SteamPair.Alice);
+            game.CallAddUser("Bob", SteamPair.Bob);
+            game.CallAddUser("Carol", 1003);
+            var hud = new GameObject("hud");
+            hud.AddTag("hud");
+            hud.AddComponent<InGameHUD>().PlayerHUDs = game.Players.Select(p =>
+            {
+                var player = new GameObject("player hud").AddComponent<PlayerHUD>();
+                player.MainRoot = new GameObject("main");
+                player.PressStartRoot = new GameObject("press start");
+                player.OverheatIndicators = new OverheatUI[0];
+                return player;
+            }).ToList();
+            var go = new GameObject("game");
+            go.AddComponent<NetworkedObject>().RegisterWithManager(NetworkManager.Instance);
+            var manager = go.AddComponent<MPGameManager>();
+
+            Invoke(manager, "Start");
+            Invoke(manager, "PlayerIsReady", SteamPair.Bob);
+            Invoke(manager, "OnPlayerLeft", new Alsatix.Networking.PlayerInfo { Id = SteamPair.Bob }, false);
+
+            Assert.Equal(2, game.GetActivePlayerCount());
+            Assert.False((bool)Invoke(manager, "AllPlayersReady"));
         }
     }
 }

@@ -129,8 +129,9 @@ namespace Alsatix.Monocles
                     var hud = TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
                     hud.RemovePlayerAtIndex(idx);
 
-                    // First decrement the player count
+                    // First decrement the player count (a left slot is not ready)
                     PersistentGameInfo.Instance.CallRemovePlayer(idx);
+                    _playersReady[idx] = false;
 
                     // Then remove the game object
                     NetworkManager.DestroyObjectsOwnedByPlayer(p.Id);
