@@ -20,7 +20,7 @@ namespace Steamworks {
             return SteamAPI.Call(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id });
         }
 
-        // A refused entry (no such lobby, not joinable or full) completes with ioFailure set.
+        // A refused entry (no such lobby, not joinable or full) completes with an error response.
         public static SteamAPICall_t JoinLobby(CSteamID lobbyId) {
             ulong me = SteamHost.Me;
             LobbyRecord joined = SteamHost.Locked(() => {
@@ -34,7 +34,8 @@ namespace Steamworks {
                 }
                 return lobby;
             });
-            SteamAPICall_t call = SteamAPI.Call(new LobbyEnter_t(), joined == null);
+            EChatRoomEnterResponse response = joined == null ? EChatRoomEnterResponse.k_EChatRoomEnterResponseError : EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+            SteamAPICall_t call = SteamAPI.Call(new LobbyEnter_t { m_EChatRoomEnterResponse = (uint)response });
             if (joined != null) {
                 SteamHost.Post(me, new LobbyDataUpdate_t { m_ulSteamIDLobby = joined.Id, m_ulSteamIDMember = joined.Id, m_bSuccess = 1 });
                 SteamHost.PostToMembers(joined, ChatUpdate(joined.Id, me, EChatMemberStateChange.k_EChatMemberStateChangeEntered), me);

@@ -33,6 +33,7 @@ namespace Steamworks {
     public enum EP2PSessionError { k_EP2PSessionErrorNotRunningApp = 1 }
     public enum EResult { k_EResultOK = 1 }
     public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1, k_EChatMemberStateChangeLeft = 2 }
+    public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1, k_EChatRoomEnterResponseError = 5 }
     public enum EChatEntryType { k_EChatEntryTypeInvalid = 0, k_EChatEntryTypeChatMsg = 1 }
     [Flags] public enum EFriendFlags { k_EFriendFlagImmediate = 4 }
 
@@ -46,6 +47,7 @@ namespace Steamworks {
     }
 
     public struct LobbyEnter_t {
+        public uint m_EChatRoomEnterResponse;
     }
 
     public struct LobbyDataUpdate_t {

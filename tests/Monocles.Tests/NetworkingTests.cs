@@ -172,6 +172,36 @@ namespace Monocles.Tests
             }
         }
 
+        // Bob's game, in the lobby before it has made its session (as it is until the lobby's data comes and the game
+        // starts), sees Carol enter, and leaves.
+        [Fact]
+        public void LobbyWithoutSessionSeesAPlayerEnterAndIsLeft()
+        {
+            Lobby host = SteamPair.Host();
+            var bob = new SteamLobby(host.Id);
+            SteamHost.SwitchUser(SteamPair.Bob, "Bob");
+            bob.JoinLobby();
+            SteamAPI.RunCallbacks();
+            SteamHost.SwitchUser(1003, "Carol");
+            new SteamLobby(host.Id).JoinLobby();
+            SteamHost.SwitchUser(SteamPair.Bob);
+            SteamAPI.RunCallbacks();
+
+            Assert.Equal(3, bob.NumPlayers);
+            bob.LeaveLobby();
+            Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(new CSteamID(host.Id)));
+        }
+
+        // A lobby that refuses entry (here no longer joinable) tells the joining game it failed.
+        [Fact]
+        public void RefusedJoinIsReportedAsFailed()
+        {
+            Lobby host = SteamPair.Host();
+            host.SetJoinable(false);
+
+            Assert.False(SteamPair.Join(new SteamLobby(host.Id), SteamPair.Bob));
+        }
+
         [Fact]
         public void RpcReachesTheSameObjectsMethodOnTheOtherSide()
         {

@@ -55,7 +55,7 @@ namespace Alsatix.Networking.Steam {
         public override void LeaveLobby() {
             UnregisterCallbacks();
             ClearEventListeners();
-            Session.LeaveSession();
+            Session?.LeaveSession();
             _activeSession = null;
             Session = null;
             Initialized = false;
@@ -82,7 +82,7 @@ namespace Alsatix.Networking.Steam {
         }
 
         private void OnLobbyEnter(LobbyEnter_t data, bool ioFailure) {
-            bool success = !ioFailure;
+            bool success = !ioFailure && data.m_EChatRoomEnterResponse == (uint) EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
             NotifyOnLobbyJoinListeners(success);
         }
 
@@ -187,7 +187,7 @@ namespace Alsatix.Networking.Steam {
                     };
                     Players.Add(newPlayer);
                     NotifyOnPlayerEntered(newPlayer);
-                    _activeSession.CreateConnection(newPlayer.Id);
+                    _activeSession?.CreateConnection(newPlayer.Id);
                     break;
                 default:
                     // Player Disconnect
