@@ -142,6 +142,25 @@ namespace Monocles.Tests
             Assert.Equal(expected, received);
         }
     
+        // A batch of rpcs or a state message whose buffer grew past its first size is cloned whole into a new message (as each
+        // unreliable send after the first is).
+        [Fact]
+        public void MessageWithAGrownBufferIsClonedWhole()
+        {
+            var batch = new RpcBatch { TotalBytes = 1500 };
+            batch.SetDataSize(1500);
+            batch.Data[1499] = 7;
+            var state = new SendObjectState { Timestamp = 5, TotalBytes = 1500 };
+            state.SetDataSize(1500);
+            state.Data[1499] = 8;
+
+            foreach (var (grown, copy) in new (Message, Message)[] { (batch, new RpcBatch()), (state, new SendObjectState()) })
+            {
+                copy.Clone(grown);
+                Assert.Equal(Bytes(grown), Bytes(copy));
+            }
+        }
+
         static NetworkManager Manager(Lobby lobby)
         {
             var manager = new GameObject("net").AddComponent<NetworkManager>();

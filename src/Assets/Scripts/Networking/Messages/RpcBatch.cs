@@ -17,6 +17,7 @@ namespace Alsatix.Networking.Messages
             RpcBatch other = (RpcBatch)toClone;
         
             TotalBytes = other.TotalBytes;
+            SetDataSize((short)other.Data.Length);
             Array.Copy(other.Data, Data, other.Data.Length);
         }
 

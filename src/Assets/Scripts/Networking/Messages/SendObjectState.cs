@@ -19,6 +19,7 @@ namespace Alsatix.Networking.Messages
         
             Timestamp = other.Timestamp;
             TotalBytes = other.TotalBytes;
+            SetDataSize((short)other.Data.Length);
             Array.Copy(other.Data, Data, other.Data.Length);
         }
 
