@@ -135,6 +135,11 @@ namespace Alsatix.Networking
         public void UpdateObjectId(uint oldId, uint newId)
         {
             NetworkedObject netObj = FindObject(oldId);
+            if (netObj == null)
+            {
+                return;
+            }
+
             RemoveObject(netObj);
 
             netObj.ObjectId = newId;

@@ -116,6 +116,7 @@ namespace Alsatix.Monocles
             }
 
             var lobby = (Lobby)info;
+            lobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
             lobby.OnJoinedLobbyInitialized += OnLobbyInitialized;
             lobby.JoinLobby();
         }

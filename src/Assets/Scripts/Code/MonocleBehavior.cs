@@ -89,8 +89,10 @@ namespace Alsatix.Monocles {
         }
 
         public void CallSetTransform(Vector3 pos, Quaternion rot, Vector3 scale) {
-            if (NetworkManager.ResponsibleForObject(NetworkObj)) {
-                Rpc("SetTransformInfo", SendOptions.All, pos, rot, scale);
+            if (NetworkManager.IsNetworkedGame) {
+                if (NetworkManager.ResponsibleForObject(NetworkObj)) {
+                    Rpc("SetTransformInfo", SendOptions.All, pos, rot, scale);
+                }
             } else {
                 SetTransformInfo(pos, rot, scale);
             }

@@ -80,7 +80,7 @@ namespace Alsatix.Networking
             if (PrefabsByHash.ContainsKey(hash))
             {
                 PrefabInfo prefab = PrefabsByHash[hash];
-                GameObject newObject = CreateNewObject(prefab.Prefab);
+                GameObject newObject = CreateNewObject(prefab.Prefab, prefab.InitialActiveState);
                 newObject.SetActive(prefab.InitialActiveState);
                 return newObject;
             }
@@ -101,7 +101,7 @@ namespace Alsatix.Networking
             if (PrefabsByName.ContainsKey(name))
             {
                 PrefabInfo prefab = PrefabsByName[name];
-                GameObject newObject = CreateNewObject(prefab.Prefab);
+                GameObject newObject = CreateNewObject(prefab.Prefab, prefab.InitialActiveState);
                 newObject.SetActive(prefab.InitialActiveState);
                 return newObject;
             }
@@ -129,10 +129,10 @@ namespace Alsatix.Networking
             return -1;
         }
 
-        GameObject CreateNewObject(GameObject toClone)
+        GameObject CreateNewObject(GameObject toClone, bool active)
         {
             GameObject newObject = GameObject.Instantiate(toClone) as GameObject;
-            newObject.SetActive(true);
+            newObject.SetActive(active);
             newObject.hideFlags = HideFlags.None;
             return newObject;
         }

@@ -102,7 +102,8 @@ namespace Alsatix.Networking.Steam
                 _toNextStatRecord -= 1000L;
             }
 
-            _lastUpdate = now;
+            // The part of a millisecond left counts in the next update.
+            _lastUpdate += deltaMs * kTicksPerMs;
         }
 
         public override Channel CreateChannel( string id )
@@ -184,10 +185,9 @@ namespace Alsatix.Networking.Steam
                         shortId.PlayerId = player.Id;
                         shortId.ShortId = player.ShortId;
                         SendMessageToPlayer("default", shortId, newPlayer.Id, MessageReliability.Reliable);
+                        MessageSystem.ReturnMessageObject(shortId);
                     }
                 }
-
-                MessageSystem.ReturnMessageObject(shortId);
             }
         }
 

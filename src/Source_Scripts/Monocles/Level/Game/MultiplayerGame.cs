@@ -73,6 +73,7 @@ namespace Alsatix.Monocles
         int _framesSinceSetRefresh;
 
         readonly List<int> _activeLayers = new List<int>(5);
+        readonly List<int> _specificLayers = new List<int>(5);
         bool _levelIsBuilt;
         readonly List<GameObject> _levels = new List<GameObject>(5);
         bool _mapReady;
@@ -95,6 +96,7 @@ namespace Alsatix.Monocles
         public void EnableSpecificLayer(int layer)
         {
             _activeLayers.Add(layer);
+            _specificLayers.Add(layer);
         }
 
         void Start()
@@ -292,6 +294,7 @@ namespace Alsatix.Monocles
             if (_shouldDisableInactiveLayers)
             {
                 _activeLayers.Clear();
+                _activeLayers.AddRange(_specificLayers);
             }
 
             var allPlayers = TagSystem.AllGameObjectsForTag("player");
