@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Alsatix.Monocles;
+using BetterTags;
 using Alsatix.Networking;
 using Alsatix.Networking.Messages;
 using Alsatix.Networking.Steam;
@@ -77,6 +81,9 @@ namespace Monocles.Tests
 
         [ServerRpc]
         void ServerOnly(int a) { Calls.Add($"ServerOnly {a}"); }
+
+        [OwnerRpc]
+        void OwnerOnly(int a) { Calls.Add($"OwnerOnly {a}"); }
     }
 
     [Collection("Steam")]
@@ -135,6 +142,25 @@ namespace Monocles.Tests
             Assert.Equal(expected, received);
         }
     
+        // A batch of rpcs or a state message whose buffer grew past its first size is cloned whole into a new message (as each
+        // unreliable send after the first is).
+        [Fact]
+        public void MessageWithAGrownBufferIsClonedWhole()
+        {
+            var batch = new RpcBatch { TotalBytes = 1500 };
+            batch.SetDataSize(1500);
+            batch.Data[1499] = 7;
+            var state = new SendObjectState { Timestamp = 5, TotalBytes = 1500 };
+            state.SetDataSize(1500);
+            state.Data[1499] = 8;
+
+            foreach (var (grown, copy) in new (Message, Message)[] { (batch, new RpcBatch()), (state, new SendObjectState()) })
+            {
+                copy.Clone(grown);
+                Assert.Equal(Bytes(grown), Bytes(copy));
+            }
+        }
+
         static NetworkManager Manager(Lobby lobby)
         {
             var manager = new GameObject("net").AddComponent<NetworkManager>();
@@ -163,6 +189,36 @@ namespace Monocles.Tests
                 SteamHost.SwitchUser(to.GetLocalPlayerId());
                 to.Session.UpdateSession();
             }
+        }
+
+        // Bob's game, in the lobby before it has made its session (as it is until the lobby's data comes and the game
+        // starts), sees Carol enter, and leaves.
+        [Fact]
+        public void LobbyWithoutSessionSeesAPlayerEnterAndIsLeft()
+        {
+            Lobby host = SteamPair.Host();
+            var bob = new SteamLobby(host.Id);
+            SteamHost.SwitchUser(SteamPair.Bob, "Bob");
+            bob.JoinLobby();
+            SteamAPI.RunCallbacks();
+            SteamHost.SwitchUser(1003, "Carol");
+            new SteamLobby(host.Id).JoinLobby();
+            SteamHost.SwitchUser(SteamPair.Bob);
+            SteamAPI.RunCallbacks();
+
+            Assert.Equal(3, bob.NumPlayers);
+            bob.LeaveLobby();
+            Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(new CSteamID(host.Id)));
+        }
+
+        // A lobby that refuses entry (here no longer joinable) tells the joining game it failed.
+        [Fact]
+        public void RefusedJoinIsReportedAsFailed()
+        {
+            Lobby host = SteamPair.Host();
+            host.SetJoinable(false);
+
+            Assert.False(SteamPair.Join(new SteamLobby(host.Id), SteamPair.Bob));
         }
 
         [Fact]
@@ -196,6 +252,72 @@ namespace Monocles.Tests
 
             Assert.Equal(new[] { "Ping 1  0,0,0" }, server.Calls);
             Assert.Empty(sender.Calls);
+        }
+
+        // A received rpc runs only from the sender its kind names: a server rpc from the server (Alice), an owner rpc from the
+        // object's owner (Bob); an index past the component's rpcs runs nothing.
+        [Fact]
+        public void ReceivedRpcRunsOnlyFromTheSenderItsKindAllows()
+        {
+            var (host, client) = Connected();
+            NetworkManager.Instance.SetActiveSession(client.Session);
+            RpcProbe probe = Probe(NetworkManager.Instance);
+            probe.GetNetworkedObject().OwnerId = SteamPair.Bob;
+
+            foreach (ulong sender in new[] { SteamPair.Alice, SteamPair.Bob })
+            {
+                foreach (string rpc in new[] { "ServerOnly", "OwnerOnly" })
+                {
+                    byte idx = 0;
+                    while (probe.GetRpcName(idx) != "RpcProbe." + rpc) idx++;
+                    probe.ProcessRpc(idx, new BinaryReader(new MemoryStream(BitConverter.GetBytes((int)sender))), sender);
+                }
+            }
+            probe.ProcessRpc(byte.MaxValue, new BinaryReader(new MemoryStream(new byte[4])), SteamPair.Alice);
+
+            Assert.Equal(new[] { "ServerOnly 1001", "OwnerOnly 1002" }, probe.Calls);
+        }
+
+        static object Invoke(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        // The host's game waits for every player's game to be ready before it builds the level: Bob, ready, leaves before
+        // that, and Carol is not ready yet, so not all are.
+        [Fact]
+        public void PlayerWhoLeavesBeforeTheLevelIsBuiltNoLongerCountsAsReady()
+        {
+            TestEnv.UseRepoRoot();
+            EngineHost.Reset();
+            NetworkManager.Instance.SetActiveSession(SteamPair.Host().Session);
+            PersistentGameInfo.ResetAll();
+            var info = new GameObject("persistent info");
+            info.AddComponent<NetworkedObject>().RegisterWithManager(NetworkManager.Instance);
+            var game = info.AddComponent<PersistentGameInfo>();
+            game.CallAddUser("Alice", SteamPair.Alice);
+            game.CallAddUser("Bob", SteamPair.Bob);
+            game.CallAddUser("Carol", 1003);
+            var hud = new GameObject("hud");
+            hud.AddTag("hud");
+            hud.AddComponent<InGameHUD>().PlayerHUDs = game.Players.Select(p =>
+            {
+                var player = new GameObject("player hud").AddComponent<PlayerHUD>();
+                player.MainRoot = new GameObject("main");
+                player.PressStartRoot = new GameObject("press start");
+                player.OverheatIndicators = new OverheatUI[0];
+                return player;
+            }).ToList();
+            var go = new GameObject("game");
+            go.AddComponent<NetworkedObject>().RegisterWithManager(NetworkManager.Instance);
+            var manager = go.AddComponent<MPGameManager>();
+
+            Invoke(manager, "Start");
+            Invoke(manager, "PlayerIsReady", SteamPair.Bob);
+            Invoke(manager, "OnPlayerLeft", new Alsatix.Networking.PlayerInfo { Id = SteamPair.Bob }, false);
+
+            Assert.Equal(2, game.GetActivePlayerCount());
+            Assert.False((bool)Invoke(manager, "AllPlayersReady"));
         }
     }
 }
