@@ -1,9 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Alsatix.Monocles;
 using BetterTags;
+using Mapgen.Common;
 using Monocles.Example;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Monocles.Tests
 {
@@ -72,6 +78,46 @@ namespace Monocles.Tests
             Assert.True(boss == null);
             Assert.True(objective.IsObjectiveCompleted());
             Assert.False(way.IsLocked);
+        }
+
+        // A ghost teleports to a free spot around its target and a vase hermit flees to floor around it: with walls all
+        // around the target, or no floor around the hermit, each stays where it is (the search ends).
+        [Fact]
+        public void EnemiesWithNowhereFreeToGoStayWhereTheyAre()
+        {
+            var zone = new GameObject("zone");
+            zone.AddTag("zone");
+            zone.AddComponent<ZoneObject>().Zone = new Zone { Floors = { new Map(40, 40, MapType.CellularAutomata) { Layer = 9 } } };
+            var ghost = Spawn<Ghost>(new Vector3(10f, 10f));
+            ghost.MinRange = 2f;
+            ghost.MaxRange = 4f;
+            var target = Spawn<Ghost>(new Vector3(20f, 10f));
+            ghost.AddToAggro(target, 100, true);
+            var walls = new GameObject("walls") { layer = 9 + 5 };
+            walls.transform.position = target.transform.position;
+            walls.AddComponent<BoxCollider>().size = new Vector3(12f, 12f, 1f);
+            var teleport = Task.Run(() => ghost.gameObject.SendMessage("OnTeleport", ghost.GetComponent<ActorAnimator>()));
+            Assert.True(teleport.Wait(TimeSpan.FromSeconds(10)), "ghost teleports");
+            Assert.Equal(new Vector3(10f, 10f), ghost.transform.position);
+
+            var hermit = Spawn<VaseHermit>(new Vector3(20f, 20f));
+            var flee = Task.Run(() => typeof(VaseHermit).GetMethod("FindFleeLocation", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hermit, null));
+            Assert.True(flee.Wait(TimeSpan.FromSeconds(10)), "hermit finds where to flee");
+            Assert.Equal(new Vector3(20f, 20f), flee.Result);
+        }
+
+        // An enemy of type T as a prefab is instantiated on floor 0's layer: a body, hit points and an animator.
+        static T Spawn<T>(Vector3 at) where T : Enemy
+        {
+            var prefab = EngineHost.CreatePrefab(typeof(T).Name);
+            prefab.layer = 9;
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<BoxCollider>();
+            prefab.AddComponent<Destroyable>().HP = 10;
+            var animator = prefab.AddComponent<ActorAnimator>();
+            animator.Animations = new List<AnimationSet>();
+            animator.Actor = prefab.AddComponent<T>();
+            return Object.Instantiate((T)animator.Actor, at, Quaternion.identity);
         }
 
         // Each kind of enemy in turn, spawned at an offset from player 1: it hurts a player (both have 100 hit points for it),

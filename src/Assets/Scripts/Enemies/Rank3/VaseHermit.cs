@@ -77,7 +77,10 @@ namespace Alsatix.Monocles
         private Vector3 FindFleeLocation () {
             if (_map == null) { GetMap (); }
             Vector3 location = transform.position + (Vector3)UnityEngine.Random.insideUnitCircle.normalized * 5f;
+            int tries = 0;
             while (_map.GetTopmostTile ((int)location.x, (int)location.y) != TileType.Floor) {
+                // No floor found around: stay where we are.
+                if (++tries > 100) { return transform.position; }
                 location = transform.position + (Vector3)UnityEngine.Random.insideUnitCircle.normalized * 5f;
             }
             return location;

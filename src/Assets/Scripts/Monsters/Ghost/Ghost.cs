@@ -95,8 +95,14 @@ namespace Alsatix.Monocles
 
 			// Make sure we didn't go through a wall to get there.
 			Collider[] hit = Physics.OverlapSphere(teleportPos, 0.5f, 1 << (gameObject.layer + 5));
+			int tries = 0;
 			while (hit != null && hit.Length > 0)
 			{
+				// No free spot found around the target: stay where we are.
+				if (++tries > 100)
+				{
+					return transform.position;
+				}
 				insideUnit = Random.Range(MinRange, MaxRange) * (Vector3)Random.insideUnitCircle.normalized;
 				teleportPos = _target.transform.position + insideUnit;
 				hit = Physics.OverlapSphere(teleportPos, 0.5f, 1 << (gameObject.layer + 5));
