@@ -106,6 +106,25 @@ namespace Monocles.Tests
             Assert.Equal(new Vector3(20f, 20f), flee.Result);
         }
 
+        // A snaknubis looks along the four ways it patrols: a player in line with it, east, west, north or south, makes it fire.
+        [Fact]
+        public void SnaknubisFiresAtPlayerInLineInEachDirection()
+        {
+            var snake = Spawn<Snaknubis>(new Vector3(20f, 20f));
+            snake.BulletSpawn = snake.transform;
+            snake.ViewRange = 10f;
+            var player = new GameObject("player") { layer = 9 };
+            player.AddTag("player");
+            player.AddComponent<BoxCollider>();
+            var look = typeof(Snaknubis).GetMethod("CheckTargetActive", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (var way in new[] { new Vector3(1f, 0f), new Vector3(-1f, 0f), new Vector3(0f, 1f), new Vector3(0f, -1f) })
+            {
+                player.transform.position = snake.transform.position + way * 3f;
+                look.Invoke(snake, null);
+                Assert.True(snake.CurrentState == ActorState.Firing, "fires at a player " + way);
+            }
+        }
+
         // An enemy of type T as a prefab is instantiated on floor 0's layer: a body, hit points and an animator.
         static T Spawn<T>(Vector3 at) where T : Enemy
         {

@@ -202,7 +202,7 @@ namespace Alsatix.Monocles
         {
             if (!ShouldScan()) { return; }
 
-            for (int i = 0; i < 2; i++) {
+            for (int i = 0; i < 4; i++) {
                 Vector3 dir = GetDirectionVector((PatrolDirection)i);
                 Ray probe = new Ray (BulletSpawn.transform.position, dir);
                 RaycastHit[] results = Physics.RaycastAll (probe, ViewRange, GetLayerMask(gameObject.layer));
