@@ -125,6 +125,39 @@ namespace Monocles.Tests
             }
         }
 
+        // A bullet that dies spawns its explosion, owned by its shooter's actor (none if it has no shooter); the explosion hurts
+        // each destroyable it reaches, past a collider that has none.
+        [Fact]
+        public void BulletDiesIntoExplosionThatHurtsWhatItReaches()
+        {
+            var blast = EngineHost.CreatePrefab("blast").AddComponent<Explosion>();
+            blast.ExplosionDamage = 2;
+            blast.Radius = 1.5f;
+            blast.FilterTags = new string[0];
+            var bullet = new GameObject("bullet").AddComponent<Bullet>();
+            bullet.enabled = false;
+            bullet.ToSpawn = new List<BulletSpawnInfo> { new BulletSpawnInfo { ToSpawn = blast.gameObject } };
+            bullet.Die();
+            var explosion = Object.FindObjectOfType<Explosion>();
+            Assert.Null(explosion.ShotBy);
+            Object.Destroy(explosion.gameObject);
+            EngineHost.RunFrame();
+
+            new GameObject("trigger").AddComponent<BoxCollider>();
+            var crate = new GameObject("crate").AddComponent<Destroyable>();
+            crate.HP = 10;
+            crate.gameObject.AddComponent<BoxCollider>();
+            var shooter = Spawn<Ghost>(new Vector3(10f, 10f));
+            bullet = new GameObject("bullet").AddComponent<Bullet>();
+            bullet.enabled = false;
+            bullet.ToSpawn = new List<BulletSpawnInfo> { new BulletSpawnInfo { ToSpawn = blast.gameObject } };
+            bullet.ShotBy = shooter.gameObject;
+            bullet.Die();
+            Assert.Equal(shooter, Object.FindObjectOfType<Explosion>().ShotBy);
+            EngineHost.RunFrame();
+            Assert.Equal(8, crate.CurrentHP);
+        }
+
         // An enemy of type T as a prefab is instantiated on floor 0's layer: a body, hit points and an animator.
         static T Spawn<T>(Vector3 at) where T : Enemy
         {

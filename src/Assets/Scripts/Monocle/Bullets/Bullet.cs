@@ -350,7 +350,7 @@ namespace Alsatix.Monocles
             var explosion = spawnedElement.GetComponent<Explosion>();
             if (explosion != null)
             {
-                var owner = ShotBy.GetComponent<Actor>();
+                var owner = ShotBy != null ? ShotBy.GetComponent<Actor>() : null;
                 explosion.ShotBy = owner;
                 explosion.Radius *= ExplosionRadiusModifier;
             }

@@ -77,7 +77,9 @@ namespace Alsatix.Monocles {
 
         var d = c.GetComponent<IDestroyable>();
 
-        d.TakeDamage(hData);
+        if (d != null) {
+          d.TakeDamage(hData);
+        }
       }
     }
 
