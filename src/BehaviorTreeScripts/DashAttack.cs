@@ -128,6 +128,11 @@ namespace Alsatix.Monocles
 
             if (_currentState != ReturnState.Running)
             {
+                if (!parent.HasTarget())
+                {
+                    return SetFinalState(ReturnState.Failure);
+                }
+
                 parent.CallSetState(ActorState.Attacking);
                 parent.CallSetSpeed(AttackSpeed);
 

@@ -111,6 +111,20 @@ namespace Monocles.Tests
             Assert.Equal(2, Shots(enemy).Length);
         }
 
+        // A dash ticked while its enemy has no target fails at once, as firing at the target does, and leaves the enemy as it was.
+        [Fact]
+        public void DashAttackWithoutTargetFails()
+        {
+            var enemy = Spawn("none", 10);
+            EngineHost.RunFrame();
+            var context = new Context();
+            context.Set("parent", enemy);
+            var node = new DashAttack { ParentName = "parent", AttackTime = 0.4f, AttackSpeed = 10, AttackAnim = "attack" }.Clone();
+
+            Assert.Equal(ReturnState.Failure, node.Tick(context));
+            Assert.Equal(ActorState.Idle, enemy.CurrentState);
+        }
+
         [Fact]
         public void TreeNamingMissingNodeTypeIsReported()
         {
