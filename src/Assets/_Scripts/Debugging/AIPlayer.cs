@@ -61,7 +61,7 @@ public class AIPlayer : MonoBehaviour {
 
 		ld.Normalize();
 
-		this.Player.HandleMovement(newDir, ld, false);
+		this.Player.HandleMovement(this._dir, ld, false);
 	}
 
 

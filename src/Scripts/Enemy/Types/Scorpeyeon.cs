@@ -234,6 +234,7 @@ namespace Alsatix.Monocles
                     MoveSound.PlayLoop();
                     break;
                 case ActorState.Idle:
+                    MoveSound.StopLoop();
                     break;
                 default:
                     MoveSound.StopLoop();

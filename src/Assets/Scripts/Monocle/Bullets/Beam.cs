@@ -331,7 +331,7 @@ namespace Alsatix.Monocles
                 time += Time.deltaTime;
                 yield return 0;
             }
-            scale.x = length;
+            scale.x = 0.0f;
             BeamBody.transform.localScale = scale;
             BeamEnd.transform.position = BeamEndLocator.transform.position;
         }

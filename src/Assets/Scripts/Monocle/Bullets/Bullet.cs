@@ -479,7 +479,7 @@ namespace Alsatix.Monocles
             
             if (AppliesStatus)
             {
-                if (Damage > 0)
+                if (damage > 0)
                 {
                     dest.TakeRangedHit(this, damage);
                 }

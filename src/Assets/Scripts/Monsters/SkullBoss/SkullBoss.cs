@@ -446,7 +446,7 @@ namespace Alsatix.Monocles
         time += Time.deltaTime;
         float perc = Mathf.Clamp(time / duration, 0.0f, 1.0f);
         _direction = _center - pos;
-        transform.position = Vector3.Slerp(pos, _center, perc);
+        transform.position = Vector3.Lerp(pos, _center, perc);
 
         yield return null;
       }

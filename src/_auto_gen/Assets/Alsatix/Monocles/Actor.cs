@@ -340,7 +340,7 @@ namespace Alsatix.Monocles {
         this.OnKnockbackComplete();
       }
       else {
-        float force = _knockbackForce * (1.0f - (_sinceKnockbackStarted / KnockbackTime));
+        float force = _knockbackForce * (1.0f - (_sinceKnockbackStarted / _knockbackTime));
         UpdatePosition(new Vector2(_knockbackDirection.x, _knockbackDirection.y), force);
       }
     }

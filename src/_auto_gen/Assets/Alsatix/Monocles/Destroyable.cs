@@ -231,7 +231,9 @@ namespace Alsatix.Monocles {
     private void PlayHitSFX() {
       if (!string.IsNullOrEmpty(OnHitSFX)) {
         Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnHitSFX) as Auditory.SoundEffect;
-        eff.PlayAtPosition(transform.position, 1);
+        if (eff != null) {
+          eff.PlayAtPosition(transform.position, 1);
+        }
       }
     }
 
