@@ -350,7 +350,7 @@ namespace Alsatix.Monocles
             var explosion = spawnedElement.GetComponent<Explosion>();
             if (explosion != null)
             {
-                var owner = ShotBy.GetComponent<Actor>();
+                var owner = ShotBy != null ? ShotBy.GetComponent<Actor>() : null;
                 explosion.ShotBy = owner;
                 explosion.Radius *= ExplosionRadiusModifier;
             }
@@ -479,7 +479,7 @@ namespace Alsatix.Monocles
             
             if (AppliesStatus)
             {
-                if (Damage > 0)
+                if (damage > 0)
                 {
                     dest.TakeRangedHit(this, damage);
                 }
