@@ -257,6 +257,7 @@ namespace Monocles.Example
             menu.Root.SetActive(false);
 
             var over = New("GameOver");
+            Networked(over, 5);
             LocalGameData.Tag(over, "game_over_ui");
             var screen = over.AddComponent<GameOverScreen>();
             screen.MultiPlayerRoot = New("Root", over);

@@ -67,7 +67,7 @@ namespace Monocles.Tests
         // Two games as the README plays them, each an example process of its own (the engine stand-in holds one game) and its
         // own Steam user of a shared folder: Alice hosts, Bob joins, both pick, and both walk onto the airship's way down (its left
         // port), Bob first, up past Alice who stands on his left. The host's way down starts only when both players stand on it in
-        // the host's game, so Bob's move shows there.
+        // the host's game, so Bob's move shows there. Then both die in the dungeon.
         [Fact]
         public void OnlineGameGoesFromTheLobbyIntoTheSameDungeonInBothGames()
         {
@@ -107,6 +107,11 @@ namespace Monocles.Tests
             }
             Assert.NotEmpty(OnlineGame.Generated(alice.Shown));
             Assert.Equal(OnlineGame.Generated(alice.Shown), OnlineGame.Generated(bob.Shown));
+
+            // Both players dead: both games show the game over (its screen is a networked scene object).
+            alice.Do("killplayer 0", "killplayer 1");
+            Until(() => alice.Shown.Contains("GameOverTitle: GAME OVER\n") && bob.Shown.Contains("GameOverTitle: GAME OVER\n"), alice, bob);
+            Assert.DoesNotContain("ERR: ", alice.Shown + bob.Shown);
         }
 
         // Each game runs a line's frames in turn until the condition holds (at most 40 rounds), or the given rounds.
