@@ -34,9 +34,9 @@ namespace Monocles.Tests
             return new JoinRoomGenerator(rand).Generate(new RealizedJoinRoomParameters(ranges, rand));
         }
 
-        private static Map SectionedMap(int seed)
+        private static Map SectionedMap(int seed, int cols = 4, int rows = 3)
         {
-            var param = new SectionedMapParameters { NumCols = 4, NumRows = 3, SectionWidth = 12, SectionHeight = 12, CellWidth = 12, CellHeight = 12, SectionFolders = new List<string> { "Mods/base/zones/01_dungeon/sections" } };
+            var param = new SectionedMapParameters { NumCols = cols, NumRows = rows, SectionWidth = 12, SectionHeight = 12, CellWidth = 12, CellHeight = 12, SectionFolders = new List<string> { "Mods/base/zones/01_dungeon/sections" } };
             return new SectionedMapGenerator(new Random(seed)).Generate(param);
         }
 
@@ -167,6 +167,18 @@ namespace Monocles.Tests
             Assert.NotNull(map.StartCell);
             AssertFlowLeads(map, map.EndingPosition, map.StartingPosition);
             AssertSameMap(map, SectionedMap(1));
+        }
+
+        [Fact]
+        public void SectionedMapOnAGridTooSmallForItsPathEnds()
+        {
+            TestEnv.UseRepoRoot();
+            // On 2x2 sections seed 0 draws a main path of 5 sections, one more than the grid holds, and seed 17 one of all 4
+            var run = Task.Run(() => new[] { 0, 17 }.Select(seed => SectionedMap(seed, 2, 2)).ToList());
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Null(run.Result[0]);
+            AssertExitsOnFloor(run.Result[1], 24, 24);
         }
 
         [Fact]

@@ -134,9 +134,14 @@ namespace Mapgen.SectionedMap
 
 			var success  = AttemptPathGeneration(mainPath, start, pathLength);
 
-			//sometimes it fails to generate a complete path, just try until it makes a full path
+			//sometimes it fails to generate a complete path, try until it makes a full path; one that can't be made (e.g. longer than the grid) fails the layout
+			var attempts = 0;
 			while (!success)
 			{
+				if (++attempts > 1000)
+				{
+					return false;
+				}
 				mainPath.Clear();
 				success = AttemptPathGeneration(mainPath, start, pathLength);
 			}
@@ -299,7 +304,7 @@ namespace Mapgen.SectionedMap
 			var placed = 0;
 
 			var exclude = new List<SectionRequirements>(mainPath);
-			while (placed < pick)
+			while (placed < pick && remaining.Count > 0)
 			{
 				var toConnect = remaining[_rand.Next(0, remaining.Count)];
 				if (toConnect.Visited)
