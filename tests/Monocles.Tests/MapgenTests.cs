@@ -79,6 +79,15 @@ namespace Monocles.Tests
         }
 
         [Fact]
+        public void CellularAutomataMapTooSmallForFarApartExitsIsNone()
+        {
+            var param = new CellularAutomataParameters { SeedAmount = 0.45f, AreaWidth = 24, AreaHeight = 24, CellWidth = 10, CellHeight = 10, Rules = new Ruleset() };
+            param.Rules.AddRule(new Rule { Range = 1, R1 = 4, R1Type = BoardEntry.Floor, R2 = 4, R2Type = BoardEntry.Wall }, 4);
+
+            Assert.Null(new CellularAutomataGenerator(new Random(1)).Generate(param));
+        }
+
+        [Fact]
         public void DorteVexMapConnectsStartCellToEndCell()
         {
             var map = new DorteVexGenerator(new Random(3)).Generate(RoomParams(60, 40, 8));

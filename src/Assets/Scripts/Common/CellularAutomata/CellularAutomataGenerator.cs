@@ -115,7 +115,8 @@ namespace Mapgen.CellularAutomata
             m.AddLayer(layer);
             m.Cells = GenerateCells(m);
             FillUnconnectedSpaces(m);
-            PlaceExits(m);
+            if (!PlaceExits(m))
+                return null;
 
             return m;
         }
@@ -179,7 +180,7 @@ namespace Mapgen.CellularAutomata
             }
         }
 
-        private void PlaceExits(Map m)
+        private bool PlaceExits(Map m)
         {
             List<Point> points = new List<Point>();
             for (int x = 6; x < m.Width - 6; ++x)
@@ -194,13 +195,17 @@ namespace Mapgen.CellularAutomata
             }
 
             points.Shuffle(_rand);
+            if (points.Count < 2)
+                return false;
             Point p1 = points[0];
             points.RemoveAt(0);
             Point p2 = points[0];
 
-            while (points.Count > 0 && Point.Distance(p1, p2) < 20.0F)
+            while (Point.Distance(p1, p2) < 20.0F)
             {
                 points.RemoveAt(0);
+                if (points.Count == 0)
+                    return false;
                 p2 = points[0];
             }
 
@@ -213,9 +218,11 @@ namespace Mapgen.CellularAutomata
             {
                 if (cell.Bounds.ContainsPoint(p1))
                     m.StartCell = cell;
-                else if (cell.Bounds.ContainsPoint(p2))
+                if (cell.Bounds.ContainsPoint(p2))
                     m.EndCell = cell;
             }
+
+            return true;
         }
 
         private void FillUnconnectedSpaces(Map m)
