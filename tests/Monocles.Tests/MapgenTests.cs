@@ -132,7 +132,7 @@ namespace Monocles.Tests
         public void MapGraphFindsTheShortestWayBetweenCells()
         {
             var map = new Map(10, 10, MapType.DorteVex);
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < 4; i++)
             {
                 map.Cells.Add(new Cell { Id = i, Bounds = new Rect(0, 0, 3, 3) });
             }
@@ -150,6 +150,8 @@ namespace Monocles.Tests
             var path = solver.Solve(graph.NodeForCell(map.Cells[0]), graph.NodeForCell(map.Cells[2]));
 
             Assert.Equal(new[] { map.Cells[0], map.Cells[2] }, path.Select(n => n.GetData<Cell>("cell")));
+            // The fourth cell has no connection: no way leads to it
+            Assert.Null(solver.Solve(graph.NodeForCell(map.Cells[0]), graph.NodeForCell(map.Cells[3])));
         }
 
         [Fact]

@@ -100,6 +100,10 @@ namespace Mapgen.Common
                 return a.Cost.CompareTo(b.Cost);
             });
 
+            // a node no visited node reaches: nothing left to expand
+            if (_unvisited[0].Cost == int.MaxValue)
+                return null;
+
             return _unvisited[0];
         }
 
