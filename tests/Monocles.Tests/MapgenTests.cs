@@ -155,6 +155,17 @@ namespace Monocles.Tests
         }
 
         [Fact]
+        public void RandomPositionInARectKeepsTheWallRangeOnEachSide()
+        {
+            var rand = new Random(0);
+            var rect = new Rect(0, 0, 6, 6);
+            var xs = Enumerable.Range(0, 200).Select(_ => rect.GetRandomPosition(rand, 1).X).Distinct().OrderBy(x => x);
+
+            Assert.Equal(new[] { 1, 2, 3, 4 }, xs);
+            Assert.Equal(new Point(1, 1), new Rect(0, 0, 3, 3).GetRandomPosition(rand, 1));
+        }
+
+        [Fact]
         public void JoinRoomMapHasAllRoomsJoinedInsideItsBorder()
         {
             var map = JoinRoomMap(1);

@@ -69,8 +69,8 @@ namespace Mapgen.Common {
 		public Point GetRandomPosition(Random rand, int wallRange) {
 			int x = A.X + wallRange;
 			int y = A.Y + wallRange;
-			int width = (B.X - A.X) - (wallRange + 1);
-			int height = (B.Y - A.Y) - (wallRange + 1);
+			int width = (B.X - A.X) - (2 * wallRange) + 1;
+			int height = (B.Y - A.Y) - (2 * wallRange) + 1;
 			return new Point (x + rand.Next () % width, y + rand.Next () % height);
 
 		}
