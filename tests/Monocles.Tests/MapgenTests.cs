@@ -180,6 +180,17 @@ namespace Monocles.Tests
         }
 
         [Fact]
+        public void JoinRoomOriginsPutTheDoorWhereTheRoomsOwnDoorsGo()
+        {
+            var room = new Mapgen.Generators.JoinRoom.Room(0, 5, 4);
+            var door = new Point(10, 10);
+
+            // A door on a 5 wide wall stands 1 to 3 tiles from its start, as GetRandomDoorPos places them
+            Assert.Equal(new[] { 7, 8, 9 }, room.GetPotentialOrigins(door, Direction.North).Select(o => o.X).OrderBy(x => x));
+            Assert.Equal(new[] { 8, 9 }, room.GetPotentialOrigins(door, Direction.West).Select(o => o.Y).OrderBy(y => y));
+        }
+
+        [Fact]
         public void SectionedMapLeadsFromStartToEnd()
         {
             TestEnv.UseRepoRoot();

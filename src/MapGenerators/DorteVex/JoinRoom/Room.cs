@@ -43,12 +43,12 @@ namespace Mapgen.Generators.JoinRoom {
             switch (bDir) {
                 case Direction.North:
                 case Direction.South:
-                    start -= new Point(Width - 1, 0);
+                    start -= new Point(Width - 2, 0);
                     break;
 
                 case Direction.East:
                 case Direction.West:
-                    start -= new Point(0, Height - 1);
+                    start -= new Point(0, Height - 2);
                     break;
             }
 
