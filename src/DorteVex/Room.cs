@@ -159,7 +159,7 @@ namespace Mapgen.DorteVex {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return Id;
         }
 
         public override string ToString() {

@@ -178,6 +178,8 @@ namespace Mapgen.DorteVex
 						UnityEngine.Debug.Log ("Loop drops leaf cells to zero, disallowing");
 						a.Connections.Remove(c);
 						b.Connections.Remove(c);
+						na.Connections.Remove (nb);
+						nb.Connections.Remove (na);
 						continue;
 					}
 

@@ -658,7 +658,7 @@ namespace Mapgen.SectionedMap
 				{
 					map.StartCell = c;
 				}
-				else if (c.Bounds.ContainsPoint(map.EndingPosition))
+				if (c.Bounds.ContainsPoint(map.EndingPosition))
 				{
 					map.EndCell = c;
 				}
