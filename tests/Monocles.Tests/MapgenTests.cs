@@ -36,9 +36,9 @@ namespace Monocles.Tests
             return new JoinRoomGenerator(rand).Generate(new RealizedJoinRoomParameters(ranges, rand));
         }
 
-        private static Map SectionedMap(int seed)
+        private static Map SectionedMap(int seed, int cols = 4, int rows = 3)
         {
-            var param = new SectionedMapParameters { NumCols = 4, NumRows = 3, SectionWidth = 12, SectionHeight = 12, CellWidth = 12, CellHeight = 12, SectionFolders = new List<string> { "Mods/base/zones/01_dungeon/sections" } };
+            var param = new SectionedMapParameters { NumCols = cols, NumRows = rows, SectionWidth = 12, SectionHeight = 12, CellWidth = 12, CellHeight = 12, SectionFolders = new List<string> { "Mods/base/zones/01_dungeon/sections" } };
             return new SectionedMapGenerator(new Random(seed)).Generate(param);
         }
 
@@ -78,6 +78,15 @@ namespace Monocles.Tests
             AssertExitsOnFloor(map, 60, 40);
             AssertFlowLeads(map, map.EndingPosition, map.StartingPosition);
             AssertSameMap(map, CaveMap(1));
+        }
+
+        [Fact]
+        public void CellularAutomataMapTooSmallForFarApartExitsIsNone()
+        {
+            var param = new CellularAutomataParameters { SeedAmount = 0.45f, AreaWidth = 24, AreaHeight = 24, CellWidth = 10, CellHeight = 10, Rules = new Ruleset() };
+            param.Rules.AddRule(new Rule { Range = 1, R1 = 4, R1Type = BoardEntry.Floor, R2 = 4, R2Type = BoardEntry.Wall }, 4);
+
+            Assert.Null(new CellularAutomataGenerator(new Random(1)).Generate(param));
         }
 
         [Fact]
@@ -125,7 +134,7 @@ namespace Monocles.Tests
         public void MapGraphFindsTheShortestWayBetweenCells()
         {
             var map = new Map(10, 10, MapType.DorteVex);
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < 4; i++)
             {
                 map.Cells.Add(new Cell { Id = i, Bounds = new Rect(0, 0, 3, 3) });
             }
@@ -143,6 +152,19 @@ namespace Monocles.Tests
             var path = solver.Solve(graph.NodeForCell(map.Cells[0]), graph.NodeForCell(map.Cells[2]));
 
             Assert.Equal(new[] { map.Cells[0], map.Cells[2] }, path.Select(n => n.GetData<Cell>("cell")));
+            // The fourth cell has no connection: no way leads to it
+            Assert.Null(solver.Solve(graph.NodeForCell(map.Cells[0]), graph.NodeForCell(map.Cells[3])));
+        }
+
+        [Fact]
+        public void RandomPositionInARectKeepsTheWallRangeOnEachSide()
+        {
+            var rand = new Random(0);
+            var rect = new Rect(0, 0, 6, 6);
+            var xs = Enumerable.Range(0, 200).Select(_ => rect.GetRandomPosition(rand, 1).X).Distinct().OrderBy(x => x);
+
+            Assert.Equal(new[] { 1, 2, 3, 4 }, xs);
+            Assert.Equal(new Point(1, 1), new Rect(0, 0, 3, 3).GetRandomPosition(rand, 1));
         }
 
         [Fact]
@@ -160,6 +182,17 @@ namespace Monocles.Tests
         }
 
         [Fact]
+        public void JoinRoomOriginsPutTheDoorWhereTheRoomsOwnDoorsGo()
+        {
+            var room = new Mapgen.Generators.JoinRoom.Room(0, 5, 4);
+            var door = new Point(10, 10);
+
+            // A door on a 5 wide wall stands 1 to 3 tiles from its start, as GetRandomDoorPos places them
+            Assert.Equal(new[] { 7, 8, 9 }, room.GetPotentialOrigins(door, Direction.North).Select(o => o.X).OrderBy(x => x));
+            Assert.Equal(new[] { 8, 9 }, room.GetPotentialOrigins(door, Direction.West).Select(o => o.Y).OrderBy(y => y));
+        }
+
+        [Fact]
         public void SectionedMapLeadsFromStartToEnd()
         {
             TestEnv.UseRepoRoot();
@@ -169,6 +202,18 @@ namespace Monocles.Tests
             Assert.NotNull(map.StartCell);
             AssertFlowLeads(map, map.EndingPosition, map.StartingPosition);
             AssertSameMap(map, SectionedMap(1));
+        }
+
+        [Fact]
+        public void SectionedMapOnAGridTooSmallForItsPathEnds()
+        {
+            TestEnv.UseRepoRoot();
+            // On 2x2 sections seed 0 draws a main path of 5 sections, one more than the grid holds, and seed 17 one of all 4
+            var run = Task.Run(() => new[] { 0, 17 }.Select(seed => SectionedMap(seed, 2, 2)).ToList());
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Null(run.Result[0]);
+            AssertExitsOnFloor(run.Result[1], 24, 24);
         }
 
         [Fact]
