@@ -1,5 +1,6 @@
 using System.Linq;
 using Alsatix.Monocles;
+using BetterTags;
 using Monocles.Example;
 using UnityEngine;
 using Xunit;
@@ -66,6 +67,76 @@ namespace Monocles.Tests
             foreach (var enemy in Object.FindObjectsOfType<Enemy>().Where(e => e.gameObject.layer == Floor && which(e)).ToList())
                 enemy.GetComponent<Destroyable>().CallDie();
             EngineHost.RunFrames(2);
+        }
+
+        // What a prop leaves when it dies, counted.
+        public class Remains : MonoBehaviour
+        {
+        }
+
+        // Crates in a game on one machine: on a floor one sorts its occlusion sprite with its own by its height on the floor's map;
+        // broken, on a floor or off any (no map to clear its place on), each is gone and leaves one explosion.
+        [Fact]
+        public void PropsSortTheirOcclusionAndLeaveOneExplosionOnOrOffAFloor()
+        {
+            var zone = new GameObject("zone");
+            zone.AddTag("zone");
+            zone.AddComponent<ZoneObject>().Zone = new Zone { Floors = { new Mapgen.Common.Map(8, 8, Mapgen.Common.MapType.Sectioned) { Layer = Floor } } };
+            var prefab = EngineHost.CreatePrefab("Crate");
+            prefab.AddComponent<BoxCollider>();
+            prefab.AddComponent<Destroyable>().HP = 1;
+            LocalGameData.Renderer(LocalGameData.Child(prefab, "sprite"));
+            var crate = prefab.AddComponent<Prop>();
+            crate.UseOcclusionRenderers = crate.SpecialLootHandling = true;
+            crate.DeathExplosion = EngineHost.CreatePrefab("explosion");
+            crate.DeathExplosion.AddComponent<Remains>();
+            var onFloor = Object.Instantiate(prefab, new Vector3(2f, 2f), Quaternion.identity);
+            onFloor.layer = Floor;
+            var offFloor = Object.Instantiate(prefab, new Vector3(2f, 2f), Quaternion.identity);
+            EngineHost.RunFrames(10);
+            Assert.All(onFloor.GetComponentsInChildren<SpriteRenderer>(), r => Assert.Equal(601, r.sortingOrder));
+
+            onFloor.GetComponent<Destroyable>().CallDie();
+            offFloor.GetComponent<Destroyable>().CallDie();
+            EngineHost.RunFrame();
+            Assert.True(onFloor == null && offFloor == null);
+            Assert.Equal(2, Object.FindObjectsOfType<Remains>().Length);
+        }
+
+        // A trap springing under a player hurts him once: as it springs (he stands there already) and not again as its spikes'
+        // trigger comes up around him.
+        [Fact]
+        public void TrapHurtsAPlayerStandingOnItOncePerSpring()
+        {
+            var player = new GameObject("player");
+            player.AddTag("player");
+            player.AddComponent<BoxCollider>();
+            player.AddComponent<Rigidbody>();
+            var hp = player.AddComponent<Destroyable>();
+            hp.HP = 10;
+            var prefab = EngineHost.CreatePrefab("trap");
+            var spikes = prefab.AddComponent<SphereCollider>();
+            spikes.isTrigger = true;
+            spikes.enabled = false;
+            var trap = prefab.AddComponent<Trap>();
+            trap.Damage = 1;
+            trap.BetweenTriggerTime = 100f;
+            trap.IdleAnimation = "idle";
+            trap.ActiveAnimation = "active";
+            trap.Animator = prefab.AddComponent<SpriteAnimator>();
+            trap.Animator.Renderer = LocalGameData.Renderer(prefab);
+            trap.Animator.EventHandler = prefab;
+            trap.Animator.AnimationList = new System.Collections.Generic.List<SpriteAnimation>
+            {
+                LocalGameData.Animation("idle", SpriteAnimationType.Loop, (0.5f, null)),
+                LocalGameData.Animation("active", SpriteAnimationType.OneShot, (0.2f, null), (0.4f, "ActivateTrigger"), (0.1f, "DeactivateTrigger"))
+            };
+            trap = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity).GetComponent<Trap>();
+            EngineHost.RunFrame();
+            trap.NextTriggerTime = Alsatix.Networking.NetworkManager.ServerTime;
+            EngineHost.RunFrames(30);
+            Assert.True(trap.GetComponent<Collider>().enabled);
+            Assert.Equal(9, hp.CurrentHP);
         }
 
         // The brute, on its behaviour tree from the base mod, goes for a player standing near and hurts him (dash,

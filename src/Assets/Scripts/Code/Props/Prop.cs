@@ -80,6 +80,7 @@ namespace Alsatix.Monocles {
                 childSr.sortingLayerName = "Effects";
                 childSr.sortingOrder = sr.sortingOrder;
                 childSr.material = OcclusionMaterial;
+                OcclusionRenderers[i] = childSr;
             }
         }
 
@@ -199,7 +200,6 @@ namespace Alsatix.Monocles {
             if (NetworkManager.IsNetworkedGame && NetworkManager.ResponsibleForObject(NetworkObj)) {
                 NetworkManager.Destroy(gameObject);
             } else {
-                CreateExplosion();
                 Destroy(gameObject);
             }
         }
@@ -233,6 +233,10 @@ namespace Alsatix.Monocles {
 
             if (map == null) {
                 map = GetMap();
+            }
+
+            if (map == null) {
+                return;
             }
 
             Bounds bounds = _collider.bounds;
