@@ -117,6 +117,10 @@ namespace Alsatix.Monocles {
         }
 
         private void HitIfDestroyable(Collider c) {
+            if (_seen.Contains(c)) {
+                return;
+            }
+
             if (c.gameObject.HasTag("player")) {
                 var dest = c.GetComponent<Destroyable>();
                 var d = new HitData();
