@@ -74,6 +74,41 @@ namespace Monocles.Tests
             Assert.False(way.IsLocked);
         }
 
+        // An enemy of the test's own that stands still: it neither starts to think nor moves.
+        public class StillEnemy : Enemy
+        {
+            protected override void Start()
+            {
+            }
+
+            public override void UpdateFromCaller()
+            {
+            }
+
+            protected override void UpdateForState()
+            {
+            }
+        }
+
+        // An enemy that dies in a game on one machine is gone and leaves one explosion.
+        [Fact]
+        public void DyingEnemyLeavesOneExplosion()
+        {
+            var prefab = EngineHost.CreatePrefab("enemy");
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<Destroyable>();
+            prefab.AddComponent<ActorAnimator>().Animations = new System.Collections.Generic.List<AnimationSet>();
+            var enemy = prefab.AddComponent<StillEnemy>();
+            enemy.LootTable = enemy.DeathRattleSFX = "none";
+            enemy.ExplosionPrefab = EngineHost.CreatePrefab("explosion");
+            enemy.ExplosionPrefab.AddComponent<ZoneContentTests.Remains>();
+            enemy = Object.Instantiate(prefab).GetComponent<StillEnemy>();
+            enemy.Die();
+            EngineHost.RunFrame();
+            Assert.True(enemy == null);
+            Assert.Single(Object.FindObjectsOfType<ZoneContentTests.Remains>());
+        }
+
         // Each kind of enemy in turn, spawned at an offset from player 1: it hurts a player (both have 100 hit points for it),
         // then player 1 fires at it until it dies; what it leaves is cleared away.
         static void Fight(Player[] players, Vector3 offset, bool shoots, params string[] kinds)

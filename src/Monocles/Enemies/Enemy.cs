@@ -601,7 +601,6 @@ namespace Alsatix.Monocles
 			{
 				SpawnLoot();
 				HandleDeath();
-				DoDestroySteps(ShouldDoDestroy());
 				Destroy(this.gameObject);
 			}
 		}
