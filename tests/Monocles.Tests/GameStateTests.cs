@@ -47,17 +47,20 @@ namespace Monocles.Tests
             }
             Assert.False(info.LivesAvailable());
 
+            // The map's way through the zones: each reached and finished; the last one finished starts the next loop, once.
             int zones = info.ZonesToPlay.Count;
             for (int i = 0; i < zones; i++)
             {
+                Assert.Equal(0, info.LoopCount);
                 info.CallAdvanceZone();
+                info.CallSetCurrentZoneComplete();
             }
             Assert.Equal(info.ZonesToPlay[zones - 1], info.GetCurrentZone());
-            Assert.Equal(0, info.LoopCount);
+            Assert.Equal(1, info.LoopCount);
+            Assert.True(info.ShowLoopNotifier);
             info.CallAdvanceZone();
             Assert.Equal(0, info.CurrentZoneIndex);
             Assert.Equal(1, info.LoopCount);
-            Assert.True(info.ShowLoopNotifier);
         }
 
         [Fact]

@@ -267,11 +267,9 @@ namespace Alsatix.Monocles
         void AdvanceZone()
         {
             CurrentZoneIndex++;
+            // Past the last zone: the next loop was started as that zone was finished
             if (CurrentZoneIndex >= ZonesToPlay.Count)
-            {
                 CurrentZoneIndex = 0;
-                StartNextLoop();
-            }
             _currentZone = ZonesToPlay[CurrentZoneIndex];
         }
 
