@@ -75,6 +75,10 @@ namespace Alsatix.Monocles
             {
                 // Called from getting us to -1, just wrap at -2 I guess
                 lookingAt = this._relics.Count - 1;
+                while (usedIndices.Contains(lookingAt))
+                {
+                    lookingAt += inc;
+                }
             }
 
             this._index = lookingAt;

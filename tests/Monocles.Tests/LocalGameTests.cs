@@ -262,6 +262,38 @@ namespace Monocles.Tests
             EngineHost.RunFrames(30);
         }
 
+        // A relic's progress toward its next level runs from what its level cost to what the next one costs (full at the last).
+        [Fact]
+        public void RelicShowsItsProgressTowardItsNextLevel()
+        {
+            var boots = new Relic { Levels = 3, LevelCosts = new System.Collections.Generic.List<int> { 0, 100, 250 } };
+            float Progress(int spent) => new RelicInstance { CoinsSpent = spent, Relic = boots }.GetLevelProgress();
+            Assert.Equal(new[] { 0f, 0.5f, 0f, 0.5f, 1f }, new[] { 0, 50, 100, 175, 250 }.Select(Progress));
+        }
+
+        // At the map table, a slot showing no relic turned back to the end of the list passes over the last relic, worn in another
+        // slot, to the one before it, and the player wears that one in this slot.
+        [Fact]
+        public void RelicSlotTurnedBackFromNonePassesOverARelicWornElsewhere()
+        {
+            var info = new GameObject("persistent info").AddComponent<PersistentGameInfo>();
+            info.CallAddUser(string.Empty, 0);
+            RelicInstance Owned(string name) => new RelicInstance { RelicName = name, Relic = new Relic { Name = name } };
+            var owned = new System.Collections.Generic.List<RelicInstance> { Owned("base-swift_boots"), Owned("base-poison_rounds") };
+            var ui = new GameObject("relic switching").AddComponent<RelicSwitchingUI>();
+            ui.Player = new GameObject("player").AddComponent<Player>();
+            ui.Player.ActiveRelics = new System.Collections.Generic.List<RelicInstance> { owned[1], null, null };
+            var slot = new GameObject("slot 1").AddComponent<RelicSlotSwitcher>();
+            slot.Parent = ui;
+            slot.Slot = 1;
+            slot.RelicSprite = slot.gameObject.AddComponent<UI2DSprite>();
+            slot.SetRelicList(owned);
+            slot.UpdateWithRelic(null);
+
+            slot.IncrementRelicSelection(-1);
+            Assert.Equal("base-swift_boots", info.Players[0].EquippedRelics[1]?.RelicName);
+        }
+
         [Fact]
         public void TitleLeadsThroughCharacterSelectIntoZoneWithBothPlayersAndHUD()
         {

@@ -159,18 +159,12 @@ namespace Alsatix.Monocles
 			if(level == relic.Levels-1)
 				return 1f;
 			
-			if(level == 0)
-				return 0f;
-			
-			int toNext = relic.LevelCosts[level];
+			int toNext = relic.LevelCosts[level + 1];
 			int spent = CoinsSpent;
 			
-			if(level > 0)
-			{
-				int lastLevelCost = relic.LevelCosts[level-1];
-				toNext -= lastLevelCost;
-				spent -= lastLevelCost;
-			}
+			int lastLevelCost = relic.LevelCosts[level];
+			toNext -= lastLevelCost;
+			spent -= lastLevelCost;
 			
 			return spent / (float)toNext;
 		}
