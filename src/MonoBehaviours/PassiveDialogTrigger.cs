@@ -43,6 +43,8 @@ namespace Alsatix.Monocles
 
         private void Update()
         {
+            // A collider destroyed or disabled inside the trigger never exits it
+            _activeColliders.RemoveAll(c => c == null || !c.enabled || !c.gameObject.activeInHierarchy);
             bool shouldShow = _activeColliders.Count > 0;
             if (this.DialogRoot.activeSelf != shouldShow)
             {

@@ -55,7 +55,7 @@ namespace Alsatix.Monocles
 
 			if (_map == null) 
 			{
-				return Vector3.zero;
+				return dest;
 			}
 
 			var dir = dest - pos;

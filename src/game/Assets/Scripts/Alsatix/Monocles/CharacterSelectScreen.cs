@@ -228,6 +228,8 @@ namespace Alsatix.Monocles
 
             // Check how many PlayerInfo objects we have and find one that hasn't been filled yet
             var count = pgi.Players.Count;
+            if (count >= Regions.Count)
+                return;
 
             // Add the player
             pgi.CallAddUser(string.Empty, 0);
