@@ -121,16 +121,11 @@ namespace Monocles.Tests
             var trap = prefab.AddComponent<Trap>();
             trap.Damage = 1;
             trap.BetweenTriggerTime = 100f;
-            trap.IdleAnimation = "idle";
             trap.ActiveAnimation = "active";
             trap.Animator = prefab.AddComponent<SpriteAnimator>();
             trap.Animator.Renderer = LocalGameData.Renderer(prefab);
             trap.Animator.EventHandler = prefab;
-            trap.Animator.AnimationList = new System.Collections.Generic.List<SpriteAnimation>
-            {
-                LocalGameData.Animation("idle", SpriteAnimationType.Loop, (0.5f, null)),
-                LocalGameData.Animation("active", SpriteAnimationType.OneShot, (0.2f, null), (0.4f, "ActivateTrigger"), (0.1f, "DeactivateTrigger"))
-            };
+            trap.Animator.AnimationList = new System.Collections.Generic.List<SpriteAnimation> { LocalGameData.Animation("active", SpriteAnimationType.OneShot, (0.2f, null), (0.4f, "ActivateTrigger")) };
             trap = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity).GetComponent<Trap>();
             EngineHost.RunFrame();
             trap.NextTriggerTime = Alsatix.Networking.NetworkManager.ServerTime;
