@@ -126,7 +126,7 @@ namespace Alsatix.Monocles
             else
             {
                 spawned = UnityEngine.Object.Instantiate(prefab, pos + new Vector3(0.5f, 0.5f),
-                    Quaternion.identity) as GameObject;
+                    Quaternion.identity);
             }
 
             var sprs = spawned.GetComponentsInChildren<Renderer>();
@@ -154,7 +154,7 @@ namespace Alsatix.Monocles
             }
             else
             {
-                spawned = UnityEngine.Object.Instantiate(toSpawn, pos, Quaternion.identity) as GameObject;
+                spawned = UnityEngine.Object.Instantiate(toSpawn, pos, Quaternion.identity);
             }
 
             var e = spawned.GetComponent<Enemy>();

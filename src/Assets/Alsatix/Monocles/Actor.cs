@@ -402,7 +402,7 @@ namespace Alsatix.Monocles {
         }
 
       }
-      Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(toPlay) as Auditory.SoundEffect;
+      Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(toPlay);
       eff.Play(source);
     }
 

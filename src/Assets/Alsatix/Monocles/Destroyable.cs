@@ -28,7 +28,7 @@ namespace Alsatix.Monocles {
     public int CurrentHP { get; private set; }
 
     public float GetHPPercentage() {
-      return (float)CurrentHP / (float)GetMaxHP();
+      return (float)CurrentHP / GetMaxHP();
     }
 
     public int GetMaxHP() {
@@ -146,7 +146,7 @@ namespace Alsatix.Monocles {
 
     private void ReflectBullet(Bullet b) {
       if (!string.IsNullOrEmpty(OnReflectSFX)) {
-        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnReflectSFX) as Auditory.SoundEffect;
+        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnReflectSFX);
         if (eff != null) {
           eff.PlayAtPosition(transform.position, 1);
         }
@@ -200,7 +200,7 @@ namespace Alsatix.Monocles {
 
     public void FlashIfNeeded() {
       if (ShouldFlashOnLowHealth && !_actor.IsDead) {
-        float hp = (float)CurrentHP / (float)GetMaxHP();
+        float hp = (float)CurrentHP / GetMaxHP();
         if (hp <= LowHealthFlashThreshold) {
           _sinceLastFlash += Time.deltaTime;
           if (_sinceLastFlash >= LowHealthFlashInterval) {
@@ -230,7 +230,7 @@ namespace Alsatix.Monocles {
 
     private void PlayHitSFX() {
       if (!string.IsNullOrEmpty(OnHitSFX)) {
-        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnHitSFX) as Auditory.SoundEffect;
+        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnHitSFX);
         if (eff != null) {
           eff.PlayAtPosition(transform.position, 1);
         }
@@ -291,7 +291,7 @@ namespace Alsatix.Monocles {
     [UncheckedRpc]
     public void Respawn(int health, bool spawnOnRessurect) {
       if (spawnOnRessurect && RessurectionSpawn != null) {
-        GameObject e = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity) as GameObject;
+        GameObject e = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity);
         e.layer = gameObject.layer;
         Explosion ex = e.GetComponent<Explosion>();
         ex.ShotBy = _actor;

@@ -206,7 +206,7 @@ namespace Alsatix.Monocles {
                 return 1.0f;
             }
             int partialCount = ComboCount - (ComboLevel * GetKillsPerComboLevel());
-            return ((float)(partialCount)) / ((float)(GetKillsPerComboLevel()));
+            return ((float)(partialCount)) / GetKillsPerComboLevel();
         }
 
         public int GetComboLevel() {
@@ -372,7 +372,7 @@ namespace Alsatix.Monocles {
                 if(NetworkManager.ResponsibleForObject(NetworkObj)) {
                     Destroyable destroyable = GetComponent<Destroyable>();
                     if(ri != null && ri.AppliesToPlayerStat(EffectStatOptions.MaxHP)) {
-                        float toAdd = ((float)(destroyable.HP) * ri.GetEffectForCurrentLevel().Change);
+                        float toAdd = (destroyable.HP * ri.GetEffectForCurrentLevel().Change);
                         destroyable.CallAddHealth(Mathf.RoundToInt(toAdd));
                     }
                     destroyable.CallAddHealth(0);
@@ -590,7 +590,7 @@ namespace Alsatix.Monocles {
                 respawn = NetworkManager.Instantiate(RespawnPrefab, pos, Quaternion.identity, Vector3.one);
             }
             else {
-                respawn = Instantiate(RespawnPrefab, pos, Quaternion.identity) as GameObject;
+                respawn = Instantiate(RespawnPrefab, pos, Quaternion.identity);
             }
             RespawnTarget rt = respawn.GetComponent<RespawnTarget>();
             rt.CallSetLayerRecursively(gameObject.layer);
@@ -1163,7 +1163,7 @@ namespace Alsatix.Monocles {
         public void CallAddCoins(int amt, bool useModifier = true) {
             int amtToAdd = amt;
             if(useModifier && amt > 0) {
-                amtToAdd = Mathf.RoundToInt(GetModifiedStat((float)amt, EffectStatOptions.BonusCoins));
+                amtToAdd = Mathf.RoundToInt(GetModifiedStat(amt, EffectStatOptions.BonusCoins));
             }
             if(NetworkManager.IsNetworkedGame) {
                 Rpc("AddCoins", SendOptions.All, amtToAdd);

@@ -214,12 +214,12 @@ namespace Alsatix.Monocles {
             pos.y += yExtent;
 
             if (DeathExplosion != null) {
-                obj = Instantiate(DeathExplosion, transform.position, Quaternion.identity) as GameObject;
+                obj = Instantiate(DeathExplosion, transform.position, Quaternion.identity);
                 obj.SetLayer(gameObject.layer, false);
             }
 
             if (DeathParticles != null) {
-                obj = Instantiate(DeathParticles, pos, Quaternion.identity) as GameObject;
+                obj = Instantiate(DeathParticles, pos, Quaternion.identity);
                 obj.SetLayer(gameObject.layer, false);
             }
 

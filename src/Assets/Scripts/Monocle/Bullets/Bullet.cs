@@ -331,7 +331,7 @@ namespace Alsatix.Monocles
             }
             else
             {
-                spawnedElement = Instantiate(element.ToSpawn, transform.position, angle) as GameObject;
+                spawnedElement = Instantiate(element.ToSpawn, transform.position, angle);
                 spawnedElement.SetLayer(_mapLayer, true);
                 var mono = spawnedElement.GetComponent<MonocleBehavior>();
                 if (mono != null)
@@ -469,7 +469,7 @@ namespace Alsatix.Monocles
 
         private void DoHit(HitTagSettings settings, IDestroyable dest)
         {
-            if ((Object) dest == null)
+            if (dest == null)
             {
                 return;
             }
@@ -494,7 +494,7 @@ namespace Alsatix.Monocles
 
         private void ApplyStatus(IDestroyable dest)
         {
-            var actor = ((Component) dest).GetComponent<Actor>();
+            var actor = dest.GetComponent<Actor>();
             if (actor != null)
             {
                 if (ShotBy == null)

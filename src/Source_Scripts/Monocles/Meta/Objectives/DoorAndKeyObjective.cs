@@ -103,11 +103,11 @@ namespace Alsatix.Monocles
 
             if (NetworkManager.IsNetworkedGame)
             {
-                _spawnedDoor = (GameObject)NetworkManager.Instantiate(doorObj, pos, Quaternion.identity, Vector3.one);
+                _spawnedDoor = NetworkManager.Instantiate(doorObj, pos, Quaternion.identity, Vector3.one);
             }
             else
             {
-                _spawnedDoor = UnityEngine.Object.Instantiate(doorObj, pos, Quaternion.identity) as GameObject;
+                _spawnedDoor = UnityEngine.Object.Instantiate(doorObj, pos, Quaternion.identity);
             }
 
             var doorScript = _spawnedDoor.GetComponent<Door>();
