@@ -21,8 +21,7 @@ namespace Alsatix.Monocles
 
 		static string GetFilePath()
 		{
-			var path = Path.Combine(Application.persistentDataPath, SAVE_FILE);
-			return path;
+			return Path.Combine(Application.persistentDataPath, SAVE_FILE);
 		}
 		
 		public static PlayerRelicCollection Instance
@@ -52,8 +51,7 @@ namespace Alsatix.Monocles
 			{
 				string dataAsJson = File.ReadAllText(filePath);
 				var coll = JSON.Load(dataAsJson);
-				var relics = coll.Make<PlayerRelicCollection>();
-				return relics;
+				return coll.Make<PlayerRelicCollection>();
 			}
 			else
 			{

@@ -107,9 +107,8 @@ namespace Alsatix.Monocles
 		public bool AppliesToPlayerStat(EffectStatOptions stat)
 		{
 			RelicEffect effect = GetEffectForCurrentLevel();
-			bool res = ((effect.Modifies == EffectModifiesOptions.PlayerStat) &&
+			return ((effect.Modifies == EffectModifiesOptions.PlayerStat) &&
 					     (effect.Stat == stat));
-			return res;
 		}
 		
 		public bool AppliesToGun(Gun toCheck, EffectStatOptions option)

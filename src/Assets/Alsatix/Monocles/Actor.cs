@@ -59,8 +59,7 @@ namespace Alsatix.Monocles {
     }
 
     public static int CalculateSortOrder(int mapHeight, float y) {
-      int sortOrder = (mapHeight * 100) - (Mathf.RoundToInt(y * 100f)) + 1;
-      return sortOrder;
+      return (mapHeight * 100) - (Mathf.RoundToInt(y * 100f)) + 1;
     }
 
     public override void Awake() {
@@ -130,8 +129,7 @@ namespace Alsatix.Monocles {
       }
 
       if (rateSum == 0f) { return 0; }
-      float rate = 1f / rateSum;
-      return rate;
+      return 1f / rateSum;
     }
 
     public float GetKnockbackModifier() {
@@ -292,8 +290,7 @@ namespace Alsatix.Monocles {
     }
 
     protected float GetAnimationLength(string toFind) {
-      ActorAnimator anim = _actorAnimator;
-      return anim.GetAnimationLength(toFind);
+      return _actorAnimator.GetAnimationLength(toFind);
     }
 
     public void CallKnockback(Vector3 hitFrom, float force) {

@@ -37,9 +37,7 @@ namespace Alsatix.Monocles {
             spawnPos.y += 0.25f;
 
             LootTable table = Catalog<LootTable>.GetEntryByName(LootTable);
-            int count = LootCount;
-
-            for (int i = 0; i < count; i++) {
+            for (int i = 0; i < LootCount; i++) {
                 table.RollForAndSpawnLoot(transform.parent.gameObject, spawnPos, Random.Range(1f, 2f));
             }
 

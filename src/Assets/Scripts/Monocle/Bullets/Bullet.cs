@@ -209,8 +209,7 @@ namespace Alsatix.Monocles
                 var oldY = (int) oldPos.y;
                 var oldTile = _map.GetTopmostTile(oldX, oldY);
 
-                var full = oldTile != Mapgen.Common.TileType.Wall;
-                Die(full);
+                Die(oldTile != Mapgen.Common.TileType.Wall);
             }
             else
             {
