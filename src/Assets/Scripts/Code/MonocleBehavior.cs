@@ -124,7 +124,7 @@ namespace Alsatix.Monocles {
                 return _map;
             }
 
-            if (gameObject.layer < 9 || gameObject.layer > 13) {
+            if (gameObject.layer < LayerConstants.LEVEL_0_NUMBER || gameObject.layer > LayerConstants.LEVEL_4_NUMBER) {
                 return null;
             }
 
@@ -135,7 +135,7 @@ namespace Alsatix.Monocles {
 
             Zone zone = zoneObject.GetComponent<ZoneObject>().Zone;
 
-            int depth = gameObject.layer - 9;
+            int depth = gameObject.layer - LayerConstants.LEVEL_0_NUMBER;
             if (zone.Floors.Count <= depth) {
                 return null;
             }

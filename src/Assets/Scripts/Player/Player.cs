@@ -330,12 +330,12 @@ namespace Alsatix.Monocles {
             switch(PersistentGameInfo.Instance.GameType) {
                 case GameType.LocalMP:
                     if(GetPlayerNumber() == 0) {
-                        intro.SetVisible(true, (int)layer - 9);
+                        intro.SetVisible(true, layer - ZoneLayer.Level_0);
                     }
                     break;
                 case GameType.NetworkMP:
                     if(NetworkManager.ResponsibleForObject(NetworkObj)) {
-                        intro.SetVisible(true, (int)layer - 9);
+                        intro.SetVisible(true, layer - ZoneLayer.Level_0);
                     }
                     break;
             }

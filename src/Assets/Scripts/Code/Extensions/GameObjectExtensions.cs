@@ -13,7 +13,7 @@ namespace Alsatix.Monocles {
         }
 
         private static void SetLayerInChildren(GameObject parent, int newLayer, bool overrideNonDefaultLayer) {
-            if (parent == null || (!overrideNonDefaultLayer && parent.layer != 0 && parent.layer != newLayer)) {
+            if (parent == null || (!overrideNonDefaultLayer && parent.layer != LayerConstants.DEFAULT_NUMBER && parent.layer != newLayer)) {
                 return;
             }
 
@@ -41,7 +41,7 @@ namespace Alsatix.Monocles {
         }
 
         public static int CalcLightMask(GameObject go, int layer) {
-            int[] mapLayers = {14, 15, 16, 17, 18};
+            int[] mapLayers = {LayerConstants.LEVEL_0_WALLS_NUMBER, LayerConstants.LEVEL_1_WALLS_NUMBER, LayerConstants.LEVEL_2_WALLS_NUMBER, LayerConstants.LEVEL_3_WALLS_NUMBER, LayerConstants.LEVEL_4_WALLS_NUMBER};
             long mask = 0xFFFFFFFF;
 
             foreach (int l in mapLayers) {
