@@ -20,11 +20,11 @@ namespace Alsatix.Monocles {
         public HitData() {
         }
 
-        public HitData(GameObject a, Vector3 v, int d, float k) {
-            Attacker = a;
-            Location = v;
-            Damage = d;
-            Knockback = k;
+        public HitData(GameObject attacker, Vector3 location, int damage, float knockback) {
+            Attacker = attacker;
+            Location = location;
+            Damage = damage;
+            Knockback = knockback;
         }
     }
 }
