@@ -105,8 +105,8 @@ namespace Alsatix.Monocles
                     validPoints = workingList[idx].GetValidPoints(m, 1, 1);
                 }
 
-                var idx2 = rand.Next(0, validPoints.Count);
-                var chosenPoint = validPoints[idx2];
+                var pointIdx = rand.Next(0, validPoints.Count);
+                var chosenPoint = validPoints[pointIdx];
 
                 spawnPoints.Add(new Vector3(chosenPoint.X + 0.5f, chosenPoint.Y + 0.5f));
             }

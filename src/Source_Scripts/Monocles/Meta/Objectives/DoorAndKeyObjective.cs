@@ -82,9 +82,9 @@ namespace Alsatix.Monocles
 
         void CreateKey(Map map, int layer, Point mapPoint)
         {
-            var prefab = SpawnProp("Loot Prefab", mapPoint, map, layer);
+            var spawned = SpawnProp("Loot Prefab", mapPoint, map, layer);
 
-            var lootScript = prefab.GetComponent<LootPickup>();
+            var lootScript = spawned.GetComponent<LootPickup>();
             lootScript.CallSetLootInfo(KeyPrefab);
 
             var oldPos = new Vector3(mapPoint.X, mapPoint.Y);

@@ -87,20 +87,20 @@ namespace Alsatix.Monocles
 
         public override void UpdateObjectiveState()
         {
-            var currKills = 0;
+            var enemiesLeft = 0;
             var allEnemies = BetterTags.TagSystem.AllGameObjectsForTag("enemy");
             for (var i = 0; i < allEnemies.Count; ++i)
             {
                 if (allEnemies[i].layer == _layer)
                 {
-                    currKills++;
+                    enemiesLeft++;
                 }
             }
-            var currentKills = _initialCount - currKills;
+            var currentKills = _initialCount - enemiesLeft;
 
             if (_kills != currentKills)
             {
-                CallUpdateKills(_initialCount - currKills);
+                CallUpdateKills(_initialCount - enemiesLeft);
             }
         }
 
