@@ -141,12 +141,12 @@ namespace Alsatix.Monocles
 		}
 
 		[Networking.OwnerRpc]
-		protected void FlyToPlayer(ulong v)
+		protected void FlyToPlayer(ulong ownerId)
 		{
 			var allPlayers = BetterTags.TagSystem.AllGameObjectsForTag ("player");
 			foreach(var player in allPlayers) {
 				var netObj = player.GetComponent <Networking.NetworkedObject> ();
-				if (netObj.OwnerId == v) {
+				if (netObj.OwnerId == ownerId) {
 					var p = player.GetComponent<Player> ();
 					FlyToPlayer (p);
 					return;

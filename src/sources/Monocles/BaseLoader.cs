@@ -55,10 +55,10 @@ namespace Alsatix.Monocles
 			var list = v as ProxyArray;
 			foreach (Variant variantFile in list) {
 				var file = (string)variantFile;
-				var file2 = Path.Combine (path, file);
-				var root = ReadJsonFile (file2);
+				var filePath = Path.Combine (path, file);
+				var root = ReadJsonFile (filePath);
                 SoundEffect soundEffect = root.Make<SoundEffect>();
-				soundEffect.source = file2;
+				soundEffect.source = filePath;
 				soundEffect.LoadSounds (path, SoundEffectLoader.LoadedClips); 
 				Catalog<SoundEffect>.Add (soundEffect);
 			}
@@ -69,13 +69,13 @@ namespace Alsatix.Monocles
 			var list = v as ProxyArray;
 			foreach (Variant variantFile in list) {
 				var file = (string)variantFile;
-				var file2 = Path.Combine (path, file);
-				var bintTreeJson = File.ReadAllText (file2);
-				var root = JSON.Load (bintTreeJson);
-				var binTree = root.Make<BehaviorTree> ();
-				binTree.source = file2;
-				binTree.name = string.Format ("{0}-{1}", baseModName, binTree.name);
-				Catalog<BehaviorTree>.Add (binTree);
+				var filePath = Path.Combine (path, file);
+				var treeJson = File.ReadAllText (filePath);
+				var root = JSON.Load (treeJson);
+				var tree = root.Make<BehaviorTree> ();
+				tree.source = filePath;
+				tree.name = string.Format ("{0}-{1}", baseModName, tree.name);
+				Catalog<BehaviorTree>.Add (tree);
 			}
 		}
 
@@ -143,8 +143,8 @@ namespace Alsatix.Monocles
 
 		protected static Variant ReadJsonFile (string file)
 		{
-			var json1 = File.ReadAllText (file);
-			return JSON.Load (json1);
+			var json = File.ReadAllText (file);
+			return JSON.Load (json);
 		}
 	}
 }

@@ -63,8 +63,8 @@ namespace Alsatix.Monocles
 				switch (entry.Type) 
 				{
 				case LootTableEntryType.Item:
-					var index = Catalog<Loot>.GetEntryByName (entry.LootName);
-					if (index == null) 
+					var loot = Catalog<Loot>.GetEntryByName (entry.LootName);
+					if (loot == null) 
 					{
 						isValid = false;
 						errors.Add (new ValidationError (this, "Loot entry for " + entry.LootName + " is invalid"));
@@ -198,11 +198,11 @@ namespace Alsatix.Monocles
 		}
 
 
-		private void InitLoot(GameObject parent, Vector3 pos, float spread, LootPickup loot, string info)
+		private void InitLoot(GameObject parent, Vector3 pos, float spread, LootPickup loot, string lootName)
 		{
-			var lootInfo = Catalog<Loot>.GetEntryByName (info);
+			var lootInfo = Catalog<Loot>.GetEntryByName (lootName);
 			GameStats.LootSpawned (lootInfo);
-			loot.CallSetLootInfo (info);
+			loot.CallSetLootInfo (lootName);
 			loot.CallSetLayerRecursively (parent.layer);
 			var zoneTag = Zone.ToTag (parent.layer);
 			var zoneParent = zoneTag + "_props";

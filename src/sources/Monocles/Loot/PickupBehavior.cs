@@ -61,8 +61,8 @@ namespace Alsatix.Monocles
 			var dir = dest - pos;
 			var mask = 1 << _map.Layer + 5;
 			var hit = new RaycastHit ();
-			var ray = Physics.Raycast (pos, dir.normalized, out hit, dir.magnitude, mask);
-			if (ray == true) 
+			var hitWall = Physics.Raycast (pos, dir.normalized, out hit, dir.magnitude, mask);
+			if (hitWall == true) 
 			{
 				return hit.point - dir.normalized * 0.6f;
 			} 
