@@ -152,14 +152,14 @@ namespace Alsatix.Monocles {
 
     public virtual float GetSpeed() {
       if (_state == ActorState.Frozen) { return 0; }
-      float s = GetModifiedStat(Speed, EffectStatOptions.Speed);
+      float speed = GetModifiedStat(Speed, EffectStatOptions.Speed);
       for (int i = 0; i < _activeEffects.Count; i++) {
         StatusEffect se = _activeEffects[i];
         if (se.Type == StatusEffectType.Speed) {
-          s *= se.SlowRate;
+          speed *= se.SlowRate;
         }
       }
-      return s;
+      return speed;
     }
 
     protected override void Start() {

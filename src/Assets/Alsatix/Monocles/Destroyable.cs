@@ -32,17 +32,17 @@ namespace Alsatix.Monocles {
     }
 
     public int GetMaxHP() {
-      float d = HP;
+      float maxHP = HP;
       if (_actor != null && _actor.ActiveRelics != null) {
         for (int i = 0; i < _actor.ActiveRelics.Count; i++) {
           RelicInstance r = _actor.ActiveRelics[i];
           if (r != null && r.AppliesToPlayerStat(EffectStatOptions.MaxHP)) {
-            d *= r.GetEffectForCurrentLevel().Change;
+            maxHP *= r.GetEffectForCurrentLevel().Change;
           }
         }
       }
 
-      return (int)d;
+      return (int)maxHP;
     }
 
     private int _lastHP;
@@ -184,8 +184,8 @@ namespace Alsatix.Monocles {
     }
 
     [ServerRpc]
-    private void UpdateHealth(int h) {
-      CurrentHP = Mathf.Clamp(h, 0, GetMaxHP());
+    private void UpdateHealth(int health) {
+      CurrentHP = Mathf.Clamp(health, 0, GetMaxHP());
     }
 
     public void CallFlash(Color flashColor, float time, bool useSound) {
@@ -291,9 +291,9 @@ namespace Alsatix.Monocles {
     [UncheckedRpc]
     public void Respawn(int health, bool spawnOnRessurect) {
       if (spawnOnRessurect && RessurectionSpawn != null) {
-        GameObject e = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity);
-        e.layer = gameObject.layer;
-        Explosion ex = e.GetComponent<Explosion>();
+        GameObject spawned = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity);
+        spawned.layer = gameObject.layer;
+        Explosion ex = spawned.GetComponent<Explosion>();
         ex.ShotBy = _actor;
       }
       if (health == 0) {
@@ -339,9 +339,9 @@ namespace Alsatix.Monocles {
 
     public override void NetDeserialize(System.IO.BinaryReader reader, long timestamp) {
       base.NetDeserialize(reader, timestamp);
-      int h = reader.ReadInt32();
+      int health = reader.ReadInt32();
       if (timestamp < _lastTimestamp) { return; }
-      CurrentHP = h;
+      CurrentHP = health;
       _lastTimestamp = timestamp;
     }
 

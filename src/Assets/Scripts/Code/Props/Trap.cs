@@ -123,13 +123,13 @@ namespace Alsatix.Monocles {
 
             if (c.gameObject.HasTag("player")) {
                 var dest = c.GetComponent<Destroyable>();
-                var d = new HitData();
-                d.Attacker = gameObject;
-                d.Damage = Damage;
-                d.Knockback = Knockback;
-                d.Location = transform.position;
+                var hit = new HitData();
+                hit.Attacker = gameObject;
+                hit.Damage = Damage;
+                hit.Knockback = Knockback;
+                hit.Location = transform.position;
 
-                dest.TakeDamage(d);
+                dest.TakeDamage(hit);
             }
 
             _seen.Add(c);

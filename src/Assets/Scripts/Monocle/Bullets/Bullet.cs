@@ -461,9 +461,9 @@ namespace Alsatix.Monocles
             if (ShotBy == null)
                 return true;
             
-            var owner = ShotBy.layer;
-            var target = c.gameObject.layer;
-            return (owner == target) || (owner + 5 == target);
+            var ownerLayer = ShotBy.layer;
+            var targetLayer = c.gameObject.layer;
+            return (ownerLayer == targetLayer) || (ownerLayer + 5 == targetLayer);
         }
 
         private void DoHit(HitTagSettings settings, IDestroyable dest)

@@ -218,14 +218,14 @@ namespace Alsatix.Monocles {
 
 
     private bool StandardShouldFire() {
-      var fr = this.GetModifiedStat(this.FireRate, EffectStatOptions.FireRate);
+      var fireRate = this.GetModifiedStat(this.FireRate, EffectStatOptions.FireRate);
 
-      if (this._sinceLastFire < fr) {
+      if (this._sinceLastFire < fireRate) {
         this._sinceLastFire += Time.deltaTime;
       }
 
-      if (this.IsFiring && this._sinceLastFire >= fr) {
-        this._sinceLastFire -= fr;
+      if (this.IsFiring && this._sinceLastFire >= fireRate) {
+        this._sinceLastFire -= fireRate;
 
         return true;
       }
@@ -333,11 +333,11 @@ namespace Alsatix.Monocles {
 
         b.ShotBy = this.Player.gameObject;
 
-        var dm = this.Player.GetDamageModifier();
+        var damageModifier = this.Player.GetDamageModifier();
 
-        dm = this.GetModifiedStat(dm, EffectStatOptions.Damage);
+        damageModifier = this.GetModifiedStat(damageModifier, EffectStatOptions.Damage);
 
-        b.SetDamageModifier(dm);
+        b.SetDamageModifier(damageModifier);
         b.SetBulletLevel(this.Player.GetComboLevel());
         b.Speed *= this.GetModifiedStat(1, EffectStatOptions.BulletSpeed);
         b.Life *= this.GetModifiedStat(1, EffectStatOptions.BulletLife);
@@ -370,9 +370,9 @@ namespace Alsatix.Monocles {
 
       if (this.PlayerKickbackTime > 0) {
         var dir = Quaternion.Euler(0, 0, this._angle) * Vector3.right;
-        var re = this.Player.Inventory.ModifyGunStat(1, this.Type, EffectStatOptions.Recoil);
+        var recoil = this.Player.Inventory.ModifyGunStat(1, this.Type, EffectStatOptions.Recoil);
 
-        this.Player.StartGunKickback(re * this.PlayerKickbackTime, re * this.PlayerKickbackForce * dir);
+        this.Player.StartGunKickback(recoil * this.PlayerKickbackTime, recoil * this.PlayerKickbackForce * dir);
       }
 
       if (this._currentHeatLevel >= this.HeatBuffer) {
