@@ -344,9 +344,9 @@ namespace Alsatix.Monocles {
         public void Ressurect() {
             _rigidbody.isKinematic = false;
             CallEquipGun(Inventory.CurrentGunIndex);
-            Destroyable attack = GetComponent<Destroyable>();
+            Destroyable destroyable = GetComponent<Destroyable>();
             CallSetState(ActorState.Idle);
-            attack.CallRespawn(0, true);
+            destroyable.CallRespawn(0, true);
         }
 
         public int GetPlayerNumber() {
@@ -460,8 +460,8 @@ namespace Alsatix.Monocles {
         }
 
         private void RegisterWithHUD(int idx) {
-            InGameHUD tag = BetterTags.TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
-            tag.RegisterPlayer(idx, this);
+            InGameHUD hud = BetterTags.TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
+            hud.RegisterPlayer(idx, this);
         }
 
         protected override void OnAnimationChange(string newAnimation) {
@@ -520,14 +520,14 @@ namespace Alsatix.Monocles {
 
         private void SetRespawning() {
             GameType gt = PersistentGameInfo.Instance.GameType;
-            bool lives = PersistentGameInfo.Instance.LivesAvailable();
+            bool livesAvailable = PersistentGameInfo.Instance.LivesAvailable();
             int numPlayers = PersistentGameInfo.Instance.NumPlayers;
             CallSetState(ActorState.Respawning);
             switch(gt) {
                 case GameType.LocalSP:
                     CallChangeAnimation("dead-no-lives", false);
                     if(numPlayers == 1) { // singlePlayer, show GameOver either way
-                        if(lives) {
+                        if(livesAvailable) {
                             InGameHUD hud = BetterTags.TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
                             hud.ShowSinglePlayerDeathDialog();
                         }
@@ -574,8 +574,8 @@ namespace Alsatix.Monocles {
         public bool NoPlayersRemaining() {
             List<GameObject> players = BetterTags.TagSystem.AllGameObjectsForTag("player");
             foreach(GameObject o in players) {
-                Player tmp = o.GetComponent<Player>();
-                if(!tmp.IsDead) {
+                Player player = o.GetComponent<Player>();
+                if(!player.IsDead) {
                     return false;
                 }
             }
@@ -760,14 +760,14 @@ namespace Alsatix.Monocles {
                 }
 
                 // move
-                Vector3 predicPos = GetPredictedPosition();
-                float dist = (transform.position - predicPos).sqrMagnitude;
+                Vector3 predictedPos = GetPredictedPosition();
+                float dist = (transform.position - predictedPos).sqrMagnitude;
                 // if we're really far apart, just snap into position
                 if(dist < (10.0f * 10.0f)) {
                     _rigidbody.MovePosition(Vector3.Lerp(transform.position, GetPredictedPosition(), NetworkPositionLerpFactor));
                 }
                 else {
-                    _rigidbody.MovePosition(predicPos);
+                    _rigidbody.MovePosition(predictedPos);
                 }
 
                 _timeDiff += GetDeltaTimeAsLong();
