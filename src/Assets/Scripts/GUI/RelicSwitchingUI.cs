@@ -67,10 +67,10 @@ namespace Alsatix.Monocles
                 switch (PersistentGameInfo.Instance.GameType)
                 {
                     case GameType.LocalMP:
-                        HandleNetworkClose();
+                        HandleLocalClose();
                         break;
                     case GameType.NetworkMP:
-                        HandleLocalClose();
+                        HandleNetworkClose();
                         break;
                 }
             }
@@ -89,12 +89,12 @@ namespace Alsatix.Monocles
             _canUpgrade = true;
         }
 
-        void HandleNetworkClose()
+        void HandleLocalClose()
         {
             CurrentRelicInfo.UpdateWithRelic(null);
         }
 
-        void HandleLocalClose()
+        void HandleNetworkClose()
         {
             if (Player == null)
             {
