@@ -135,18 +135,18 @@ namespace Alsatix.Monocles
 
         void IncrementCurrentSelection(int inc)
         {
-            int part = CurrentIdx + inc;
+            int newIdx = CurrentIdx + inc;
 
-            if (part >= Slots.Length)
+            if (newIdx >= Slots.Length)
             {
-                part %= Slots.Length;
+                newIdx %= Slots.Length;
             }
-            while (part < 0)
+            while (newIdx < 0)
             {
-                part += Slots.Length;
+                newIdx += Slots.Length;
             }
 
-            SelectSlot(part);
+            SelectSlot(newIdx);
         }
 
         void Update()

@@ -27,7 +27,7 @@ namespace Alsatix.Monocles
             ClearListIfNeeded();
 
             var res = GetResolutions();
-            foreach (var x in res)
+            foreach (var resolution in res)
             {
                 var view = Instantiate(ListItemPrefab);
                 view.SetActive(true);
@@ -36,7 +36,7 @@ namespace Alsatix.Monocles
                 view.transform.localPosition = Vector3.zero;
 
                 var listItem = view.GetComponent<ResolutionListItem>();
-                listItem.SetInfo(this, x);
+                listItem.SetInfo(this, resolution);
                 CurrentListItems.Add(view);
             }
             Grid.repositionNow = true;
@@ -130,9 +130,9 @@ namespace Alsatix.Monocles
 
         public override void SelectAtIndex(int idx)
         {
-            var v = CurrentListItems[idx];
-            var textView = v.GetComponent<ResolutionListItem>();
-            SetSelection(textView);
+            var item = CurrentListItems[idx];
+            var listItem = item.GetComponent<ResolutionListItem>();
+            SetSelection(listItem);
         }
 
         public override void HighlightNext()

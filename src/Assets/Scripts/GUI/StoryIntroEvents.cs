@@ -23,8 +23,8 @@ namespace Alsatix.Monocles
 
             if (_music == null)
             {
-                var mm = Instantiate(MusicPlayerPrefab);
-                _music = mm.GetComponent<MusicPlayer>();
+                var musicObj = Instantiate(MusicPlayerPrefab);
+                _music = musicObj.GetComponent<MusicPlayer>();
             }
         }
 

@@ -36,10 +36,10 @@ public class TextureUVScroller : MonoBehaviour
     {
         _alphaTime += 1f / AlphaSpeed * Time.deltaTime;
         _alphaTime = Mathf.Repeat(_alphaTime, 1f);
-        float v = AlphaCurve.Evaluate(_alphaTime);
+        float alpha = AlphaCurve.Evaluate(_alphaTime);
 
         var col = ToScroll.color;
-        col.a = v;
+        col.a = alpha;
         ToScroll.color = col;
     }
 }
