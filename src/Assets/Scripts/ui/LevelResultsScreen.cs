@@ -9,7 +9,7 @@ namespace Alsatix.Monocles
 	public class LevelResultsScreen : NetworkedComponent
 	{
 		private float _sinceStart;
-		private bool _transioning;
+		private bool _transitioning;
 		
 		public List<PlayerResultsSection> PlayerInfo;
 		public GameObject ContinueNotifier;
@@ -18,7 +18,7 @@ namespace Alsatix.Monocles
 		
 		void Start()
 		{
-			_transioning = false;
+			_transitioning = false;
 			var pgi = PersistentGameInfo.Instance;
 			for( int i = 0; i < PlayerInfo.Count; i++ )
 			{
@@ -43,7 +43,7 @@ namespace Alsatix.Monocles
 		
 		void Update()
 		{
-			if( _transioning ) return;
+			if( _transitioning ) return;
 			
 			_sinceStart += Time.deltaTime;
 			_sinceStart = Mathf.Clamp(_sinceStart, 0, ContinueDelay);
@@ -52,7 +52,7 @@ namespace Alsatix.Monocles
 			var device = InControl.InputManager.ActiveDevice;
 			if(device.AnyButton)
 			{
-				_transioning = true;
+				_transitioning = true;
 				switch (PersistentGameInfo.Instance.GameType)
 				{
 					case GameType.LocalMP:
@@ -68,7 +68,7 @@ namespace Alsatix.Monocles
 		[UncheckedRpc]
 		private void TransitionToZone()
 		{
-			_transioning = true;
+			_transitioning = true;
 			var gameInfo = PersistentGameInfo.Instance;
 			gameInfo.CallSetCurrentZone("airship");
 			
