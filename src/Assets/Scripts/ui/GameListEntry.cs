@@ -30,7 +30,7 @@ namespace Alsatix.Monocles
 			UpdateInfo();
 		}
 
-		private void Lobby_OnNewLobbyInfo (Lobby obj)
+		private void Lobby_OnNewLobbyInfo (Lobby lobby)
 		{
 			UpdateInfo();
 		}

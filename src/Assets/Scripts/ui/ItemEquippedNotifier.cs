@@ -70,13 +70,13 @@ namespace Alsatix.Monocles
 		{
 			if( _visible )
 			{
-				var localScale = Player.transform.localScale;
-				var trans = transform.localScale;
-				trans.x = localScale.x;
-				transform.localScale = trans;
+				var playerScale = Player.transform.localScale;
+				var selfScale = transform.localScale;
+				selfScale.x = playerScale.x;
+				transform.localScale = selfScale;
 				
 				var pos = transform.localPosition;
-				pos.x = Mathf.Abs(pos.x) * Mathf.Sign(trans.x);
+				pos.x = Mathf.Abs(pos.x) * Mathf.Sign(selfScale.x);
 				transform.localPosition = pos;
 			}
 		}

@@ -93,9 +93,9 @@ namespace Alsatix.Monocles
 			var prevObjectiveLabelText = ObjectiveLabel.text;
 			
 			var tag = "objective_" + Zone.ToTag(ActiveLayer);
-			var obj = TagSystem.GameObjectForTag(tag);
-			if( obj != null ) {
-				var objective = obj.GetComponent<Objective>();
+			var objectiveObj = TagSystem.GameObjectForTag(tag);
+			if( objectiveObj != null ) {
+				var objective = objectiveObj.GetComponent<Objective>();
 				if( objective.IsObjectiveCompleted() )
 				{
 					ObjectiveLabel.text = string.Format("[0bc97f]OBJECTIVE COMPLETE:[-]\n{0}", objective.GetObjectiveText());
@@ -131,9 +131,9 @@ namespace Alsatix.Monocles
 			ObjectiveLabelScale.text = ObjectiveLabel.text;
 			
 			var color = ObjectiveLabel.color;
-			var transform = ObjectiveLabelScale.transform;
+			var labelTransform = ObjectiveLabelScale.transform;
 			var baseScale = ObjectiveLabel.transform.localScale;
-			transform.localScale = baseScale;
+			labelTransform.localScale = baseScale;
 			ObjectiveLabelScale.enabled = true;
 			
 			float time = 0;
