@@ -39,12 +39,12 @@ namespace Alsatix.Monocles
         private void PausePlayers(bool isPaused)
         {
             var players = TagSystem.AllGameObjectsForTag("player");
-            foreach (var p in players)
+            foreach (var playerObj in players)
             {
-                var p2 = p.GetComponent<Player>();
-                if (NetworkManager.ResponsibleForObject(p2.GetNetworkedObject()))
+                var player = playerObj.GetComponent<Player>();
+                if (NetworkManager.ResponsibleForObject(player.GetNetworkedObject()))
                 {
-                    p2.Paused = isPaused;
+                    player.Paused = isPaused;
                 }
             }
         }

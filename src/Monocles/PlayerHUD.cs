@@ -81,11 +81,11 @@ namespace Alsatix.Monocles
         public void SetCharacter(string prefabName, int colorSetIdx)
         {
             PlayerHeadInfo match = null;
-            foreach(PlayerHeadInfo sji in HeadSpriteInfo)
+            foreach(PlayerHeadInfo headInfo in HeadSpriteInfo)
             {
-                if (sji.name == prefabName)
+                if (headInfo.name == prefabName)
                 {
-                    match = sji;
+                    match = headInfo;
                     break;
                 }
             }
@@ -174,8 +174,8 @@ namespace Alsatix.Monocles
             this.HealthBarSprite.transform.localScale = this.CalculateScale(this.HealthBarSprite, fullness, false);
 
             // Set the color too!
-            float bridge = 157 * this.HueCurve.Evaluate(fullness);
-            this.HealthBarSprite.color = HSVColor.HSVToRGB(bridge, 1.0f, 1.0f);
+            float hue = 157 * this.HueCurve.Evaluate(fullness);
+            this.HealthBarSprite.color = HSVColor.HSVToRGB(hue, 1.0f, 1.0f);
         }
 
         private Vector3 CalculateScale(UISprite sprite, float perc, bool jumpToLower)

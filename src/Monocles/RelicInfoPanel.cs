@@ -25,9 +25,9 @@ namespace Alsatix.Monocles
             }
 
             // Let's make sure we have enough coins!
-            int nextLevel = this._currentRelic.GetCurrentLevel();
+            int currentLevel = this._currentRelic.GetCurrentLevel();
             Relic relic = this._currentRelic.GetRelic();
-            int cost = relic.LevelCosts[nextLevel + 1] - relic.LevelCosts[nextLevel];
+            int cost = relic.LevelCosts[currentLevel + 1] - relic.LevelCosts[currentLevel];
 
             // Nope, ouch!
             if (player.Inventory.Coins < cost)

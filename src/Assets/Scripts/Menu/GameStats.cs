@@ -56,14 +56,14 @@ namespace Alsatix.Monocles {
 			stats.Deaths += deaths;
 		}
 
-		public static PlayerStats GetInfoForPlayer(int num) {
+		public static PlayerStats GetInfoForPlayer(int playerNum) {
 			if(PlayerStatInfo == null) {
 				PlayerStatInfo = new Dictionary<int, PlayerStats>(4);
 			}
-			if(!PlayerStatInfo.ContainsKey(num)) {
-				PlayerStatInfo[num] = new PlayerStats();
+			if(!PlayerStatInfo.ContainsKey(playerNum)) {
+				PlayerStatInfo[playerNum] = new PlayerStats();
 			}
-			return PlayerStatInfo[num];
+			return PlayerStatInfo[playerNum];
 		}
 
 		public static void SubmitStats() {
