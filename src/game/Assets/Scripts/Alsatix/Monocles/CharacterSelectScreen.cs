@@ -278,8 +278,8 @@ namespace Alsatix.Monocles
         /// </summary>
         public void CallMoveRight(int idx)
         {
-            var c = Regions[idx];
-            if (!c.CanMove)
+            var region = Regions[idx];
+            if (!region.CanMove)
                 return;
 
             if (NetworkManager.IsNetworkedGame)
@@ -301,8 +301,8 @@ namespace Alsatix.Monocles
         /// </summary>
         public void CallMoveLeft(int idx)
         {
-            var c = Regions[idx];
-            if (!c.CanMove)
+            var region = Regions[idx];
+            if (!region.CanMove)
                 return;
 
             if (NetworkManager.IsNetworkedGame)
@@ -355,12 +355,12 @@ namespace Alsatix.Monocles
         /// </summary>
         public void CallSelect(int idx)
         {
-            var c = Regions[idx];
+            var region = Regions[idx];
 
             if (NetworkManager.IsNetworkedGame)
-                Rpc("SetPlayerSelection", SendOptions.All, idx, c.GetSelectedIndex(), idx);
+                Rpc("SetPlayerSelection", SendOptions.All, idx, region.GetSelectedIndex(), idx);
             else
-                SetPlayerSelection(idx, c.GetSelectedIndex(), idx);
+                SetPlayerSelection(idx, region.GetSelectedIndex(), idx);
         }
 
         /// <summary>
@@ -387,9 +387,9 @@ namespace Alsatix.Monocles
         {
             int count = 0;
 
-            foreach (var player in Regions)
+            foreach (var region in Regions)
             {
-                if (player.IsFinished)
+                if (region.IsFinished)
                     count++;
             }
 

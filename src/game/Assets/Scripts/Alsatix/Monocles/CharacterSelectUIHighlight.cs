@@ -54,13 +54,13 @@ namespace Alsatix.Monocles
         {
             _transitioning = true;
 
-            var p = new GoTweenConfig();
-            p.localPosition(EndPosition);
-            p.setEaseType(GoEaseType.QuadInOut);
+            var config = new GoTweenConfig();
+            config.localPosition(EndPosition);
+            config.setEaseType(GoEaseType.QuadInOut);
 
             // Start a tween start->end
             transform.localPosition = StartPosition;
-            var tween = Go.to(transform, TransitionTime, p);
+            var tween = Go.to(transform, TransitionTime, config);
 
             tween.setOnCompleteHandler(delegate { _sinceLastTransition = 0; _transitioning = false; });
         }

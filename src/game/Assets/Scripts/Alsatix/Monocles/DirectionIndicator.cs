@@ -28,12 +28,12 @@ namespace Alsatix.Monocles
         /// <summary>
         /// Create a new animating indicator
         /// </summary>
-        public void SetData(GameObject toTrack, Camera cam, Sprite s)
+        public void SetData(GameObject toTrack, Camera cam, Sprite sprite)
         {
             Tracking = toTrack;
             PlayerCamera = cam;
 
-            SpecificIndicator.sprite = s;
+            SpecificIndicator.sprite = sprite;
         }
 
         void LateUpdate()
