@@ -32,7 +32,7 @@ namespace Alsatix.Monocles
             {
                 float xPos = startingX + xSize * i;
                 var pos = new Vector3(xPos, 0f, 0f);
-                var seal = (GameObject)Instantiate(SealPrefab);
+                var seal = Instantiate(SealPrefab);
                 seal.transform.parent = transform;
                 seal.transform.localPosition = pos;
                 seal.layer = gameObject.layer;
