@@ -31,11 +31,9 @@ namespace Alsatix.Monocles
         static void LoadVersion()
         {
             // Get the generated version, omitting the "frame" version (e.g., don't include 555 in "1.0.555")
-            var tmp = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            var pos = tmp.LastIndexOf(".");
-            var version = tmp.Substring(0, pos);
-
-            _cachedVersion = version;
+            var fullVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            var pos = fullVersion.LastIndexOf(".");
+            _cachedVersion = fullVersion.Substring(0, pos);
         }
 	}
 }
