@@ -32,10 +32,10 @@ namespace Alsatix.Monocles
             var count = z.Floors.Count;
             for (var i = 0; i < count; i++)
             {
-                var currentFloor = z.Floors[i].Layer - 9;
+                var currentFloor = z.Floors[i].Layer - LayerConstants.LEVEL_0_NUMBER;
                 if (i < count - 1)
                 {
-                    var nextFloor = z.Floors[i + 1].Layer - 9;
+                    var nextFloor = z.Floors[i + 1].Layer - LayerConstants.LEVEL_0_NUMBER;
 
                     buf.AppendFormat("\tcell{0}_{1} -- cell{2}_{3} [label=\"stairs\", color=\"#6300b0\"]\n", currentFloor,
                         z.Floors[i].EndCell.Id, nextFloor, z.Floors[i + 1].StartCell.Id);
@@ -45,7 +45,7 @@ namespace Alsatix.Monocles
         private static void WriteMap(StringBuilder buf, Map m)
         {
             if (m.StartingPosition == null) return;
-            var floor = m.Layer - 9;
+            var floor = m.Layer - LayerConstants.LEVEL_0_NUMBER;
 
             buf.AppendFormat("\n");
             foreach (var cell in m.Cells)
