@@ -24,8 +24,8 @@ namespace Mapgen.Generators.JoinRoom {
 
         public List<Point> GetPotentialOrigins(Point p, Direction bDir) {
             var ret = new List<Point>();
-            var wall = GetWallLength(bDir);
-            var ttr = GetWallOffset(bDir);
+            var wallLength = GetWallLength(bDir);
+            var wallOffset = GetWallOffset(bDir);
             var inc = new Point(0, 0);
             switch (bDir) {
                 case Direction.North:
@@ -39,7 +39,7 @@ namespace Mapgen.Generators.JoinRoom {
                     break;
             }
 
-            var start = p - ttr;
+            var start = p - wallOffset;
             switch (bDir) {
                 case Direction.North:
                 case Direction.South:
@@ -52,7 +52,7 @@ namespace Mapgen.Generators.JoinRoom {
                     break;
             }
 
-            for (int i = 1; i < wall - 1; i++) {
+            for (int i = 1; i < wallLength - 1; i++) {
                 ret.Add(start);
                 start += inc;
             }
