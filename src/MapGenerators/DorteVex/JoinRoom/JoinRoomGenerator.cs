@@ -193,19 +193,19 @@ namespace Mapgen.Generators.JoinRoom {
         }
 
         private Room FindPlacedRoom() {
-            var unplacedNoAvailableDoor = new List<Room>(_rooms);
+            var placedWithAvailableDoor = new List<Room>(_rooms);
             foreach (var room in _rooms) {
                 if (!room.HasOrigin() || !room.HasAvailableDoors()) {
-                    unplacedNoAvailableDoor.Remove(room);
+                    placedWithAvailableDoor.Remove(room);
                 }
             }
 
-            if (unplacedNoAvailableDoor.Count == 0) {
+            if (placedWithAvailableDoor.Count == 0) {
                 Console.WriteLine("WARNING: No unplaced rooms left to pick from in MapGenerator::FindPlacedRoom");
                 return null;
             }
 
-            return unplacedNoAvailableDoor[_rand.Next() % unplacedNoAvailableDoor.Count];
+            return placedWithAvailableDoor[_rand.Next() % placedWithAvailableDoor.Count];
         }
 
         private bool OverlapsPlacedRooms(Room toCheck) {
