@@ -32,9 +32,9 @@ namespace Mapgen.DorteVex {
 
 
         public void MoveWallOut() {
-            var dir = GetIncrement();
+            var increment = GetIncrement();
             for (int i = 0; i < Points.Count; i++) {
-                Points[i] = Points[i] + dir;
+                Points[i] = Points[i] + increment;
             }
         }
 
