@@ -268,14 +268,14 @@ namespace Mapgen.SectionedMap
 					{
 						break;
 					}
-					var rand = options[_rand.Next(0, options.Count)];
-					if (toConnect.IsConnected(rand))
+					var option = options[_rand.Next(0, options.Count)];
+					if (toConnect.IsConnected(option))
 					{
-						options.Remove(rand);
+						options.Remove(option);
 						continue;
 					}
-					toConnect.ConnectTo(rand);
-					options.Remove(rand);
+					toConnect.ConnectTo(option);
+					options.Remove(option);
 					current++;
 				}
 				placed.Add(toConnect);
