@@ -100,8 +100,7 @@ namespace Mapgen.Common {
 		public char GetRandomTestCharacter(Random rand) {
 			Array vals = Enum.GetValues (typeof(Characters));
 			int tileval = (int)vals.GetValue (rand.Next () % vals.Length);
-			char toRet = (char)tileval;
-			return toRet;
+			return (char)tileval;
 		}
 	}
 }
