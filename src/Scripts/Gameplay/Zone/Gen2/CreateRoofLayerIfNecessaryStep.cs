@@ -44,7 +44,7 @@ namespace Alsatix.Monocles.Gen2
                     roofLayer.DecorationHints.SetHint(x, y, hint);
                     roofLayer.SetTile(x, y, isWall ? TileType.Floor : TileType.Empty);
 
-                    if ((isWall))
+                    if (isWall)
                     {
                             switch (floorLayer.GetTile(x, y))
                             {
