@@ -88,8 +88,8 @@ namespace Mapgen.Generators.JoinRoom {
                 room = new Room(id, h, w);
             }
 
-            var num = 1 + _rand.Next() % 3;
-            for (int i = 0; i < num; i++) {
+            var numDoors = 1 + _rand.Next() % 3;
+            for (int i = 0; i < numDoors; i++) {
                 CreateDoor(room);
             }
 
