@@ -9,15 +9,15 @@ namespace Alsatix.Monocles
     {
         public static void LoadCollection(Variant indexObj, string baseModName, string modName, string path)
         {
-            ProxyArray lootFiles = indexObj["entries"] as ProxyArray;
-            foreach (var file in lootFiles)
+            ProxyArray particleFiles = indexObj["entries"] as ProxyArray;
+            foreach (var file in particleFiles)
             {
                 var fileName = file.ToString();
-                LoadRelic(path, fileName, baseModName);
+                LoadParticle(path, fileName, baseModName);
             }
         }
 
-        private static void LoadRelic(string path, string file, String baseModName)
+        private static void LoadParticle(string path, string file, String baseModName)
         {
             string filePath = Path.Combine(path, file);
             var variant = ReadJsonFile(filePath);

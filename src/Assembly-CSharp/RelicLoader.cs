@@ -9,8 +9,8 @@ namespace Alsatix.Monocles
     {
         public static void LoadCollection(Variant indexObj, string baseModName, string modName, string path)
         {
-            ProxyArray lootFiles = indexObj["relics"] as ProxyArray;
-            foreach (var file in lootFiles)
+            ProxyArray relicFiles = indexObj["relics"] as ProxyArray;
+            foreach (var file in relicFiles)
             {
                 var fileName = file.ToString();
                 LoadRelic(path, fileName, baseModName);

@@ -10,8 +10,8 @@ namespace Alsatix.Monocles
         public static Dictionary<string, UnityEngine.AudioClip> LoadedClips = new Dictionary<string, UnityEngine.AudioClip>();
         public static void LoadCollection(Variant indexObj, string baseModName, string modName, string path)
         {
-            ProxyArray lootFiles = indexObj["sounds"] as ProxyArray;
-            foreach (var file in lootFiles)
+            ProxyArray soundFiles = indexObj["sounds"] as ProxyArray;
+            foreach (var file in soundFiles)
             {
                 var fileName = file.ToString();
                 LoadSoundEffect(path, fileName);
