@@ -45,7 +45,7 @@ namespace Alsatix.Monocles
 		public static void CreateAnimations()
 		{
 			Debug.Log ("Creating " + _references.Count + " animations");
-			var timestampBeforeFromTicks = System.DateTime.Now;
+			var startTime = System.DateTime.Now;
 
 			foreach (var reference in _references) {
 				var anim = ScriptableObject.CreateInstance<SpriteAnimation> ();
@@ -53,8 +53,8 @@ namespace Alsatix.Monocles
 				Catalog<SpriteAnimation>.Add (anim);
 			}
 
-			var timestampAfterFromTicks = System.DateTime.Now;
-			var duration = timestampAfterFromTicks - timestampBeforeFromTicks;
+			var endTime = System.DateTime.Now;
+			var duration = endTime - startTime;
 			Debug.LogFormat ("Time spent creating animations: {0}", duration);
 		}
 	}
