@@ -7,12 +7,12 @@ using Alsatix.Monocles;
 public class LootTableLoader : BaseLoader
 {
 
-	public static void LoadTables(Variant v, string baseModName, string modName, string path)
+	public static void LoadTables(Variant indexObj, string baseModName, string modName, string path)
 	{
-		foreach (Variant file in v["tables"]  as ProxyArray)
+		foreach (Variant file in indexObj["tables"]  as ProxyArray)
 		{
-			var str = file.ToString ();
-			LoadTable (path, str);
+			var fileName = file.ToString ();
+			LoadTable (path, fileName);
 		}
 	}
 

@@ -9,9 +9,9 @@ namespace Alsatix.Monocles
 	{
 
 
-		public static void LoadModData (Variant v, string baseModName, string modName, string path)
+		public static void LoadModData (Variant indexObj, string baseModName, string modName, string path)
 		{
-			BaseLoader.FindAndLoadResources (v, baseModName, path);
+			BaseLoader.FindAndLoadResources (indexObj, baseModName, path);
 		}
 
 		public static void Validate(List<ValidationError> errors)

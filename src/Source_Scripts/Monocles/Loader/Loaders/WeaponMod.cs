@@ -5,13 +5,13 @@ using UnityEngine;
 
 public class WeaponLoader : BaseLoader
 {
-    public static GameObject LoadWeaponMod(Variant v, string baseModName, string modName, string path)
+    public static GameObject LoadWeaponMod(Variant indexObj, string baseModName, string modName, string path)
     {
-        var d = v as ProxyObject;
+        var root = indexObj as ProxyObject;
         var weapon = new GameObject($"{baseModName}-{modName}");
         weapon.SetActive(false);
 
-        var structure = d["gun"];
+        var structure = root["gun"];
         // Set top-level properties
         weapon.transform.position = ReadPosition(structure["position"]);
 
@@ -29,7 +29,7 @@ public class WeaponLoader : BaseLoader
         gun.UnselectedSprite = (string)structure["unselected_sprite"];
 
         // Load resources
-        LoadResources(d["resources"], baseModName, path);
+        LoadResources(root["resources"], baseModName, path);
         
         return weapon;
     }

@@ -10,9 +10,9 @@ namespace Alsatix.Monocles
 {
     public class ZoneLoader : BaseLoader
     {
-        public static void LoadModData(Variant v, string baseModName, string modName, string path)
+        public static void LoadModData(Variant indexObj, string baseModName, string modName, string path)
         {
-            var zone = v.Make<ZoneModInfo>();
+            var zone = indexObj.Make<ZoneModInfo>();
             zone.name = string.IsNullOrEmpty(zone.name) ? "" : $"{baseModName}-{zone.name}";
 
             LoadTilesets(zone, baseModName, modName, path);
@@ -22,7 +22,7 @@ namespace Alsatix.Monocles
 
             Catalog<ZoneModInfo>.Add(zone);
 
-            FindAndLoadResources(v, baseModName, path);
+            FindAndLoadResources(indexObj, baseModName, path);
         }
 
         static void LoadTilesets(ZoneModInfo zone, string baseModName, string modName, string path)
