@@ -12,8 +12,8 @@ public class EnemySpawnGroupLoader : BaseLoader
 		var sets = indexObj ["sets"] as ProxyArray;;
 		foreach(Variant entry in sets)
 		{
-			var set = entry.ToString ();
-			LoadGroup (path, set);
+			var file = entry.ToString ();
+			LoadGroup (path, file);
 		}
 	}
 
@@ -21,9 +21,9 @@ public class EnemySpawnGroupLoader : BaseLoader
 	{
 		var fullpath = Path.Combine (path, file);
 		var root = ReadJsonFile (fullpath);
-		var set = root.Make<EnemySpawnGroup> ();
-		set.source = fullpath;
-		Catalog<EnemySpawnGroup>.Add (set);
-		return set;
+		var group = root.Make<EnemySpawnGroup> ();
+		group.source = fullpath;
+		Catalog<EnemySpawnGroup>.Add (group);
+		return group;
 	}
 }

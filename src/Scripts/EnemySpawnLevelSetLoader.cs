@@ -12,8 +12,8 @@ public class EnemySpawnLevelSetLoader : BaseLoader
 		var sets = indexObj ["sets"] as ProxyArray;;
 		foreach(Variant entry in sets)
 		{
-			var set = entry.ToString ();
-			LoadSet (path, set);
+			var file = entry.ToString ();
+			LoadSet (path, file);
 		}
 	}
 
