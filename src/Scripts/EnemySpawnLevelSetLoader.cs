@@ -9,7 +9,7 @@ public class EnemySpawnLevelSetLoader : BaseLoader
 {
 	public static void LoadSets(Variant indexObj, string baseModName, string modName, string path)
 	{
-		var sets = indexObj ["sets"] as ProxyArray;;
+		var sets = indexObj ["sets"] as ProxyArray;
 		foreach(Variant entry in sets)
 		{
 			var file = entry.ToString ();
