@@ -60,9 +60,9 @@ public class InputConfig
 
         for (int i = 0; i < Buttons.Length; ++i)
         {
-            InputItem axis = Buttons[i];
+            InputItem button = Buttons[i];
 
-            mappings[i] = new InputControlMapping() { Handle = axis.Handle, Target = axis.Target, Source = axis.ConvertSource() };
+            mappings[i] = new InputControlMapping() { Handle = button.Handle, Target = button.Target, Source = button.ConvertSource() };
         }
 
         return mappings;
