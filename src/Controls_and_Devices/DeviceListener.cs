@@ -134,7 +134,7 @@ namespace Alsatix.Monocles
             var baseSpawnLoc = new Vector3(cam.transform.position.x, cam.transform.position.y, 0);
             var spawnLoc = FindSpawnLocation(hud.ActiveLayer, baseSpawnLoc);
 
-            var player = UnityEngine.Object.Instantiate(prefab, spawnLoc, Quaternion.identity) as GameObject;
+            var player = UnityEngine.Object.Instantiate(prefab, spawnLoc, Quaternion.identity);
 
             var playerComp = player.GetComponent<Player>();
             playerComp.Device = device;

@@ -133,7 +133,7 @@ namespace Alsatix.Monocles
 			
 			var guns = Catalog<Loot>.GetAllEntries();
 			var gunsOnly = guns.FindAll(l => l.LootType == LootType.Gun);
-			float degreesPer = 360f/(float)gunsOnly.Count;
+			float degreesPer = 360f/gunsOnly.Count;
 			degreesPer *= Mathf.Deg2Rad;
 			
 			for(int i=0; i<gunsOnly.Count; i++)

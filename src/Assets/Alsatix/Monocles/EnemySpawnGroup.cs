@@ -121,7 +121,7 @@ namespace Alsatix.Monocles {
             }
             else
             {
-                instance = GameObject.Instantiate(toSpawn, new Vector3(pos.X + 0.5f, pos.Y), Quaternion.identity) as GameObject;
+                instance = GameObject.Instantiate(toSpawn, new Vector3(pos.X + 0.5f, pos.Y), Quaternion.identity);
             }
             var mb = instance.GetComponent<MonocleBehavior>();
             mb.CallSetLayerRecursively(parent.layer);

@@ -22,7 +22,7 @@ public class AIPlayer : MonoBehaviour {
 
 	private void Start () {
 		this.Player.AIDriven = true;
-		this.PlayerOffset = (Vector3)Random.insideUnitCircle.normalized;
+		this.PlayerOffset = Random.insideUnitCircle.normalized;
 		this._sinceLastChange = Random.Range(0, this.ChangeRate);
 	}
 
@@ -32,7 +32,7 @@ public class AIPlayer : MonoBehaviour {
 
 		if (this._sinceLastChange >= this.ChangeRate) {
 			this._sinceLastChange = Random.Range(0, this.ChangeRate / 2);
-			this.PlayerOffset = (Vector3)Random.insideUnitCircle.normalized;
+			this.PlayerOffset = Random.insideUnitCircle.normalized;
 		}
 	}
 

@@ -38,7 +38,7 @@ public class DJMViewer : MonoBehaviour
 
 		GetComponent<Renderer> ().material.mainTexture = tex;
 
-		float aspect = ((float)map.GetWidth() / (float)(map.GetHeight()));
+		float aspect = ((float)map.GetWidth() / map.GetHeight());
 
 		Vector3 scale = new Vector3 (0.4f, 0.4f, 1.0f);
 		scale.x *= aspect;

@@ -102,7 +102,7 @@ public class LootTester : MonoBehaviour
 
 		sb.AppendLine ();
 		foreach (var kvp in entries) {
-			var itemCalc = (float)kvp.Value / (float)itemCount;
+			var itemCalc = (float)kvp.Value / itemCount;
 
 			if (kvp.Key == NODROP)
 				itemCalc = 0;

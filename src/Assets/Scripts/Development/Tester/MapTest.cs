@@ -161,7 +161,7 @@ namespace Alsatix.Monocles
 	            var prefab = CatalogManager.Instance.CharacterCatalog.FindPrefab(info.PrefabToUse);
 
 	            var pos = new Vector3(p.X, p.Y, 0);
-                var playerObj = Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+                var playerObj = Instantiate(prefab, pos, Quaternion.identity);
 	            var player = playerObj.GetComponent<Player>();
 	            player.CallSetPlayerNumber(i, info.ColorsToUse);
 	            player.TransitionTo(ZoneLayer.Level_0, pos + offsets[i]);
@@ -177,7 +177,7 @@ namespace Alsatix.Monocles
 	        var prefab = CatalogManager.Instance.CharacterCatalog.FindPrefab(info.PrefabToUse);
 
 	        var pos = new Vector3(p.X, p.Y, 0);
-	        var playerObj = Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+	        var playerObj = Instantiate(prefab, pos, Quaternion.identity);
 	        var player = playerObj.GetComponent<Player>();
 
 	        var cameraFollow = TagSystem.GameObjectForTag("camera").GetComponent<CameraFollow>();

@@ -13,7 +13,7 @@ public class DirectionIndicatorManager : MonoBehaviour
     /// <returns>The game object representing the newly created indicator</returns>
     public GameObject AddNewIndicator(GameObject track, Sprite subSprite)
     {
-		var obj = Instantiate(IndicatorPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		var obj = Instantiate(IndicatorPrefab, Vector3.zero, Quaternion.identity);
         obj.transform.parent = transform;
 
         var com = obj.GetComponent<DirectionIndicator>();
