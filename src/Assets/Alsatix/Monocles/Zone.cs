@@ -24,7 +24,7 @@ namespace Alsatix.Monocles
 
 		public static ZoneLayer FloorToZoneLayer( int floor )
 		{
-			return (ZoneLayer)(9 + floor);
+			return ZoneLayer.Level_0 + floor;
 		}
 
 		public static int ToUnityLayer( ZoneLayer zl )
