@@ -53,8 +53,7 @@ namespace Alsatix.Monocles
                 }
             }
 
-            var bag = new Bag<EnemySpawnGroup>(groups);
-            return bag;
+            return new Bag<EnemySpawnGroup>(groups);
         }
     }
     

@@ -108,7 +108,7 @@ namespace Alsatix.Monocles
             var generator = zoneInfo.GetGenerator();
             generator.Context = context;
 
-            var zone = generator.Generate();
+            generator.Generate();
         }
     }
 }

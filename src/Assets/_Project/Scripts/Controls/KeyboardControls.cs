@@ -203,8 +203,7 @@ public class KeyboardControls : CustomInputDeviceProfile
             TinyJSON.Variant json = TinyJSON.JSON.Load(data);
             if (json != null)
             {
-                InputConfig fromDisk = json.Make<InputConfig>();
-                return fromDisk;
+                return json.Make<InputConfig>();
             }
         }
 

@@ -103,13 +103,11 @@ namespace Alsatix.Monocles
 
         public bool ApplyItemsOnDeath()
         {
-            Player player = Player;
-
             bool effectApplied = false;
 
             for (int i = 0; i < Items.Count; i++)
             {
-                bool customApplied = Items[i].ApplyOnDeath(player);
+                bool customApplied = Items[i].ApplyOnDeath(Player);
 
                 if (customApplied)
                     effectApplied = true;
@@ -231,11 +229,10 @@ namespace Alsatix.Monocles
 
         public void UpdatePersistentInfo()
         {
-            Player player = Player;
             string gunOne = Guns.Count > 0 ? Guns[0] : null;
             string gunTwo = Guns.Count > 1 ? Guns[1] : null;
 
-            PersistentGameInfo.Instance.CallUpdateGuns(player.GetPlayerNumber(), gunOne, gunTwo);
+            PersistentGameInfo.Instance.CallUpdateGuns(Player.GetPlayerNumber(), gunOne, gunTwo);
         }
 
         [UncheckedRpc]
