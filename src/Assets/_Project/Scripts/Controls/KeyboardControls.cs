@@ -60,9 +60,9 @@ public class InputConfig
 
         for (int i = 0; i < Buttons.Length; ++i)
         {
-            InputItem axis = Buttons[i];
+            InputItem button = Buttons[i];
 
-            mappings[i] = new InputControlMapping() { Handle = axis.Handle, Target = axis.Target, Source = axis.ConvertSource() };
+            mappings[i] = new InputControlMapping() { Handle = button.Handle, Target = button.Target, Source = button.ConvertSource() };
         }
 
         return mappings;
@@ -203,8 +203,7 @@ public class KeyboardControls : CustomInputDeviceProfile
             TinyJSON.Variant json = TinyJSON.JSON.Load(data);
             if (json != null)
             {
-                InputConfig fromDisk = json.Make<InputConfig>();
-                return fromDisk;
+                return json.Make<InputConfig>();
             }
         }
 
