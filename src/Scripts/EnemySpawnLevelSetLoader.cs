@@ -9,11 +9,11 @@ public class EnemySpawnLevelSetLoader : BaseLoader
 {
 	public static void LoadSets(Variant indexObj, string baseModName, string modName, string path)
 	{
-		var sets = indexObj ["sets"] as ProxyArray;;
+		var sets = indexObj ["sets"] as ProxyArray;
 		foreach(Variant entry in sets)
 		{
-			var set = entry.ToString ();
-			LoadSet (path, set);
+			var file = entry.ToString ();
+			LoadSet (path, file);
 		}
 	}
 
