@@ -19,12 +19,12 @@ public class NetTransformComponent : NetworkedComponent
         Transform trans = transform;
         Vector3 localPos = trans.localPosition;
         Quaternion localRot = trans.localRotation;
-        Vector3 locaLScale = trans.localScale;
+        Vector3 localScale = trans.localScale;
 
         _dirtyMask = 0;
         if (_lastLocalPos != localPos) _dirtyMask |= PosBit;
         if (_lastLocalRot != localRot) _dirtyMask |= RotBit;
-        if (_lastLocalScale != locaLScale ) _dirtyMask |= ScaleBit;
+        if (_lastLocalScale != localScale ) _dirtyMask |= ScaleBit;
         return _dirtyMask > 0;
     }
 
