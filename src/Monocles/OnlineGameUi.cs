@@ -45,17 +45,17 @@ namespace Alsatix.Monocles
             CurrentLobby.OnNewLobbyInfo -= NewLobbyInfo;
         }
 
-        private void NewLobbyInfo(Lobby obj)
+        private void NewLobbyInfo(Lobby lobby)
         {
             UpdateInfo();
         }
 
-        void PlayerLeft(Alsatix.Networking.PlayerInfo ob, bool isOwnerj)
+        void PlayerLeft(Alsatix.Networking.PlayerInfo player, bool wasOwner)
         {
             UpdateInfo();
         }
 
-        void PlayerEntered(Alsatix.Networking.PlayerInfo obj)
+        void PlayerEntered(Alsatix.Networking.PlayerInfo player)
         {
             UpdateInfo();
         }
