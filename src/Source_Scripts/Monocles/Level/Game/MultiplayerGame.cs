@@ -120,13 +120,13 @@ namespace Alsatix.Monocles
             }
         }
 
-        void OnPlayerLeft(Alsatix.Networking.PlayerInfo p, bool isOwner)
+        void OnPlayerLeft(Alsatix.Networking.PlayerInfo player, bool isOwner)
         {
             if (NetworkManager.IsServer)
             {
-                if (p != null)
+                if (player != null)
                 {
-                    var idx = PersistentGameInfo.Instance.FindPlayerIndex(p.Id);
+                    var idx = PersistentGameInfo.Instance.FindPlayerIndex(player.Id);
 
                     var hud = TagSystem.GameObjectForTag("hud").GetComponent<InGameHUD>();
                     hud.RemovePlayerAtIndex(idx);
@@ -136,7 +136,7 @@ namespace Alsatix.Monocles
                     _playersReady[idx] = false;
 
                     // Then remove the game object
-                    NetworkManager.DestroyObjectsOwnedByPlayer(p.Id);
+                    NetworkManager.DestroyObjectsOwnedByPlayer(player.Id);
                 }
             }
         }
@@ -197,9 +197,9 @@ namespace Alsatix.Monocles
 
                 // Send all players to the players
                 Debug.Log("Setting players");
-                foreach (var plyr in NetworkManager.GetNetworkPlayers())
+                foreach (var player in NetworkManager.GetNetworkPlayers())
                 {
-                    Rpc("SetPlayer", plyr.Id, idx++);
+                    Rpc("SetPlayer", player.Id, idx++);
                 }
 
                 Debug.Log("Removing loading screen");
@@ -309,8 +309,8 @@ namespace Alsatix.Monocles
 
             for (var i = ZoneLayer.Level_0; i <= ZoneLayer.Level_4; ++i)
             {
-                var l = _levels[(int) i - (int) ZoneLayer.Level_0];
-                l.SetActive(_activeLayers.Contains((int) i));
+                var level = _levels[(int) i - (int) ZoneLayer.Level_0];
+                level.SetActive(_activeLayers.Contains((int) i));
             }
         }
 
