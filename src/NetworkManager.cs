@@ -744,14 +744,14 @@ namespace Alsatix.Networking
         void RegisterSceneNetworkObjects()
         {
             NetworkedObject[] networkedObjects = GameObject.FindObjectsOfType<NetworkedObject>();
-            foreach (var no in networkedObjects)
+            foreach (var networkedObject in networkedObjects)
             {
-                if (!no.IsRegistered)
+                if (!networkedObject.IsRegistered)
                 {
-                    no.ObjectId = _tracker.GetNextId();
-                    no.OwnerId = GetOwnerId();
+                    networkedObject.ObjectId = _tracker.GetNextId();
+                    networkedObject.OwnerId = GetOwnerId();
 
-                    no.RegisterWithManager(this);
+                    networkedObject.RegisterWithManager(this);
                 }
             }
         }
