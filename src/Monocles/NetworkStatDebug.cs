@@ -33,10 +33,10 @@ namespace Alsatix.Monocles
             }
 
             var builder = new StringBuilder("Pings:\nEndpoint - avg - last:\n");
-            var pings = session.GetConnections();
-            for (int i = 0; i < pings.Count; ++i)
+            var connections = session.GetConnections();
+            for (int i = 0; i < connections.Count; ++i)
             {
-                builder.AppendFormat("{0}: {1}ms {2}ms\n", pings[i].EndpointId, pings[i].PingTime, pings[i].LastPing);
+                builder.AppendFormat("{0}: {1}ms {2}ms\n", connections[i].EndpointId, connections[i].PingTime, connections[i].LastPing);
             }
 
             builder.AppendFormat("Traffic Stats (sent pkt bytes) (recv pkt bytes)\n");
