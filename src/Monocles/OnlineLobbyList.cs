@@ -204,8 +204,8 @@ namespace Alsatix.Monocles
             }
 
             var child = _children[idx];
-            var obj = child.GetComponent<GameListEntry>();
-            obj.OnSelection();
+            var entry = child.GetComponent<GameListEntry>();
+            entry.OnSelection();
         }
     }
 }
