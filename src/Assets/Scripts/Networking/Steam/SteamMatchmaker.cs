@@ -12,9 +12,9 @@ namespace Alsatix.Networking.Steam
 
 		public override void CreateLobby( LobbyVisibility visibility = LobbyVisibility.Public, string version = "1.0" )
 		{
-            Steamworks.ELobbyType lvis = ConvertVisibility(visibility);
+            Steamworks.ELobbyType lobbyType = ConvertVisibility(visibility);
 
-            Steamworks.SteamAPICall_t handle = Steamworks.SteamMatchmaking.CreateLobby(lvis, 4);
+            Steamworks.SteamAPICall_t handle = Steamworks.SteamMatchmaking.CreateLobby(lobbyType, 4);
             _version = version;
             if (_createLobbyFinished == null)
             {
