@@ -9,7 +9,7 @@ namespace Alsatix.Networking.Messages {
         public static readonly short MessageId = 9999;
 
         public string TestString;
-        public Vector2 TextVector2D;
+        public Vector2 TestVector2D;
         public Vector3 TestVector3D;
         public float TestFloat;
         public int TestInt;
@@ -20,7 +20,7 @@ namespace Alsatix.Networking.Messages {
             TestMessage other = (TestMessage)toClone;
             
             TestString = other.TestString;
-            TextVector2D = other.TextVector2D;
+            TestVector2D = other.TestVector2D;
             TestVector3D = other.TestVector3D;
             TestFloat = other.TestFloat;
             TestInt = other.TestInt;
