@@ -663,7 +663,7 @@ namespace Alsatix.Networking
             msg.SetDataSize(msg.TotalBytes);
 
             buffer.Stream.Position = 0;
-            buffer.Stream.Read(msg.Data, 0, (int)msg.TotalBytes);
+            buffer.Stream.Read(msg.Data, 0, msg.TotalBytes);
 
             if (recipients == SendOptions.SpecificPlayer)
             {

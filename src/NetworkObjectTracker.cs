@@ -114,7 +114,7 @@ namespace Alsatix.Networking
                 return;
             }
 
-            var hashCode = (uint)GetHashForId(toAdd.ObjectId);
+            var hashCode = GetHashForId(toAdd.ObjectId);
             List<NetworkedObject> list;
 
             if (_objects[hashCode] != null)

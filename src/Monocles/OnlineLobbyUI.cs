@@ -35,8 +35,7 @@ namespace Alsatix.Monocles
             UnregisterCallbacks();
             if (LobbyUI.CurrentLobby != null)
             {
-                var lobby = (Lobby)LobbyUI.CurrentLobby;
-                lobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
+                LobbyUI.CurrentLobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
 
                 LobbyUI.OnLeaveGame();
             }
@@ -109,13 +108,12 @@ namespace Alsatix.Monocles
 
         public void JoinGame()
         {
-            var info = LobbyList.SelectedMatch;
-            if (info == null)
+            var lobby = LobbyList.SelectedMatch;
+            if (lobby == null)
             {
                 return;
             }
 
-            var lobby = (Lobby)info;
             lobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
             lobby.OnJoinedLobbyInitialized += OnLobbyInitialized;
             lobby.JoinLobby();
@@ -126,8 +124,7 @@ namespace Alsatix.Monocles
             UnregisterCallbacks();
             if (LobbyUI.CurrentLobby != null)
             {
-                var lobby = (Lobby)LobbyUI.CurrentLobby;
-                lobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
+                LobbyUI.CurrentLobby.OnJoinedLobbyInitialized -= OnLobbyInitialized;
 
                 LobbyUI.OnLeaveGame();
             }

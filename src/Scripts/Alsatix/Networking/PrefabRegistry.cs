@@ -131,7 +131,7 @@ namespace Alsatix.Networking
 
         GameObject CreateNewObject(GameObject toClone, bool active)
         {
-            GameObject newObject = GameObject.Instantiate(toClone) as GameObject;
+            GameObject newObject = GameObject.Instantiate(toClone);
             newObject.SetActive(active);
             newObject.hideFlags = HideFlags.None;
             return newObject;

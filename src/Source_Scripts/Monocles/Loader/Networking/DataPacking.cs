@@ -87,8 +87,8 @@ namespace Alsatix.Monocles
             y &= 0x7FFF;
             float yVal = y * (yNeg ? -1 : 1);
 
-            xVal /= (float) 0x7FFF;
-            yVal /= (float) 0x7FFF;
+            xVal /= 0x7FFF;
+            yVal /= 0x7FFF;
 
             return new Vector3(xVal, yVal);
         }
