@@ -18,8 +18,7 @@ namespace Alsatix.Monocles
                 return null;
             }
 
-            var stat = go.GetComponent<NetworkStatDebug>();
-            return stat;
+            return go.GetComponent<NetworkStatDebug>();
         }
 
         // Update is called once per frame

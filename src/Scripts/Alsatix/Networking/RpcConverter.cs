@@ -28,13 +28,11 @@ namespace Alsatix.Networking
             // Structs
             else if (type == typeof(Vector3))
             {
-                Vector3 ret = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-                return ret;
+                return new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
             }
             else if (type == typeof(Quaternion))
             {
-                Quaternion ret = new Quaternion(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-                return ret;
+                return new Quaternion(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
             }
             return null;
         }

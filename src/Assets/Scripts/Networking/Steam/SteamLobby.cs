@@ -73,12 +73,11 @@ namespace Alsatix.Networking.Steam {
         }
 
         private PlayerInfo GetPlayerInfo(CSteamID playerId) {
-            PlayerInfo playerInfo = new PlayerInfo {
+            return new PlayerInfo {
                 Id = playerId.m_SteamID,
                 Name = SteamFriends.GetFriendPersonaName(playerId),
                 IsMatchOwner = SteamMatchmaking.GetLobbyOwner(_lobbyId) == playerId
             };
-            return playerInfo;
         }
 
         private void OnLobbyEnter(LobbyEnter_t data, bool ioFailure) {
