@@ -135,8 +135,7 @@ namespace Alsatix.Networking
                     return Instance._activeSession.ServerTime;
                 }
 
-                var timeSpan = System.DateTime.Now.Ticks;
-                return timeSpan / 10000;
+                return System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
             }
         }
 

@@ -61,7 +61,7 @@ namespace Alsatix.Networking.Steam
                 _channels[i].ClearStats();
             }
 
-            _currentSlot = (_currentSlot + 1) % 100;
+            _currentSlot = (_currentSlot + 1) % SampleSlots;
             BytesSent[_currentSlot] = bytesSent;
             BytesReceived[_currentSlot] = bytesRecv;
             PacketsSent[_currentSlot] = packetsSent;
