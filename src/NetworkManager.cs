@@ -532,7 +532,7 @@ namespace Alsatix.Networking
                 }
 
                 _tracker.UpdateTrackedObjects(Time.deltaTime, _serializeWriter, _serializeStream,
-                    new System.Action(SendSerializationData));
+                    SendSerializationData);
 
                 if (_serializeStream.Position > 0)
                 {
@@ -695,11 +695,11 @@ namespace Alsatix.Networking
 
         private void RegisterMessageHandlers(Session session)
         {
-            session.AddHandler(typeof(LoadLevel), new Connection.MessageTypeHandler(ProcessLoadLevel));
-            session.AddHandler(typeof(SendObjectState), new Connection.MessageTypeHandler(ProcessObjectData));
-            session.AddHandler(typeof(RpcBatch), new Connection.MessageTypeHandler(ProcessRpcs));
-            session.AddHandler(typeof(SpawnObject), new Connection.MessageTypeHandler(ProcessSpawn));
-            session.AddHandler(typeof(DestroyObject), new Connection.MessageTypeHandler(ProcessDestroy));
+            session.AddHandler(typeof(LoadLevel), ProcessLoadLevel);
+            session.AddHandler(typeof(SendObjectState), ProcessObjectData);
+            session.AddHandler(typeof(RpcBatch), ProcessRpcs);
+            session.AddHandler(typeof(SpawnObject), ProcessSpawn);
+            session.AddHandler(typeof(DestroyObject), ProcessDestroy);
         }
 
         bool ProcessLoadLevel(string channel, Message msgObj)
