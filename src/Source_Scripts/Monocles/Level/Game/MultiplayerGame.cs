@@ -428,13 +428,13 @@ namespace Alsatix.Monocles
                     // If they're not on the same layer, it's not relevant
                     if (enemy.layer != player.layer)
                     {
-                        enemy.GetComponent<NetworkedObject>().SetRelevancy(playerId, false);;
+                        enemy.GetComponent<NetworkedObject>().SetRelevancy(playerId, false);
                         continue;
                     }
 
                     if (actor.CurrentState != ActorState.Idle)
                     {
-                        enemy.GetComponent<NetworkedObject>().SetRelevancy(playerId, true);;
+                        enemy.GetComponent<NetworkedObject>().SetRelevancy(playerId, true);
                         continue;
                     }
 
