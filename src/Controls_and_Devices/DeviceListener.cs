@@ -26,8 +26,8 @@ namespace Alsatix.Monocles
             var newPlayerDevices = GetFilteredDevices();
             for (var idx = newPlayerDevices.Count - 1; idx >= 0; --idx)
             {
-                var d = newPlayerDevices[idx];
-                var btn = d.AnyButton;
+                var device = newPlayerDevices[idx];
+                var btn = device.AnyButton;
                 if (btn == null || btn.Target == InputControlType.Button19)
                 {
                     continue;
@@ -35,10 +35,10 @@ namespace Alsatix.Monocles
 
                 if (btn.WasPressed)
                 {
-                    var added = AddPlayerIfAble(d, players);
+                    var added = AddPlayerIfAble(device, players);
                     if (added)
                     {
-                        newPlayerDevices.Remove(d);
+                        newPlayerDevices.Remove(device);
                     }
                 }
             }

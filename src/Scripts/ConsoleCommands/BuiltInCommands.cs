@@ -143,13 +143,13 @@ namespace Alsatix.Monocles
 					continue;
 				
 				var gunObj = ScriptingUtils.SpawnLoot(gun.Name, point);
-				var l = gunObj.GetComponent<LootPickup>();
-				l.CallSetLayerRecursively(propHolder.layer);
-				l.CallSetParent(propTag);
+				var pickup = gunObj.GetComponent<LootPickup>();
+				pickup.CallSetLayerRecursively(propHolder.layer);
+				pickup.CallSetParent(propTag);
 				
 				var initialVec = new Vector3(Mathf.Cos(i*degreesPer), Mathf.Sin(i*degreesPer), 0);
 				var perturbedPosition = point + 5f*initialVec;
-				l.CallSetLootDestination(perturbedPosition, true);
+				pickup.CallSetLootDestination(perturbedPosition, true);
 			}
 			
 			return 0;
@@ -175,13 +175,13 @@ namespace Alsatix.Monocles
 					continue;
 				
 				var itemObj = ScriptingUtils.SpawnLoot(item.Name, point);
-				var l = itemObj.GetComponent<LootPickup>();
-				l.CallSetLayerRecursively(propHolder.layer);
-				l.CallSetParent(propTag);
+				var pickup = itemObj.GetComponent<LootPickup>();
+				pickup.CallSetLayerRecursively(propHolder.layer);
+				pickup.CallSetParent(propTag);
 				
 				Vector3 initialVec = UnityEngine.Random.insideUnitCircle.normalized;
 				var perturbedPosition = point + 4f*initialVec;
-				l.CallSetLootDestination(perturbedPosition, true);
+				pickup.CallSetLootDestination(perturbedPosition, true);
 			}
 			
 			return 0;

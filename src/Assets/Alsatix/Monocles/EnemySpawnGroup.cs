@@ -114,7 +114,7 @@ namespace Alsatix.Monocles {
         private GameObject SpawnEnemy(GameObject parent, int playerCount, Point pos, GameObject toSpawn, System.Random rand)
         {
             GameObject instance = null;
-            Enemy instanceObject = null;
+            Enemy enemy = null;
             if (NetworkManager.IsNetworkedGame)
             {
                 instance = NetworkManager.Instantiate(toSpawn, new Vector3(pos.X + 0.5f, pos.Y), Quaternion.identity, Vector3.one);
@@ -126,12 +126,12 @@ namespace Alsatix.Monocles {
             var mb = instance.GetComponent<MonocleBehavior>();
             mb.CallSetLayerRecursively(parent.layer);
             mb.CallSetParent(Zone.ToTag(parent.layer) + "_enemies");
-            instanceObject = instance.GetComponent<Enemy>();
-            if (instanceObject != null)
+            enemy = instance.GetComponent<Enemy>();
+            if (enemy != null)
             {
-                instanceObject.CallModifyDifficulty(PersistentGameInfo.Instance.LoopCount);
-                instanceObject.CallUpdateFacing((-1 + 2 * (rand.Next() % 2)), 0);
-                instanceObject.SetInitialDelay();
+                enemy.CallModifyDifficulty(PersistentGameInfo.Instance.LoopCount);
+                enemy.CallUpdateFacing((-1 + 2 * (rand.Next() % 2)), 0);
+                enemy.SetInitialDelay();
             }
             instance.transform.localPosition = new Vector3(pos.X + 0.5f, pos.Y);
             return instance;

@@ -152,8 +152,8 @@ public class HubBuilder
     foreach (var prop in props)
     {
       Vector3 position = GetCenterPoint(prop);
-      var p = new PropSpawn(prop.name, position);
-      map.SpawnList.Add(p);
+      var spawn = new PropSpawn(prop.name, position);
+      map.SpawnList.Add(spawn);
     }
   }
 

@@ -51,17 +51,17 @@ public class AIPlayer : MonoBehaviour {
 
 		var enemy = this.FindNearestEnemy(this.Range);
 
-		Vector3 ld;
+		Vector3 look;
 
 		if (enemy == null) {
-			ld = Vector3.zero;
+			look = Vector3.zero;
 		} else {
-			ld = enemy.transform.position - this.transform.position;
+			look = enemy.transform.position - this.transform.position;
 		}
 
-		ld.Normalize();
+		look.Normalize();
 
-		this.Player.HandleMovement(this._dir, ld, false);
+		this.Player.HandleMovement(this._dir, look, false);
 	}
 
 

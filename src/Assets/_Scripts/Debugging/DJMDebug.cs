@@ -13,10 +13,10 @@ public class DJMDebug : MonoBehaviour {
   public static void ShowDebugGraphs(bool val) {
     for (var i = 0; i < 4; i++) {
       var go = TagSystem.GameObjectForTag("djm_player_" + i);
-      var dv = go.GetComponent<DJMViewer>();
+      var viewer = go.GetComponent<DJMViewer>();
 
-      dv.enabled = val;
-      dv.GetComponent<Renderer>().enabled = val;
+      viewer.enabled = val;
+      viewer.GetComponent<Renderer>().enabled = val;
     }
   }
 }

@@ -27,13 +27,13 @@ namespace Alsatix.Monocles
 
         public GameObject FindPrefab(string id)
         {
-            var ci = GetAllInfo(id);
-            if (ci == null)
+            var entry = GetAllInfo(id);
+            if (entry == null)
             {
                 return null;
             }
 
-            return ci.Prefab;
+            return entry.Prefab;
         }
 
         public CharacterCatalogEntry GetAllInfo(string id)

@@ -59,8 +59,8 @@ public class LootTester : MonoBehaviour
 				if (result == null) {
 					IncrementResults(results, types, NODROP, LootType.Unknown);
 				} else {
-					var l = Catalog<Loot>.GetEntryByName(result);
-					IncrementResults(results, types, result, l.LootType);
+					var loot = Catalog<Loot>.GetEntryByName(result);
+					IncrementResults(results, types, result, loot.LootType);
 				}
 				count++;
 			}

@@ -140,9 +140,9 @@ namespace Alsatix.Monocles
 	        musicPlayer.PlayMusic(music);
 	    }
 
-	    void CreatePlayers(Point p, Color c) {
+	    void CreatePlayers(Point startingPosition, Color backgroundColor) {
 	        var camera = TagSystem.GameObjectForTag("camera").GetComponent<MultiplayerCamera>();
-	        camera.GetComponent<Camera>().backgroundColor = c;
+	        camera.GetComponent<Camera>().backgroundColor = backgroundColor;
 
             // Create Players
 	        var offsets = new Vector3[]
@@ -160,7 +160,7 @@ namespace Alsatix.Monocles
 
 	            var prefab = CatalogManager.Instance.CharacterCatalog.FindPrefab(info.PrefabToUse);
 
-	            var pos = new Vector3(p.X, p.Y, 0);
+	            var pos = new Vector3(startingPosition.X, startingPosition.Y, 0);
                 var playerObj = Instantiate(prefab, pos, Quaternion.identity);
 	            var player = playerObj.GetComponent<Player>();
 	            player.CallSetPlayerNumber(i, info.ColorsToUse);
@@ -171,17 +171,17 @@ namespace Alsatix.Monocles
 	        }
 	    }
 
-	    void CreatePlayer(Point p, Color c)
+	    void CreatePlayer(Point startingPosition, Color backgroundColor)
 	    {
 	        var info = PersistentGameInfo.Instance.Players[0];
 	        var prefab = CatalogManager.Instance.CharacterCatalog.FindPrefab(info.PrefabToUse);
 
-	        var pos = new Vector3(p.X, p.Y, 0);
+	        var pos = new Vector3(startingPosition.X, startingPosition.Y, 0);
 	        var playerObj = Instantiate(prefab, pos, Quaternion.identity);
 	        var player = playerObj.GetComponent<Player>();
 
 	        var cameraFollow = TagSystem.GameObjectForTag("camera").GetComponent<CameraFollow>();
-            cameraFollow.GetComponent<Camera>().backgroundColor = c;
+            cameraFollow.GetComponent<Camera>().backgroundColor = backgroundColor;
             cameraFollow.Follow = player;
 
 		    var visMask = TagSystem.GameObjectForTag ("vis").GetComponent<VisibilityMask> ();

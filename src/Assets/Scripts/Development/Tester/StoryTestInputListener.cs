@@ -18,9 +18,9 @@ public class StoryTestInputListener : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-	    var inputd = InputManager.ActiveDevice;
+	    var device = InputManager.ActiveDevice;
 
-	    if (inputd.AnyButton.WasPressed)
+	    if (device.AnyButton.WasPressed)
 	    {
 	        SceneManager.LoadScene("title_screen", LoadSceneMode.Single);
 	    }

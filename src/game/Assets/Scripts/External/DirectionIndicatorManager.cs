@@ -16,8 +16,8 @@ public class DirectionIndicatorManager : MonoBehaviour
 		var obj = Instantiate(IndicatorPrefab, Vector3.zero, Quaternion.identity);
         obj.transform.parent = transform;
 
-        var com = obj.GetComponent<DirectionIndicator>();
-		com.SetData(track, Camera.main, subSprite);
+        var indicator = obj.GetComponent<DirectionIndicator>();
+		indicator.SetData(track, Camera.main, subSprite);
 
         return obj;
     }
