@@ -12,10 +12,3 @@ namespace Assets.Scripts.Utility
     {
     }
 }
-
-namespace NaturalPen
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

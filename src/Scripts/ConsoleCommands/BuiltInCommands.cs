@@ -1,4 +1,3 @@
-using NaturalPen;
 using System;
 using System.Collections.Generic;
 using System.Text;
