@@ -1,7 +1,6 @@
 using BetterTags;
 using Alsatix.Networking;
 using UnityEngine;
-using Alsatix.Networking;
 
 namespace Alsatix.Monocles
 {
