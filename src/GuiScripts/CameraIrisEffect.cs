@@ -38,22 +38,22 @@ public class CameraIrisEffect : MonoBehaviour
             this._mesh.Clear();
         }
 
-        float num = 360f / (float)this.NumSlices;
-        int num2 = this.NumSlices + 1;
-        this._verts = new Vector3[num2 * 4];
-        Color[] colors = new Color[num2 * 4];
-        Vector3[] normals = new Vector3[num2 * 4];
-        Vector2[] array = new Vector2[num2 * 4];
-        int[] triangles = new int[num2 * 6];
-        int num3 = 0;
-        int num4 = 0;
-        this._rays = new Ray[num2 + 1];
-        this._distances = new float[num2 + 1];
-        for (int i = 0; i < num2; i++)
+        float sliceAngle = 360f / (float)this.NumSlices;
+        int sliceCount = this.NumSlices + 1;
+        this._verts = new Vector3[sliceCount * 4];
+        Color[] colors = new Color[sliceCount * 4];
+        Vector3[] normals = new Vector3[sliceCount * 4];
+        Vector2[] uvs = new Vector2[sliceCount * 4];
+        int[] triangles = new int[sliceCount * 6];
+        int vertIndex = 0;
+        int triIndex = 0;
+        this._rays = new Ray[sliceCount + 1];
+        this._distances = new float[sliceCount + 1];
+        for (int i = 0; i < sliceCount; i++)
         {
-            float d = (float)i * num;
-            Vector3 vector = new Vector3(Mathf.Cos(d * 3.14159274f / 180f), Mathf.Sin(d * 3.14159274f / 180f));
-            Ray ray = new Ray(Vector3.zero, vector);
+            float angle = (float)i * sliceAngle;
+            Vector3 direction = new Vector3(Mathf.Cos(angle * 3.14159274f / 180f), Mathf.Sin(angle * 3.14159274f / 180f));
+            Ray ray = new Ray(Vector3.zero, direction);
 
             float t = 0;
             ScreenBounds.IntersectRay(ray, out t);
@@ -61,10 +61,10 @@ public class CameraIrisEffect : MonoBehaviour
             this._rays[i] = ray;
             this._distances[i] = t;
 
-            this._verts[num3 + 0] = ray.GetPoint(t);
-            this._verts[num3 + num2 * 2] = Vector3.zero;
-            vector = new Vector3(Mathf.Cos((d + num) * 3.14159274f / 180f), Mathf.Sin((d + num) * 3.14159274f / 180f));
-            ray = new Ray(Vector3.zero, vector);
+            this._verts[vertIndex + 0] = ray.GetPoint(t);
+            this._verts[vertIndex + sliceCount * 2] = Vector3.zero;
+            direction = new Vector3(Mathf.Cos((angle + sliceAngle) * 3.14159274f / 180f), Mathf.Sin((angle + sliceAngle) * 3.14159274f / 180f));
+            ray = new Ray(Vector3.zero, direction);
             t = 0;
 
             ScreenBounds.IntersectRay(ray, out t);
@@ -72,49 +72,49 @@ public class CameraIrisEffect : MonoBehaviour
             this._rays[i + 1] = ray;
             this._distances[i + 1] = t;
 
-            this._verts[num3 + 1] = ray.GetPoint(t);
-            this._verts[num3 + num2 * 2 + 1] = Vector3.zero;
-            triangles[num4 + 2] = num3 + 0;
-            triangles[num4 + 1] = num3 + 1;
-            triangles[num4] = num3 + num2 * 2 + 1;
-            triangles[num4 + 5] = num3 + 0;
-            triangles[num4 + 4] = num3 + num2 * 2 + 1;
-            triangles[num4 + 3] = num3 + num2 * 2 + 0;
-            num3 += 2;
-            num4 += 6;
+            this._verts[vertIndex + 1] = ray.GetPoint(t);
+            this._verts[vertIndex + sliceCount * 2 + 1] = Vector3.zero;
+            triangles[triIndex + 2] = vertIndex + 0;
+            triangles[triIndex + 1] = vertIndex + 1;
+            triangles[triIndex] = vertIndex + sliceCount * 2 + 1;
+            triangles[triIndex + 5] = vertIndex + 0;
+            triangles[triIndex + 4] = vertIndex + sliceCount * 2 + 1;
+            triangles[triIndex + 3] = vertIndex + sliceCount * 2 + 0;
+            vertIndex += 2;
+            triIndex += 6;
         }
 
         for (int j = 0; j < colors.Length; j++)
         {
             colors[j] = Color.black;
             normals[j] = new Vector3(0, 0, -1);
-            array[j] = Vector2.zero;
+            uvs[j] = Vector2.zero;
         }
 
         this._mesh.vertices = this._verts;
         this._mesh.colors = colors;
         this._mesh.normals = normals;
-        this._mesh.uv = array;
+        this._mesh.uv = uvs;
         this._mesh.triangles = triangles;
         this.Filter.mesh = this._mesh;
     }
 
     private void UpdateIris()
     {
-        int num = this.NumSlices + 1;
-        int num2 = num * 2;
-        float num3 = ScreenBounds.extents.x * (float)this.Percentage;
-        for (int i = 0; i < num; i++)
+        int sliceCount = this.NumSlices + 1;
+        int vertIndex = sliceCount * 2;
+        float radius = ScreenBounds.extents.x * (float)this.Percentage;
+        for (int i = 0; i < sliceCount; i++)
         {
             float t = this._distances[i];
-            float num5 = Mathf.Min(Mathf.Abs(t), num3);
-            t = num5 * Mathf.Sign(t);
-            this._verts[num2 + 0] = this._rays[i + 0].GetPoint(t);
+            float distance = Mathf.Min(Mathf.Abs(t), radius);
+            t = distance * Mathf.Sign(t);
+            this._verts[vertIndex + 0] = this._rays[i + 0].GetPoint(t);
             t = this._distances[i + 1];
-            num5 = Mathf.Min(Mathf.Abs(t), num3);
-            t = num5 * Mathf.Sign(t);
-            this._verts[num2 + 1] = this._rays[i + 1].GetPoint(t);
-            num2 += 2;
+            distance = Mathf.Min(Mathf.Abs(t), radius);
+            t = distance * Mathf.Sign(t);
+            this._verts[vertIndex + 1] = this._rays[i + 1].GetPoint(t);
+            vertIndex += 2;
         }
 
         this._mesh.vertices = this._verts;
