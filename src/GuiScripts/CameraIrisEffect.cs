@@ -38,7 +38,7 @@ public class CameraIrisEffect : MonoBehaviour
             this._mesh.Clear();
         }
 
-        float sliceAngle = 360f / (float)this.NumSlices;
+        float sliceAngle = 360f / this.NumSlices;
         int sliceCount = this.NumSlices + 1;
         this._verts = new Vector3[sliceCount * 4];
         Color[] colors = new Color[sliceCount * 4];
@@ -51,7 +51,7 @@ public class CameraIrisEffect : MonoBehaviour
         this._distances = new float[sliceCount + 1];
         for (int i = 0; i < sliceCount; i++)
         {
-            float angle = (float)i * sliceAngle;
+            float angle = i * sliceAngle;
             Vector3 direction = new Vector3(Mathf.Cos(angle * 3.14159274f / 180f), Mathf.Sin(angle * 3.14159274f / 180f));
             Ray ray = new Ray(Vector3.zero, direction);
 
@@ -103,7 +103,7 @@ public class CameraIrisEffect : MonoBehaviour
     {
         int sliceCount = this.NumSlices + 1;
         int vertIndex = sliceCount * 2;
-        float radius = ScreenBounds.extents.x * (float)this.Percentage;
+        float radius = ScreenBounds.extents.x * this.Percentage;
         for (int i = 0; i < sliceCount; i++)
         {
             float t = this._distances[i];

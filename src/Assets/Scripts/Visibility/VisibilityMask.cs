@@ -51,8 +51,8 @@ namespace Alsatix.Monocles
 			int count = 0;
 			for (int ii = 0; ii < NumTris; ii++)
 			{
-				float a1 = Mathf.PI * 2.0f * ((float)ii / (float)NumTris);
-				float a2 = Mathf.PI * 2.0f * ((float)(ii + 1) / (float)NumTris);
+				float a1 = Mathf.PI * 2.0f * ((float)ii / NumTris);
+				float a2 = Mathf.PI * 2.0f * ((float)(ii + 1) / NumTris);
 
 				verts[count] = Vector3.zero;
 				verts [count+1] = new Vector3 (Radius * Mathf.Cos (a2), Radius * Mathf.Sin (a2), 0.0f);

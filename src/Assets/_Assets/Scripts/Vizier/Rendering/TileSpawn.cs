@@ -21,8 +21,8 @@ namespace Vizier
 			GameObject spawned = NetworkManager.SpawnLocalObject(ToSpawn);
 
 			Vector3 pos = spawned.transform.position;
-			pos.x = (float)x + 0.5f;
-			pos.y = (float)y;
+			pos.x = x + 0.5f;
+			pos.y = y;
 			pos.z = ZOffset;
 			spawned.transform.position = pos;
 
