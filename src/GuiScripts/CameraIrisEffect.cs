@@ -52,7 +52,7 @@ public class CameraIrisEffect : MonoBehaviour
         for (int i = 0; i < sliceCount; i++)
         {
             float angle = i * sliceAngle;
-            Vector3 direction = new Vector3(Mathf.Cos(angle * 3.14159274f / 180f), Mathf.Sin(angle * 3.14159274f / 180f));
+            Vector3 direction = new Vector3(Mathf.Cos(angle * Mathf.PI / 180f), Mathf.Sin(angle * Mathf.PI / 180f));
             Ray ray = new Ray(Vector3.zero, direction);
 
             float t = 0;
@@ -63,7 +63,7 @@ public class CameraIrisEffect : MonoBehaviour
 
             this._verts[vertIndex + 0] = ray.GetPoint(t);
             this._verts[vertIndex + sliceCount * 2] = Vector3.zero;
-            direction = new Vector3(Mathf.Cos((angle + sliceAngle) * 3.14159274f / 180f), Mathf.Sin((angle + sliceAngle) * 3.14159274f / 180f));
+            direction = new Vector3(Mathf.Cos((angle + sliceAngle) * Mathf.PI / 180f), Mathf.Sin((angle + sliceAngle) * Mathf.PI / 180f));
             ray = new Ray(Vector3.zero, direction);
             t = 0;
 

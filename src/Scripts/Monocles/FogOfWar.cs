@@ -104,9 +104,9 @@ namespace Alsatix.Monocles
 			FogTexture = new Texture2D(_width,_height,TextureFormat.ARGB32, false, false);
 			var black = new Color(0,0,0,1);
 
-			for(var xPos = 0; xPos < 105; xPos++)
+			for(var xPos = 0; xPos < _width; xPos++)
 			{
-				for(var yPos = 0; yPos < 45; yPos++)
+				for(var yPos = 0; yPos < _height; yPos++)
 				{
 					FogTexture.SetPixel(xPos,yPos, black);
 				}

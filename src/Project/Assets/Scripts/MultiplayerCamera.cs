@@ -215,7 +215,7 @@ namespace Alsatix.Monocles {
             GameObject ob = TagSystem.GameObjectForTag("zone");
             if (ob == null) return null;
             var zone = ob.GetComponent<ZoneObject>().Zone;
-            int floorIndex = layer - 9;
+            int floorIndex = layer - LayerConstants.LEVEL_0_NUMBER;
             if (zone.Floors.Count <= floorIndex) return null;
             return zone.Floors[floorIndex];
         }
