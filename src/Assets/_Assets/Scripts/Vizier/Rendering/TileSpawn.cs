@@ -14,8 +14,8 @@ namespace Vizier
 
 		public GameObject Spawn(int x, int y)
 		{
-			float zzz = Random.Range(0.0f, 1.0f);
-			if (Chance < 1.0f && Chance < zzz)
+			float roll = Random.Range(0.0f, 1.0f);
+			if (Chance < 1.0f && Chance < roll)
 				return null;
 
 			GameObject spawned = NetworkManager.SpawnLocalObject(ToSpawn);
