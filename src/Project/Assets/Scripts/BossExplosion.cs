@@ -31,8 +31,8 @@ namespace Alsatix.Monocles {
 
                 Vector3 pos = GetRandomPosition();
 
-                GameObject ob = Instantiate(large ? LargeExplosionPrefab : SmallExplosionPrefab, pos, Quaternion.identity) as GameObject;
-                ob.layer = gameObject.layer;
+                GameObject explosion = Instantiate(large ? LargeExplosionPrefab : SmallExplosionPrefab, pos, Quaternion.identity) as GameObject;
+                explosion.layer = gameObject.layer;
             }
         }
 
