@@ -81,13 +81,13 @@ namespace Alsatix.Monocles {
 
         private List<Player> FindAllPlayers() {
             List<GameObject> players = TagSystem.AllGameObjectsForTag("player");
-            var arr = new List<Player>(4);
+            var livingPlayers = new List<Player>(4);
             for (int i = 0; i < players.Count; i++) {
                 var p = players[i].GetComponent<Player>();
                 if (!p.IsDead)
-                    arr.Add(p);
+                    livingPlayers.Add(p);
             }
-            return arr;
+            return livingPlayers;
         }
 
         private void LateUpdate() {
@@ -212,9 +212,9 @@ namespace Alsatix.Monocles {
         }
 
         private Map GetMapForCameraLayer(int layer) {
-            GameObject ob = TagSystem.GameObjectForTag("zone");
-            if (ob == null) return null;
-            var zone = ob.GetComponent<ZoneObject>().Zone;
+            GameObject zoneObject = TagSystem.GameObjectForTag("zone");
+            if (zoneObject == null) return null;
+            var zone = zoneObject.GetComponent<ZoneObject>().Zone;
             int floorIndex = layer - LayerConstants.LEVEL_0_NUMBER;
             if (zone.Floors.Count <= floorIndex) return null;
             return zone.Floors[floorIndex];
