@@ -124,8 +124,8 @@ namespace Vizier
 
         public static GameObject CreatePropAt(string prefab, Point pos, Map map, GameObject parent)
         {
-            var v3 = new Vector3(pos.X + 0.5f, pos.Y);
-            return CreatePropAt(prefab, v3, map, parent);
+            var worldPos = new Vector3(pos.X + 0.5f, pos.Y);
+            return CreatePropAt(prefab, worldPos, map, parent);
         }
 
         public static GameObject CreatePropAt(string prefab, Vector3 pos, Map map, GameObject parent)
