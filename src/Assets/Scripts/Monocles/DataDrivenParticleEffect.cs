@@ -547,11 +547,11 @@ namespace Alsatix.Monocles
             switch (Data.SpriteType)
             {
                 case ParticleSpriteType.Animation:
-                    var isrc = Data.SpriteAnimation.Length;
-                    Particles[idx].SpriteIdx = (int)Math.Floor(isrc * perc);
-                    if (Particles[idx].SpriteIdx == isrc)
+                    var frameCount = Data.SpriteAnimation.Length;
+                    Particles[idx].SpriteIdx = (int)Math.Floor(frameCount * perc);
+                    if (Particles[idx].SpriteIdx == frameCount)
                     {
-                        Particles[idx].SpriteIdx = isrc - 1;
+                        Particles[idx].SpriteIdx = frameCount - 1;
                     }
                     break;
             }
