@@ -15,9 +15,7 @@ namespace Vizier
 				return -1;
 
 			int mask = GenerateMask(x, y, source);
-			int tile = TileForMask(mask);
-
-			return tile;
+			return TileForMask(mask);
 		}
 
 		public int GenerateMask(int x, int y, MapLayer source)
