@@ -22,11 +22,11 @@ namespace Alsatix.Monocles {
 			GameObject go;
 			
 			if(DeathExplosionPrefab != null) {
-				go = Instantiate(DeathExplosionPrefab, transform.position, Quaternion.identity) as GameObject;
+				go = Instantiate(DeathExplosionPrefab, transform.position, Quaternion.identity);
 				go.SetLayer(gameObject.layer, false);
 			}
 			if(DeathParticlesPrefab != null) {
-				go = Instantiate(DeathParticlesPrefab, transform.position, Quaternion.identity) as GameObject;
+				go = Instantiate(DeathParticlesPrefab, transform.position, Quaternion.identity);
 				go.SetLayer(gameObject.layer, false);
 			}
 		}

@@ -31,7 +31,7 @@ namespace Alsatix.Monocles {
 
                 Vector3 pos = GetRandomPosition();
 
-                GameObject explosion = Instantiate(large ? LargeExplosionPrefab : SmallExplosionPrefab, pos, Quaternion.identity) as GameObject;
+                GameObject explosion = Instantiate(large ? LargeExplosionPrefab : SmallExplosionPrefab, pos, Quaternion.identity);
                 explosion.layer = gameObject.layer;
             }
         }
