@@ -135,8 +135,7 @@ namespace Alsatix.Networking
                     return Instance._activeSession.ServerTime;
                 }
 
-                var timeSpan = System.DateTime.Now.Ticks;
-                return timeSpan / 10000;
+                return System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
             }
         }
 
@@ -533,7 +532,7 @@ namespace Alsatix.Networking
                 }
 
                 _tracker.UpdateTrackedObjects(Time.deltaTime, _serializeWriter, _serializeStream,
-                    new System.Action(SendSerializationData));
+                    SendSerializationData);
 
                 if (_serializeStream.Position > 0)
                 {
@@ -663,7 +662,7 @@ namespace Alsatix.Networking
             msg.SetDataSize(msg.TotalBytes);
 
             buffer.Stream.Position = 0;
-            buffer.Stream.Read(msg.Data, 0, (int)msg.TotalBytes);
+            buffer.Stream.Read(msg.Data, 0, msg.TotalBytes);
 
             if (recipients == SendOptions.SpecificPlayer)
             {
@@ -696,11 +695,11 @@ namespace Alsatix.Networking
 
         private void RegisterMessageHandlers(Session session)
         {
-            session.AddHandler(typeof(LoadLevel), new Connection.MessageTypeHandler(ProcessLoadLevel));
-            session.AddHandler(typeof(SendObjectState), new Connection.MessageTypeHandler(ProcessObjectData));
-            session.AddHandler(typeof(RpcBatch), new Connection.MessageTypeHandler(ProcessRpcs));
-            session.AddHandler(typeof(SpawnObject), new Connection.MessageTypeHandler(ProcessSpawn));
-            session.AddHandler(typeof(DestroyObject), new Connection.MessageTypeHandler(ProcessDestroy));
+            session.AddHandler(typeof(LoadLevel), ProcessLoadLevel);
+            session.AddHandler(typeof(SendObjectState), ProcessObjectData);
+            session.AddHandler(typeof(RpcBatch), ProcessRpcs);
+            session.AddHandler(typeof(SpawnObject), ProcessSpawn);
+            session.AddHandler(typeof(DestroyObject), ProcessDestroy);
         }
 
         bool ProcessLoadLevel(string channel, Message msgObj)
@@ -744,14 +743,14 @@ namespace Alsatix.Networking
         void RegisterSceneNetworkObjects()
         {
             NetworkedObject[] networkedObjects = GameObject.FindObjectsOfType<NetworkedObject>();
-            foreach (var no in networkedObjects)
+            foreach (var networkedObject in networkedObjects)
             {
-                if (!no.IsRegistered)
+                if (!networkedObject.IsRegistered)
                 {
-                    no.ObjectId = _tracker.GetNextId();
-                    no.OwnerId = GetOwnerId();
+                    networkedObject.ObjectId = _tracker.GetNextId();
+                    networkedObject.OwnerId = GetOwnerId();
 
-                    no.RegisterWithManager(this);
+                    networkedObject.RegisterWithManager(this);
                 }
             }
         }
