@@ -59,8 +59,7 @@ namespace Alsatix.Monocles {
     }
 
     public static int CalculateSortOrder(int mapHeight, float y) {
-      int sortOrder = (mapHeight * 100) - (Mathf.RoundToInt(y * 100f)) + 1;
-      return sortOrder;
+      return (mapHeight * 100) - (Mathf.RoundToInt(y * 100f)) + 1;
     }
 
     public override void Awake() {
@@ -130,8 +129,7 @@ namespace Alsatix.Monocles {
       }
 
       if (rateSum == 0f) { return 0; }
-      float rate = 1f / rateSum;
-      return rate;
+      return 1f / rateSum;
     }
 
     public float GetKnockbackModifier() {
@@ -154,14 +152,14 @@ namespace Alsatix.Monocles {
 
     public virtual float GetSpeed() {
       if (_state == ActorState.Frozen) { return 0; }
-      float s = GetModifiedStat(Speed, EffectStatOptions.Speed);
+      float speed = GetModifiedStat(Speed, EffectStatOptions.Speed);
       for (int i = 0; i < _activeEffects.Count; i++) {
         StatusEffect se = _activeEffects[i];
         if (se.Type == StatusEffectType.Speed) {
-          s *= se.SlowRate;
+          speed *= se.SlowRate;
         }
       }
-      return s;
+      return speed;
     }
 
     protected override void Start() {
@@ -292,8 +290,7 @@ namespace Alsatix.Monocles {
     }
 
     protected float GetAnimationLength(string toFind) {
-      ActorAnimator anim = _actorAnimator;
-      return anim.GetAnimationLength(toFind);
+      return _actorAnimator.GetAnimationLength(toFind);
     }
 
     public void CallKnockback(Vector3 hitFrom, float force) {
@@ -402,7 +399,7 @@ namespace Alsatix.Monocles {
         }
 
       }
-      Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(toPlay) as Auditory.SoundEffect;
+      Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(toPlay);
       eff.Play(source);
     }
 
