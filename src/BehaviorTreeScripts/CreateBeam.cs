@@ -120,7 +120,7 @@ namespace Alsatix.Monocles {
             if (NetworkManager.IsNetworkedGame) {
                 go = NetworkManager.Instantiate(beamPrefab);
             } else {
-			    go = (GameObject) GameObject.Instantiate(beamPrefab, Vector3.zero, Quaternion.identity);
+			    go = GameObject.Instantiate(beamPrefab, Vector3.zero, Quaternion.identity);
             }
 			var beam = go.GetComponent<Beam>();
 			beam.CallSetParent(parent.UniqueTag);

@@ -118,7 +118,7 @@ namespace Alsatix.Monocles
 			}
 			else
 			{
-				spawned = Instantiate(toSpawn, pos, Quaternion.identity) as GameObject;
+				spawned = Instantiate(toSpawn, pos, Quaternion.identity);
 			}
 
 			var e = spawned.GetComponent<Enemy>();

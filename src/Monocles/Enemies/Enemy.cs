@@ -115,7 +115,7 @@ namespace Alsatix.Monocles
 		protected virtual void OnContact(Player player)
 		{
 			Destroyable des = player.GetDestroyable();
-			des.TakeMeleeHit((Actor)this, ContactDamage * (1 + _loopCount), MeleeKnockback);
+			des.TakeMeleeHit(this, ContactDamage * (1 + _loopCount), MeleeKnockback);
 			CallKnockback(player.transform.position, KnockbackDistance);
 		}
 
@@ -213,7 +213,7 @@ namespace Alsatix.Monocles
 
 			foreach (var d in overlaps)
 			{
-				d.TakeMeleeHit((Actor)this, MeleeDamage * (1 + _loopCount), MeleeKnockback);
+				d.TakeMeleeHit(this, MeleeDamage * (1 + _loopCount), MeleeKnockback);
 			}
 
 			if (overlaps.Count > 0)
@@ -667,7 +667,7 @@ namespace Alsatix.Monocles
 
 		protected void CreateExplosion()
 		{
-			GameObject go = Instantiate(ExplosionPrefab, transform.position, transform.rotation) as GameObject;
+			GameObject go = Instantiate(ExplosionPrefab, transform.position, transform.rotation);
 			go.transform.parent = transform.parent;
 			go.SetLayer(gameObject.layer, false);
 			Vector3 scale = go.transform.localScale;

@@ -191,7 +191,7 @@ namespace Alsatix.Monocles
             float actAngle = _fireAngle;
             Quaternion quat = Quaternion.Euler (0, 0, actAngle);
 
-            GameObject bullet = Instantiate(BulletPrefab, BulletSpawn.position, quat) as GameObject;
+            GameObject bullet = Instantiate(BulletPrefab, BulletSpawn.position, quat);
             bullet.SetLayer (LayerMask.NameToLayer ("projectile"), gameObject.layer);
             Bullet b = bullet.GetComponent<Bullet>();
             if (b != null) { b.SetMapLayer(gameObject.layer); b.SetDamageModifier (1 + _loopCount); }

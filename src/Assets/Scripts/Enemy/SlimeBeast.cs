@@ -126,7 +126,7 @@ namespace Alsatix.Monocles
             float angle = Mathf.Atan2(_fireDir.y, _fireDir.x) * 180f / Mathf.PI;
             Quaternion rotation = Quaternion.Euler(0f, 0f, angle);
 
-            GameObject bullet = (GameObject)Instantiate(SlimeBulletPrefab, BulletSpawn.position, rotation);
+            GameObject bullet = Instantiate(SlimeBulletPrefab, BulletSpawn.position, rotation);
             bullet.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
 
             Bullet b = bullet.GetComponent<Bullet>();

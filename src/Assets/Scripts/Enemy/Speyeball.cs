@@ -105,7 +105,7 @@ namespace Alsatix.Monocles
             float angle = Mathf.Atan2(_fireDir.y, _fireDir.x) * 180f / Mathf.PI;
             Quaternion rotation = Quaternion.Euler(0f, 0f, angle);
 
-            GameObject bullet = (GameObject)Instantiate(WebPrefab, WebSpawn.position, rotation);
+            GameObject bullet = Instantiate(WebPrefab, WebSpawn.position, rotation);
             bullet.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
             Physics.IgnoreCollision(bullet.GetComponent<Collider>(), GetComponent<Collider>());
 
@@ -146,7 +146,7 @@ namespace Alsatix.Monocles
                 }
                 else
                 {
-                    jr = (GameObject)Instantiate(JrPrefab, pos, Quaternion.identity);
+                    jr = Instantiate(JrPrefab, pos, Quaternion.identity);
                 }
                 Enemy enemy = jr.GetComponent<Enemy>();
                 enemy.CallSetLayerRecursively(gameObject.layer);

@@ -284,7 +284,7 @@ namespace Alsatix.Monocles
         public void SpawnBullet(float angle)
         {
             var rotation = Quaternion.Euler(0, 0, angle);
-            var bullObj = Instantiate(BulletPrefab, BulletSpawnTransform.position, rotation) as GameObject;
+            var bullObj = Instantiate(BulletPrefab, BulletSpawnTransform.position, rotation);
             bullObj.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
             var bul = bullObj.GetComponent<Bullet>();
             bul.ShotBy = gameObject;
@@ -300,7 +300,7 @@ namespace Alsatix.Monocles
         private void SpawnClaw(GameObject prefab, Vector3 pos)
         {
             var rot = Quaternion.Euler(0, 0, 270);
-            var bullObj = Instantiate(prefab, pos, rot) as GameObject;
+            var bullObj = Instantiate(prefab, pos, rot);
             bullObj.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
             var bul = bullObj.GetComponent<Bullet>();
             bul.ShotBy = gameObject;

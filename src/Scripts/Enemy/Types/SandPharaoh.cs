@@ -226,7 +226,7 @@ namespace Alsatix.Monocles
             {
                 var angle = i * angleStep + handIdx * angleStep / 2f;
                 var rotation = Quaternion.Euler(0, 0, angle);
-                var bullObj = Instantiate(WavePrefab, position, rotation) as GameObject;
+                var bullObj = Instantiate(WavePrefab, position, rotation);
                 bullObj.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer, true);
                 var bul = bullObj.GetComponent<Bullet>();
                 if (bul != null)

@@ -118,7 +118,7 @@ namespace Alsatix.Monocles
     BossStageSettings GetSettings()
     {
       Destroyable dest = GetComponent<Destroyable>();
-      float perc = (float)dest.CurrentHP / (float)dest.GetMaxHP();
+      float perc = (float)dest.CurrentHP / dest.GetMaxHP();
       foreach (BossStageSettings settings in Settings)
       {
         if (settings.IsValidForHealth(perc))
@@ -383,7 +383,7 @@ namespace Alsatix.Monocles
         }
         else
         {
-          go = Instantiate(OrbPrefab, pos, Quaternion.identity) as GameObject;
+          go = Instantiate(OrbPrefab, pos, Quaternion.identity);
         }
         SkullBossOrb orb = go.GetComponent<SkullBossOrb>();
         orb.CallSetLayerRecursively(gameObject.layer);
@@ -459,7 +459,7 @@ namespace Alsatix.Monocles
       List<GameObject> players = new List<GameObject>(TagSystem.AllGameObjectsForTag("player"));
       int count = GetSettings().SkullShieldCount + players.Count * 2;
 
-      float angleAmount = 360.0f / (float)count;
+      float angleAmount = 360.0f / count;
       angleAmount *= Mathf.Deg2Rad;
 
       List<Vector3> destinations = new List<Vector3>();
@@ -532,7 +532,7 @@ namespace Alsatix.Monocles
       }
       else
       {
-        skullObj = Instantiate(SkullclopsPrefab, pos, Quaternion.identity) as GameObject;
+        skullObj = Instantiate(SkullclopsPrefab, pos, Quaternion.identity);
       }
       Skullclops skull = skullObj.GetComponent<Skullclops>();
       skull.SetUnderControl(true);
