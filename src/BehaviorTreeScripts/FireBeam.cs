@@ -54,8 +54,7 @@ namespace Alsatix.Monocles {
 				targetVector.Normalize();
 
 				var angleInRadians = Mathf.Atan2(targetVector.y, targetVector.x);
-				var angleInDegrees = angleInRadians * 180f / Mathf.PI;
-				return angleInDegrees;
+				return angleInRadians * 180f / Mathf.PI;
 			} else {
 				return UnityEngine.Random.Range(0, 360);
 			}

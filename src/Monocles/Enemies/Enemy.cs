@@ -188,15 +188,13 @@ namespace Alsatix.Monocles
 		{
 			if (_timeDiff < MaxPositionPredictionTime)
 			{
-				Vector3 p = GetPredictedPosition();
-				Vector3 l = Vector3.Lerp(transform.position, p, MovementLerpMultiplier * Time.deltaTime);
-				transform.position = l;
+				Vector3 predPos = GetPredictedPosition();
+				transform.position = Vector3.Lerp(transform.position, predPos, MovementLerpMultiplier * Time.deltaTime);
 			}
 
 			if (ShouldFlip)
 			{
-				Vector3 dir = _direction;
-				UpdateFacing(dir.x, dir.y);
+				UpdateFacing(_direction.x, _direction.y);
 			}
 			else
 			{

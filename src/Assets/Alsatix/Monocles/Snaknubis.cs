@@ -188,8 +188,7 @@ namespace Alsatix.Monocles
             SoundEffect snd = Catalog<SoundEffect>.GetEntryByName(FireSFX);
             snd.Play(GetComponent<AudioSource>());
 
-            float actAngle = _fireAngle;
-            Quaternion quat = Quaternion.Euler (0, 0, actAngle);
+            Quaternion quat = Quaternion.Euler (0, 0, _fireAngle);
 
             GameObject bullet = Instantiate(BulletPrefab, BulletSpawn.position, quat);
             bullet.SetLayer (LayerMask.NameToLayer ("projectile"), gameObject.layer);
