@@ -20,7 +20,7 @@ namespace Alsatix.Monocles
         public float FireRate;
         public string FireSFX;
 
-        private readonly RaycastHit[] _castCheckReults = new RaycastHit[20];
+        private readonly RaycastHit[] _castCheckResults = new RaycastHit[20];
 
         private int _fireCount;
         private float _sinceLastDirectionChange;
@@ -103,11 +103,11 @@ namespace Alsatix.Monocles
             mask |= 1 << ((gameObject.layer + 5) % 32);
             Vector3 halfDimensions = new Vector3(0.69f, 1.4f, 0.10f);
             int results = Physics.BoxCastNonAlloc(probe.origin, halfDimensions / 2, probe.direction,
-                _castCheckReults, Quaternion.identity, 1, mask, QueryTriggerInteraction.Ignore);
+                _castCheckResults, Quaternion.identity, 1, mask, QueryTriggerInteraction.Ignore);
             DDraw.DrawBox(probe.GetPoint(1), halfDimensions, Color.cyan, 1f);
             if (results == 0) { return true; }
             for (int i = 0; i < results; i++) {
-                RaycastHit rh = _castCheckReults[i];
+                RaycastHit rh = _castCheckResults[i];
                 GameObject other = rh.collider.gameObject;
                 if (other.HasTag("wall") || other.HasTag ("prop")) { return false; }
                 if (other != gameObject && other.HasTag("enemy") && MMath.Approx (rh.distance, 0f, 0.001f)) { return false; }
