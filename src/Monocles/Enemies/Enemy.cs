@@ -648,9 +648,9 @@ namespace Alsatix.Monocles
                 }
                 amt = (int)(amt * (1 + _loopCount * 0.5f));
 
-                LootTable menu = Catalog<LootTable>.GetEntryByName(this.LootTable);
+                LootTable lootTable = Catalog<LootTable>.GetEntryByName(this.LootTable);
 
-                if (menu == null)
+                if (lootTable == null)
                 {
                     Debug.LogWarning("Can't find loot table for name: " + this.LootTable);
                     return;
@@ -658,7 +658,7 @@ namespace Alsatix.Monocles
 
                 for (int i = 0; i < amt; i++)
                 {
-                    menu.RollForAndSpawnLoot(transform.parent.gameObject, transform.position, Random.Range(1f, 3f));
+                    lootTable.RollForAndSpawnLoot(transform.parent.gameObject, transform.position, Random.Range(1f, 3f));
                 }
 			}
 		}
