@@ -45,8 +45,8 @@ namespace Alsatix.Monocles {
 
             if (_dest.GetHPPercentage() < Threshold) { //Below threshold
                 if (MustRunChild()) {
-                    var child = Child.Tick(c);
-                    if (child != ReturnState.Running) { //Child finished
+                    var childState = Child.Tick(c);
+                    if (childState != ReturnState.Running) { //Child finished
                         return SetFinalState(ReturnState.Failure);
                     } else { //Child hasn't finish being ticked
                         return SetCurrentState(ReturnState.Running);
@@ -55,9 +55,9 @@ namespace Alsatix.Monocles {
                     return SetFinalState(ReturnState.Failure);
                 }
             } else { //Above threshold
-                var child = Child.Tick(c);
-                if (child != ReturnState.Running) {
-                    return SetFinalState(child);
+                var childState = Child.Tick(c);
+                if (childState != ReturnState.Running) {
+                    return SetFinalState(childState);
                 } else {
                     return SetCurrentState(ReturnState.Running);
                 }

@@ -42,17 +42,17 @@ namespace Alsatix.Monocles {
 
             if (_sinceStart >= Duration) {
                 if (MustRunChild()) {
-                    var childRunComplete = Child.Tick(c);
+                    var childState = Child.Tick(c);
 
-                    if (childRunComplete != ReturnState.Running) {
+                    if (childState != ReturnState.Running) {
                         if (ExitOnChildFinish) {
-                            return SetFinalState(childRunComplete);
+                            return SetFinalState(childState);
                         } else {
                             Child.Reset();
                         }
                     }
 
-                    return SetCurrentState(childRunComplete);
+                    return SetCurrentState(childState);
                 }
 
                 return SetFinalState(ReturnState.Success);
