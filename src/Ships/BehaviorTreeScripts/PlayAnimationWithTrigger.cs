@@ -1,11 +1,11 @@
 using Powers;
 
-using Ex = TinyJSON.Exclude;
+using Exclude = TinyJSON.Exclude;
 
 namespace Alsatix.Monocles {
 
     public class PlayAnimationWithTrigger : DecoratorNode {
-        [Ex] private bool _eventTriggered;
+        [Exclude] private bool _eventTriggered;
 
         public string AnimationFinishedEvent;
         public string AnimationName;

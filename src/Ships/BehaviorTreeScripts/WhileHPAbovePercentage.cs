@@ -1,7 +1,7 @@
 using Powers;
 using UnityEngine;
 
-using Ex = TinyJSON.Exclude;
+using Exclude = TinyJSON.Exclude;
 
 namespace Alsatix.Monocles {
     /// <summary>
@@ -12,9 +12,9 @@ namespace Alsatix.Monocles {
     /// the child finish if it must run).</para>
     /// </summary>
     public class WhileHPAbovePercentage : DecoratorNode {
-        [Ex] private Destroyable _dest;
+        [Exclude] private Destroyable _dest;
 
-        [Ex] private BehaviorTreeEnemy _parent;
+        [Exclude] private BehaviorTreeEnemy _parent;
 
         public string ParentName;
         public float Threshold;
