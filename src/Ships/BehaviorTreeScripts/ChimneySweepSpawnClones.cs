@@ -7,8 +7,7 @@ using TinyJSON;
 using UnityEngine;
 using Alsatix.Networking;
 
-using O = UnityEngine.Object;
-using R = Alsatix.Networking.NetworkManager;
+using Object = UnityEngine.Object;
 
 namespace Alsatix.Monocles {
     using static Mapgen.ListExtensions;
@@ -96,10 +95,10 @@ namespace Alsatix.Monocles {
 
             for (var i = 0; i < _enemies.Count; i++) {
                 if (_enemies[i] != null) {
-                    if (R.IsNetworkedGame) {
-                        R.Destroy(_enemies[i].gameObject);
+                    if (NetworkManager.IsNetworkedGame) {
+                        NetworkManager.Destroy(_enemies[i].gameObject);
                     } else {
-                        O.Destroy(_enemies[i].gameObject);
+                        Object.Destroy(_enemies[i].gameObject);
                     }
                 }
             }
