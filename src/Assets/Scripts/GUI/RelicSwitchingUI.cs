@@ -67,10 +67,10 @@ namespace Alsatix.Monocles
                 switch (PersistentGameInfo.Instance.GameType)
                 {
                     case GameType.LocalMP:
-                        HandleNetworkClose();
+                        HandleLocalClose();
                         break;
                     case GameType.NetworkMP:
-                        HandleLocalClose();
+                        HandleNetworkClose();
                         break;
                 }
             }
@@ -89,12 +89,12 @@ namespace Alsatix.Monocles
             _canUpgrade = true;
         }
 
-        void HandleNetworkClose()
+        void HandleLocalClose()
         {
             CurrentRelicInfo.UpdateWithRelic(null);
         }
 
-        void HandleLocalClose()
+        void HandleNetworkClose()
         {
             if (Player == null)
             {
@@ -135,18 +135,18 @@ namespace Alsatix.Monocles
 
         void IncrementCurrentSelection(int inc)
         {
-            int part = CurrentIdx + inc;
+            int newIdx = CurrentIdx + inc;
 
-            if (part >= Slots.Length)
+            if (newIdx >= Slots.Length)
             {
-                part %= Slots.Length;
+                newIdx %= Slots.Length;
             }
-            while (part < 0)
+            while (newIdx < 0)
             {
-                part += Slots.Length;
+                newIdx += Slots.Length;
             }
 
-            SelectSlot(part);
+            SelectSlot(newIdx);
         }
 
         void Update()
