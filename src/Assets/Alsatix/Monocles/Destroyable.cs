@@ -28,21 +28,21 @@ namespace Alsatix.Monocles {
     public int CurrentHP { get; private set; }
 
     public float GetHPPercentage() {
-      return (float)CurrentHP / (float)GetMaxHP();
+      return (float)CurrentHP / GetMaxHP();
     }
 
     public int GetMaxHP() {
-      float d = HP;
+      float maxHP = HP;
       if (_actor != null && _actor.ActiveRelics != null) {
         for (int i = 0; i < _actor.ActiveRelics.Count; i++) {
           RelicInstance r = _actor.ActiveRelics[i];
           if (r != null && r.AppliesToPlayerStat(EffectStatOptions.MaxHP)) {
-            d *= r.GetEffectForCurrentLevel().Change;
+            maxHP *= r.GetEffectForCurrentLevel().Change;
           }
         }
       }
 
-      return (int)d;
+      return (int)maxHP;
     }
 
     private int _lastHP;
@@ -146,7 +146,7 @@ namespace Alsatix.Monocles {
 
     private void ReflectBullet(Bullet b) {
       if (!string.IsNullOrEmpty(OnReflectSFX)) {
-        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnReflectSFX) as Auditory.SoundEffect;
+        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnReflectSFX);
         if (eff != null) {
           eff.PlayAtPosition(transform.position, 1);
         }
@@ -184,8 +184,8 @@ namespace Alsatix.Monocles {
     }
 
     [ServerRpc]
-    private void UpdateHealth(int h) {
-      CurrentHP = Mathf.Clamp(h, 0, GetMaxHP());
+    private void UpdateHealth(int health) {
+      CurrentHP = Mathf.Clamp(health, 0, GetMaxHP());
     }
 
     public void CallFlash(Color flashColor, float time, bool useSound) {
@@ -200,7 +200,7 @@ namespace Alsatix.Monocles {
 
     public void FlashIfNeeded() {
       if (ShouldFlashOnLowHealth && !_actor.IsDead) {
-        float hp = (float)CurrentHP / (float)GetMaxHP();
+        float hp = (float)CurrentHP / GetMaxHP();
         if (hp <= LowHealthFlashThreshold) {
           _sinceLastFlash += Time.deltaTime;
           if (_sinceLastFlash >= LowHealthFlashInterval) {
@@ -230,7 +230,7 @@ namespace Alsatix.Monocles {
 
     private void PlayHitSFX() {
       if (!string.IsNullOrEmpty(OnHitSFX)) {
-        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnHitSFX) as Auditory.SoundEffect;
+        Auditory.SoundEffect eff = Catalog<Auditory.SoundEffect>.GetEntryByName(OnHitSFX);
         if (eff != null) {
           eff.PlayAtPosition(transform.position, 1);
         }
@@ -291,9 +291,9 @@ namespace Alsatix.Monocles {
     [UncheckedRpc]
     public void Respawn(int health, bool spawnOnRessurect) {
       if (spawnOnRessurect && RessurectionSpawn != null) {
-        GameObject e = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity) as GameObject;
-        e.layer = gameObject.layer;
-        Explosion ex = e.GetComponent<Explosion>();
+        GameObject spawned = Instantiate(RessurectionSpawn, transform.position, Quaternion.identity);
+        spawned.layer = gameObject.layer;
+        Explosion ex = spawned.GetComponent<Explosion>();
         ex.ShotBy = _actor;
       }
       if (health == 0) {
@@ -339,9 +339,9 @@ namespace Alsatix.Monocles {
 
     public override void NetDeserialize(System.IO.BinaryReader reader, long timestamp) {
       base.NetDeserialize(reader, timestamp);
-      int h = reader.ReadInt32();
+      int health = reader.ReadInt32();
       if (timestamp < _lastTimestamp) { return; }
-      CurrentHP = h;
+      CurrentHP = health;
       _lastTimestamp = timestamp;
     }
 

@@ -209,8 +209,7 @@ namespace Alsatix.Monocles
                 var oldY = (int) oldPos.y;
                 var oldTile = _map.GetTopmostTile(oldX, oldY);
 
-                var full = oldTile != Mapgen.Common.TileType.Wall;
-                Die(full);
+                Die(oldTile != Mapgen.Common.TileType.Wall);
             }
             else
             {
@@ -331,7 +330,7 @@ namespace Alsatix.Monocles
             }
             else
             {
-                spawnedElement = Instantiate(element.ToSpawn, transform.position, angle) as GameObject;
+                spawnedElement = Instantiate(element.ToSpawn, transform.position, angle);
                 spawnedElement.SetLayer(_mapLayer, true);
                 var mono = spawnedElement.GetComponent<MonocleBehavior>();
                 if (mono != null)
@@ -462,14 +461,14 @@ namespace Alsatix.Monocles
             if (ShotBy == null)
                 return true;
             
-            var owner = ShotBy.layer;
-            var target = c.gameObject.layer;
-            return (owner == target) || (owner + 5 == target);
+            var ownerLayer = ShotBy.layer;
+            var targetLayer = c.gameObject.layer;
+            return (ownerLayer == targetLayer) || (ownerLayer + 5 == targetLayer);
         }
 
         private void DoHit(HitTagSettings settings, IDestroyable dest)
         {
-            if ((Object) dest == null)
+            if (dest == null)
             {
                 return;
             }
@@ -494,7 +493,7 @@ namespace Alsatix.Monocles
 
         private void ApplyStatus(IDestroyable dest)
         {
-            var actor = ((Component) dest).GetComponent<Actor>();
+            var actor = dest.GetComponent<Actor>();
             if (actor != null)
             {
                 if (ShotBy == null)
