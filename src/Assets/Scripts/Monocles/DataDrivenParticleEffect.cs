@@ -336,14 +336,14 @@ namespace Alsatix.Monocles
 
         private Mesh CreateMesh()
         {
-            var m = new Mesh();
-            m.MarkDynamic();
+            var mesh = new Mesh();
+            mesh.MarkDynamic();
 
             _verts = new Vector3[Data.MaxParticles * 4];
             _uvs = new Vector2[Data.MaxParticles * 4];
             _col = new Color[Data.MaxParticles * 4];
 
-            var n = new Vector3[Data.MaxParticles * 4];
+            var normals = new Vector3[Data.MaxParticles * 4];
 
             var vidx = 0;
             for (var i = 0; i < Data.MaxParticles; i++)
@@ -358,23 +358,23 @@ namespace Alsatix.Monocles
                 _col[vidx + 2] = Color.white;
                 _col[vidx + 3] = Color.white;
 
-                n[vidx].z = 1;
-                n[vidx + 1].z = 1;
-                n[vidx + 2].z = 1;
-                n[vidx + 3].z = 1;
+                normals[vidx].z = 1;
+                normals[vidx + 1].z = 1;
+                normals[vidx + 2].z = 1;
+                normals[vidx + 3].z = 1;
 
                 vidx += 4;
             }
 
             _inds = new int[Data.MaxParticles * 6];
 
-            m.vertices = _verts;
-            m.colors = _col;
-            m.uv = _uvs;
-            m.normals = n;
-            m.triangles = _inds;
+            mesh.vertices = _verts;
+            mesh.colors = _col;
+            mesh.uv = _uvs;
+            mesh.normals = normals;
+            mesh.triangles = _inds;
 
-            return m;
+            return mesh;
         }
 
         private void EmitIfNeeded()
