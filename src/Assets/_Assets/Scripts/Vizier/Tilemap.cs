@@ -16,46 +16,46 @@ namespace Vizier
 		public Tileset Tileset;
 		private List<TilemapLayerObject> _layerObjects;
 
-		public void InitializeFromMap(Map m, System.Random rand)
+		public void InitializeFromMap(Map map, System.Random rand)
 		{
-			Map = m;
+			Map = map;
 			Rand = rand;
 			Layers = new List<TilemapLayer>();
 			_layerObjects = new List<TilemapLayerObject>();
 
 			var floorLayer = new TilemapLayer(this);
-			floorLayer.CreateExplicitLayer(m.FindLayer("floor"));
+			floorLayer.CreateExplicitLayer(map.FindLayer("floor"));
 			Layers.Add(floorLayer);
 
 			TilemapLayer shadowLayer = new TilemapLayer(this);
-			shadowLayer.CreateExplicitLayer(m.FindLayer("shadow"));
+			shadowLayer.CreateExplicitLayer(map.FindLayer("shadow"));
 
 			BuildGroundLayer(floorLayer, "Default", 0, gameObject.layer, shadowLayer);
 
 			var wallsLayer = new TilemapLayer(this);
-			wallsLayer.CreateWallLayer(m.FindLayer("walls"));
+			wallsLayer.CreateWallLayer(map.FindLayer("walls"));
 			Layers.Add(wallsLayer);
 
 			BuildWallLayer(wallsLayer, "Players", gameObject.layer);
 
 			var roofLayer = new TilemapLayer(this);
 			roofLayer.IsRoof = true;
-			roofLayer.CreateExplicitLayer(m.FindLayer("roof"));
+			roofLayer.CreateExplicitLayer(map.FindLayer("roof"));
 			Layers.Add(roofLayer);
 
 			BuildLayer(roofLayer, "Ceiling", 0, gameObject.layer);
 
 			var collisionLayer = new TilemapLayer(this);
-			collisionLayer.CreateExplicitLayer(m.FindLayer("collision"));
+			collisionLayer.CreateExplicitLayer(map.FindLayer("collision"));
 			Layers.Add(collisionLayer);
 
 			BuildCollision(collisionLayer, CollisionType.Full);
 
-			MapLayer halfLayer = m.FindLayer("collision-half");
+			MapLayer halfLayer = map.FindLayer("collision-half");
 			if (halfLayer != null)
 			{
 				TilemapLayer halfCollision = new TilemapLayer(this);
-				halfCollision.CreateExplicitLayer(m.FindLayer("collision-half"));
+				halfCollision.CreateExplicitLayer(map.FindLayer("collision-half"));
 				Layers.Add(halfCollision);
 				BuildCollision(halfCollision, CollisionType.HalfHeight);
 			}
