@@ -29,11 +29,11 @@ namespace Alsatix.Monocles
 
         public static void Validate(List<ValidationError> errors)
         {
-            List<ParticleData> ParticleData = Catalog<ParticleData>.GetAllEntries();
+            List<ParticleData> particles = Catalog<ParticleData>.GetAllEntries();
 
-            foreach (ParticleData Particle in ParticleData)
+            foreach (ParticleData particle in particles)
             {
-                Particle.Validate(errors);
+                particle.Validate(errors);
             }
 
         }

@@ -29,9 +29,9 @@ namespace Alsatix.Monocles
 
         public static void Validate(List<ValidationError> errors)
         {
-            List<Relic> Relics = Catalog<Relic>.GetAllEntries();
+            List<Relic> relics = Catalog<Relic>.GetAllEntries();
 
-            foreach (Relic relic in Relics)
+            foreach (Relic relic in relics)
             {
                 relic.Validate(errors);
             }

@@ -41,11 +41,11 @@ namespace Alsatix.Monocles
 
         public static void Validate(List<ValidationError> errors)
         {
-            List<Auditory.SoundEffect> SoundEffects = Catalog<Auditory.SoundEffect>.GetAllEntries();
+            List<Auditory.SoundEffect> soundEffects = Catalog<Auditory.SoundEffect>.GetAllEntries();
 
-            foreach (Auditory.SoundEffect SoundEffect in SoundEffects)
+            foreach (Auditory.SoundEffect soundEffect in soundEffects)
             {
-                SoundEffect.Validate(errors);
+                soundEffect.Validate(errors);
             }
         }
 
