@@ -115,7 +115,7 @@ namespace Alsatix.Monocles
 		protected virtual void OnContact(Player player)
 		{
 			Destroyable des = player.GetDestroyable();
-			des.TakeMeleeHit((Actor)this, ContactDamage * (1 + _loopCount), MeleeKnockback);
+			des.TakeMeleeHit(this, ContactDamage * (1 + _loopCount), MeleeKnockback);
 			CallKnockback(player.transform.position, KnockbackDistance);
 		}
 
@@ -188,15 +188,13 @@ namespace Alsatix.Monocles
 		{
 			if (_timeDiff < MaxPositionPredictionTime)
 			{
-				Vector3 p = GetPredictedPosition();
-				Vector3 l = Vector3.Lerp(transform.position, p, MovementLerpMultiplier * Time.deltaTime);
-				transform.position = l;
+				Vector3 predPos = GetPredictedPosition();
+				transform.position = Vector3.Lerp(transform.position, predPos, MovementLerpMultiplier * Time.deltaTime);
 			}
 
 			if (ShouldFlip)
 			{
-				Vector3 dir = _direction;
-				UpdateFacing(dir.x, dir.y);
+				UpdateFacing(_direction.x, _direction.y);
 			}
 			else
 			{
@@ -213,7 +211,7 @@ namespace Alsatix.Monocles
 
 			foreach (var d in overlaps)
 			{
-				d.TakeMeleeHit((Actor)this, MeleeDamage * (1 + _loopCount), MeleeKnockback);
+				d.TakeMeleeHit(this, MeleeDamage * (1 + _loopCount), MeleeKnockback);
 			}
 
 			if (overlaps.Count > 0)
@@ -650,9 +648,9 @@ namespace Alsatix.Monocles
                 }
                 amt = (int)(amt * (1 + _loopCount * 0.5f));
 
-                LootTable menu = Catalog<LootTable>.GetEntryByName(this.LootTable);
+                LootTable lootTable = Catalog<LootTable>.GetEntryByName(this.LootTable);
 
-                if (menu == null)
+                if (lootTable == null)
                 {
                     Debug.LogWarning("Can't find loot table for name: " + this.LootTable);
                     return;
@@ -660,14 +658,14 @@ namespace Alsatix.Monocles
 
                 for (int i = 0; i < amt; i++)
                 {
-                    menu.RollForAndSpawnLoot(transform.parent.gameObject, transform.position, Random.Range(1f, 3f));
+                    lootTable.RollForAndSpawnLoot(transform.parent.gameObject, transform.position, Random.Range(1f, 3f));
                 }
 			}
 		}
 
 		protected void CreateExplosion()
 		{
-			GameObject go = Instantiate(ExplosionPrefab, transform.position, transform.rotation) as GameObject;
+			GameObject go = Instantiate(ExplosionPrefab, transform.position, transform.rotation);
 			go.transform.parent = transform.parent;
 			go.SetLayer(gameObject.layer, false);
 			Vector3 scale = go.transform.localScale;
@@ -688,7 +686,7 @@ namespace Alsatix.Monocles
 				go.SetLayer(gameObject.layer, true);
 				SortedSprite srt = go.GetComponent<SortedSprite>();
 				srt.SetSpriteInfo(RemainsSprite);
-				GameObject lvlEnemyObj = TagSystem.GameObjectForTag("level_" + (gameObject.layer - 9) + "_enemies");
+				GameObject lvlEnemyObj = TagSystem.GameObjectForTag("level_" + (gameObject.layer - LayerConstants.LEVEL_0_NUMBER) + "_enemies");
 				go.transform.parent = lvlEnemyObj.transform;
 				Vector3 flip = go.transform.localScale;
 				flip.x *= -1 + 2 * Random.Range(0, 2);

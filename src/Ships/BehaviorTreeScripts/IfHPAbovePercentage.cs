@@ -1,7 +1,7 @@
 using Powers;
 using UnityEngine;
 
-using Ex = TinyJSON.Exclude;
+using Exclude = TinyJSON.Exclude;
 
 namespace Alsatix.Monocles {
     /// <summary>
@@ -12,9 +12,9 @@ namespace Alsatix.Monocles {
     /// the child finish if it must run).</para>
     /// </summary>
     public class IfHPAbovePercentage : DecoratorNode {
-        [Ex] private Destroyable _dest;
+        [Exclude] private Destroyable _dest;
 
-        [Ex] private BehaviorTreeEnemy _parent;
+        [Exclude] private BehaviorTreeEnemy _parent;
 
         public string ParentName;
         public float Threshold;
@@ -45,8 +45,8 @@ namespace Alsatix.Monocles {
 
             if (_dest.GetHPPercentage() < Threshold) { //Below threshold
                 if (MustRunChild()) {
-                    var child = Child.Tick(c);
-                    if (child != ReturnState.Running) { //Child finished
+                    var childState = Child.Tick(c);
+                    if (childState != ReturnState.Running) { //Child finished
                         return SetFinalState(ReturnState.Failure);
                     } else { //Child hasn't finish being ticked
                         return SetCurrentState(ReturnState.Running);
@@ -55,9 +55,9 @@ namespace Alsatix.Monocles {
                     return SetFinalState(ReturnState.Failure);
                 }
             } else { //Above threshold
-                var child = Child.Tick(c);
-                if (child != ReturnState.Running) {
-                    return SetFinalState(child);
+                var childState = Child.Tick(c);
+                if (childState != ReturnState.Running) {
+                    return SetFinalState(childState);
                 } else {
                     return SetCurrentState(ReturnState.Running);
                 }

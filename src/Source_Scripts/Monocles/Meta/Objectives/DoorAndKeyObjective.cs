@@ -82,9 +82,9 @@ namespace Alsatix.Monocles
 
         void CreateKey(Map map, int layer, Point mapPoint)
         {
-            var prefab = SpawnProp("Loot Prefab", mapPoint, map, layer);
+            var spawned = SpawnProp("Loot Prefab", mapPoint, map, layer);
 
-            var lootScript = prefab.GetComponent<LootPickup>();
+            var lootScript = spawned.GetComponent<LootPickup>();
             lootScript.CallSetLootInfo(KeyPrefab);
 
             var oldPos = new Vector3(mapPoint.X, mapPoint.Y);
@@ -103,11 +103,11 @@ namespace Alsatix.Monocles
 
             if (NetworkManager.IsNetworkedGame)
             {
-                _spawnedDoor = (GameObject)NetworkManager.Instantiate(doorObj, pos, Quaternion.identity, Vector3.one);
+                _spawnedDoor = NetworkManager.Instantiate(doorObj, pos, Quaternion.identity, Vector3.one);
             }
             else
             {
-                _spawnedDoor = UnityEngine.Object.Instantiate(doorObj, pos, Quaternion.identity) as GameObject;
+                _spawnedDoor = UnityEngine.Object.Instantiate(doorObj, pos, Quaternion.identity);
             }
 
             var doorScript = _spawnedDoor.GetComponent<Door>();

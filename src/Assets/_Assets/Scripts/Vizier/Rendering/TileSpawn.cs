@@ -14,15 +14,15 @@ namespace Vizier
 
 		public GameObject Spawn(int x, int y)
 		{
-			float zzz = Random.Range(0.0f, 1.0f);
-			if (Chance < 1.0f && Chance < zzz)
+			float roll = Random.Range(0.0f, 1.0f);
+			if (Chance < 1.0f && Chance < roll)
 				return null;
 
 			GameObject spawned = NetworkManager.SpawnLocalObject(ToSpawn);
 
 			Vector3 pos = spawned.transform.position;
-			pos.x = (float)x + 0.5f;
-			pos.y = (float)y;
+			pos.x = x + 0.5f;
+			pos.y = y;
 			pos.z = ZOffset;
 			spawned.transform.position = pos;
 
