@@ -90,8 +90,8 @@ namespace Alsatix.Monocles
 				return transform.position;
 			}
 
-			Vector3 insideUnit = Random.Range(MinRange, MaxRange) * (Vector3)Random.insideUnitCircle.normalized;
-			Vector3 teleportPos = _target.transform.position + insideUnit;
+			Vector3 offset = Random.Range(MinRange, MaxRange) * (Vector3)Random.insideUnitCircle.normalized;
+			Vector3 teleportPos = _target.transform.position + offset;
 
 			// Make sure we didn't go through a wall to get there.
 			Collider[] hit = Physics.OverlapSphere(teleportPos, 0.5f, 1 << (gameObject.layer + 5));
@@ -103,8 +103,8 @@ namespace Alsatix.Monocles
 				{
 					return transform.position;
 				}
-				insideUnit = Random.Range(MinRange, MaxRange) * (Vector3)Random.insideUnitCircle.normalized;
-				teleportPos = _target.transform.position + insideUnit;
+				offset = Random.Range(MinRange, MaxRange) * (Vector3)Random.insideUnitCircle.normalized;
+				teleportPos = _target.transform.position + offset;
 				hit = Physics.OverlapSphere(teleportPos, 0.5f, 1 << (gameObject.layer + 5));
 			}
 
