@@ -58,13 +58,13 @@ namespace Alsatix.Monocles
 
             for(int i = PlayerHitDuration.Count - 1; i >= 0; i--)
             {
-                var tk = PlayerHitDuration[i];
-                tk.Time += Time.deltaTime;
+                var entry = PlayerHitDuration[i];
+                entry.Time += Time.deltaTime;
 
-                if (tk.Time >= TickTime)
+                if (entry.Time >= TickTime)
                 {
-                    Laser.OnLaserHit(tk.Player);
-                    tk.Time -= TickTime;
+                    Laser.OnLaserHit(entry.Player);
+                    entry.Time -= TickTime;
                 }
             }
         }
