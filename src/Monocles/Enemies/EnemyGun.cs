@@ -80,11 +80,11 @@ public class EnemyGun : MonoBehaviour
 
 	private void SpawnBullet()
 	{
-		foreach (var ba in BulletAngles)
+		foreach (var bulletAngle in BulletAngles)
 		{
 			GameObject go = Instantiate(Bullet);
 			go.transform.position = SpawnPoint.position + (Vector3)(Random.insideUnitCircle * OriginOffset);
-			go.transform.rotation = Quaternion.Euler(0, 0, _angle + ba);
+			go.transform.rotation = Quaternion.Euler(0, 0, _angle + bulletAngle);
 			go.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer, false);
 			Bullet b = go.GetComponent<Bullet>();
 			b.ShotBy = Owner.gameObject;
