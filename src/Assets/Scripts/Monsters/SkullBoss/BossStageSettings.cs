@@ -22,9 +22,9 @@ namespace Alsatix.Monocles
     public void Init()
     {
       _totalChance = 0;
-      foreach (BossAttackChance settings in AttackOdds)
+      foreach (BossAttackChance attack in AttackOdds)
       {
-        _totalChance += settings.Chance;
+        _totalChance += attack.Chance;
       }
     }
 
