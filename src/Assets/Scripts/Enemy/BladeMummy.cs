@@ -18,8 +18,8 @@ namespace Alsatix.Monocles
         protected override void OnStateChange(int stateval)
         {
             base.OnStateChange(stateval);
-            ActorState s = (ActorState)stateval;
-            switch (s)
+            ActorState state = (ActorState)stateval;
+            switch (state)
             {
                 case ActorState.Attacking:
                     TrailEffect.SetVisible(true);

@@ -12,8 +12,8 @@ namespace Alsatix.Monocles
         protected override void OnStateChange(int stateVal)
         {
             base.OnStateChange(stateVal);
-            ActorState s = (ActorState)stateVal;
-            switch (s)
+            ActorState state = (ActorState)stateVal;
+            switch (state)
             {
                 case ActorState.Attacking:
                     DashEffect.SetVisible(true);
