@@ -67,7 +67,7 @@ namespace Alsatix.Monocles
             } else if (_state != ActorState.Idle)
             {
                 _direction = Vector3.zero;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
                 CallSetState(ActorState.Idle);
             }
         }
@@ -97,7 +97,7 @@ namespace Alsatix.Monocles
             _direction = (_target.transform.position - this.transform.position);
             _direction.Normalize();
             _sinceAttackStarted = 0f;
-            CallChangeAnimation(("attack"), false);
+            CallChangeAnimation("attack", false);
             SoundEffect se = Catalog<SoundEffect>.GetEntryByName(AttackSFX);
             se.Play(GetComponent<AudioSource>());
         }

@@ -44,7 +44,7 @@ namespace Alsatix.Monocles
             {
                 _direction = Vector3.zero;
                 _state = ActorState.Idle;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
             }
         }
 

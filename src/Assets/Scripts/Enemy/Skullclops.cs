@@ -29,7 +29,7 @@ namespace Alsatix.Monocles
             base.OnContact(player);
             if (_state == ActorState.Attacking)
             {
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
                 _state = ActorState.Idle;
                 _direction = Vector3.zero;
             }
@@ -93,7 +93,7 @@ namespace Alsatix.Monocles
             }
             else if(_state != ActorState.Idle)
             {
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
                 _state = ActorState.Idle;
                 _direction = Vector3.zero;
             }
@@ -115,7 +115,7 @@ namespace Alsatix.Monocles
         private void StartSkullclopsAttack()
         {
             CallSetState(ActorState.Attacking);
-            CallChangeAnimation(("attack-windup"), false);
+            CallChangeAnimation("attack-windup", false);
         }
 
         private void UpdateAttack(ActorAnimator anim)
@@ -123,7 +123,7 @@ namespace Alsatix.Monocles
             // In case the player goes out of LoS mid-attack
             if (_target == null)
             {
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
                 CallSetState(ActorState.Idle);
                 _direction = Vector3.zero;
             }
@@ -137,7 +137,7 @@ namespace Alsatix.Monocles
                     _direction = (_target.transform.position - this.transform.position);
                     _direction.Normalize();
                     _sinceAttackStarted = 0f;
-                    CallChangeAnimation(("attack"), false);
+                    CallChangeAnimation("attack", false);
                     break;
                 case "attack-winddown":
                     _sinceLastAttack = 0f;
@@ -176,7 +176,7 @@ namespace Alsatix.Monocles
             _sinceAttackStarted += Time.deltaTime;
             if (_sinceAttackStarted > AttackDuration)
             {
-                CallChangeAnimation(("attack-winddown"), false);
+                CallChangeAnimation("attack-winddown", false);
             }
             else
             {

@@ -88,7 +88,7 @@ namespace Alsatix.Monocles
             {
                 _direction = Vector3.zero;
                 _state = ActorState.Idle;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
             }
         }
 
@@ -96,7 +96,7 @@ namespace Alsatix.Monocles
         {
             CallSetFireDirection(_target.transform.position - this.transform.position);
 
-            CallChangeAnimation(("shoot"), false);
+            CallChangeAnimation("shoot", false);
             _state = ActorState.Firing;
         }
 

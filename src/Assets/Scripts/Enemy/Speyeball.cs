@@ -67,7 +67,7 @@ namespace Alsatix.Monocles
             else if (_state != ActorState.Idle)
             {
                 _state = ActorState.Idle;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Alsatix.Monocles
         {
             CallSetFireDirection(_target.transform.position - this.transform.position);
 
-            CallChangeAnimation(("shoot"), false);
+            CallChangeAnimation("shoot", false);
             _state = ActorState.Firing;
         }
 

@@ -43,7 +43,7 @@ namespace Alsatix.Monocles
             else if (_state != ActorState.Idle)
             {
                 _state = ActorState.Idle;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
             }
         }
     }
