@@ -22,7 +22,7 @@ namespace Alsatix.Monocles
             p.Ressurect();
 
             Zone zone = BetterTags.TagSystem.GameObjectForTag("zone").GetComponent<ZoneObject>().Zone;
-            Map floor = zone.Floors[p.gameObject.layer - (int)ZoneLayer.Level_0];
+            Map floor = zone.Floors[p.gameObject.layer - LayerConstants.LEVEL_0_NUMBER];
 
             Vector3 pos = new Vector3(floor.StartingPosition.X + 1, floor.StartingPosition.Y + 1);
             p.TransitionTo(Zone.ToZoneLayer(p.gameObject.layer), pos);
