@@ -30,12 +30,12 @@ namespace Alsatix.Monocles
 
         public AttackTypes GetAttack()
         {
-            int r = UnityEngine.Random.Range(0, _totalChance);
+            int roll = UnityEngine.Random.Range(0, _totalChance);
             foreach(AttackTypeInfo info in Attacks)
             {
-                if (r < info.Chance)
+                if (roll < info.Chance)
                     return info.Attack;
-                r -= info.Chance;
+                roll -= info.Chance;
             }
             return Attacks[0].Attack;
         }
