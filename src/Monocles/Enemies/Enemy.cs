@@ -686,7 +686,7 @@ namespace Alsatix.Monocles
 				go.SetLayer(gameObject.layer, true);
 				SortedSprite srt = go.GetComponent<SortedSprite>();
 				srt.SetSpriteInfo(RemainsSprite);
-				GameObject lvlEnemyObj = TagSystem.GameObjectForTag("level_" + (gameObject.layer - (int)ZoneLayer.Level_0) + "_enemies");
+				GameObject lvlEnemyObj = TagSystem.GameObjectForTag("level_" + (gameObject.layer - LayerConstants.LEVEL_0_NUMBER) + "_enemies");
 				go.transform.parent = lvlEnemyObj.transform;
 				Vector3 flip = go.transform.localScale;
 				flip.x *= -1 + 2 * Random.Range(0, 2);
