@@ -88,7 +88,7 @@ namespace Alsatix.Monocles
             {
                 _direction = Vector3.zero;
                 _state = ActorState.Idle;
-                CallChangeAnimation(("idle"), false);
+                CallChangeAnimation("idle", false);
             }
         }
 
@@ -96,7 +96,7 @@ namespace Alsatix.Monocles
         {
             CallSetFireDirection(_target.transform.position - this.transform.position);
 
-            CallChangeAnimation(("shoot"), false);
+            CallChangeAnimation("shoot", false);
             _state = ActorState.Firing;
         }
 
@@ -126,7 +126,7 @@ namespace Alsatix.Monocles
             float angle = Mathf.Atan2(_fireDir.y, _fireDir.x) * 180f / Mathf.PI;
             Quaternion rotation = Quaternion.Euler(0f, 0f, angle);
 
-            GameObject bullet = (GameObject)Instantiate(SlimeBulletPrefab, BulletSpawn.position, rotation);
+            GameObject bullet = Instantiate(SlimeBulletPrefab, BulletSpawn.position, rotation);
             bullet.SetLayer(LayerMask.NameToLayer("projectile"), gameObject.layer);
 
             Bullet b = bullet.GetComponent<Bullet>();
