@@ -80,7 +80,7 @@ namespace Alsatix.Networking
             if (PrefabsByHash.ContainsKey(hash))
             {
                 PrefabInfo prefab = PrefabsByHash[hash];
-                GameObject newObject = CreateNewObject(prefab.Prefab, prefab.InitialActiveState);
+                GameObject newObject = CreateNewObject(prefab.Prefab);
                 newObject.SetActive(prefab.InitialActiveState);
                 return newObject;
             }
@@ -101,7 +101,7 @@ namespace Alsatix.Networking
             if (PrefabsByName.ContainsKey(name))
             {
                 PrefabInfo prefab = PrefabsByName[name];
-                GameObject newObject = CreateNewObject(prefab.Prefab, prefab.InitialActiveState);
+                GameObject newObject = CreateNewObject(prefab.Prefab);
                 newObject.SetActive(prefab.InitialActiveState);
                 return newObject;
             }
@@ -129,10 +129,9 @@ namespace Alsatix.Networking
             return -1;
         }
 
-        GameObject CreateNewObject(GameObject toClone, bool active)
+        GameObject CreateNewObject(GameObject toClone)
         {
             GameObject newObject = GameObject.Instantiate(toClone);
-            newObject.SetActive(active);
             newObject.hideFlags = HideFlags.None;
             return newObject;
         }
